@@ -1,0 +1,21 @@
+using ProtoBuf;
+using System;
+
+namespace Velvotro.Core.Model
+{
+    [Serializable, ProtoContract]
+    public class IconIndexData
+    {
+        [ProtoMember(1)]
+        public string Id { get; set; }
+
+        [ProtoMember(2)]
+        public Enums.PlatformType Platform { get; set; }
+
+        [ProtoMember(3)]
+        public long Popularity { get; set; }
+
+        [ProtoMember(4)]
+        public byte CategoryNumber { get; set; }
+    }
+}

@@ -1,0 +1,485 @@
+/*
+ * Exports an icon by turning its SVG into the target file. GetIconSvg loads the data if needed,
+ * picks the simplified variant for SVG output, recolours single-colour artwork through ApplyColor
+ * and adds the SVG namespace. SVG text is written straight to disk. Every other format is written
+ * to a temp file, rendered by the bundled rsvg-convert process, and its captured output has CR LF
+ * pairs reduced to LF before it is saved. Subclasses supply the format metadata and a public
+ * ExportIcon that chooses the path and pixel size, then call the protected ExportIcon. Each
+ * successful rendered export bumps a counter in the settings service, and every twentieth one asks
+ * for a rating.
+ */
+using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
+using GalaSoft.MvvmLight.Threading;
+using Velvotro.Core;
+using Velvotro.Core.Enums;
+using Velvotro.Core.Interfaces;
+using Velvotro.Core.Model;
+using Velvotro.Messages;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Resources;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using System.Windows.Media;
+using System.Xml;
+using System.Xml.Linq;
+using System.Xml.Serialization;
+using System.Xml.XPath;
+using Microsoft.Win32;
+using Newtonsoft.Json;
+
+namespace Velvotro.Exporters
+{
+    public abstract class BaseExporter: IIconExporter
+    {
+
+        /// <summary>
+        /// Matches each brace-delimited block, braces included, so each CSS rule body inside a
+        /// &lt;style&gt; element can be recoloured separately.
+        /// </summary>
+        private static readonly Regex StyleRegex = new Regex(@"\{([^\}]+)\}", RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
+
+        /// <summary>
+        /// Matches only a value that is exactly '#' plus six hex digits with nothing around it, so
+        /// short forms, named colours and rgb() values are left as they are.
+        /// </summary>
+        private static readonly Regex ColorRegex = new Regex(@"^#[a-fA-F0-9]{6}$", RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
+
+
+        public abstract FormatType Type { get; }
+
+        public abstract string FileExtension { get; }
+
+        public abstract string MimeType { get; }
+
+        /// <summary>
+        /// Values below 9 are read by GetPlatformSize as a one-based position in the platform's
+        /// size list; larger values are pixel sizes.
+        /// </summary>
+        public abstract int Size { get; protected set; }
+
+
+        public abstract bool ExportIcon(Icon icon, Color color, string exportPath = null);
+
+        /// <summary>
+        /// The list of pixel sizes an ICO export renders, one image per entry.
+        /// </summary>
+        public int[] Sizes { get; protected set; }
+
+        /// <summary>
+        /// The sizes array must be non-empty, because Size is taken from its first entry; an empty
+        /// array throws IndexOutOfRangeException.
+        /// </summary>
+        public static T Create<T>(int[] sizes) where T : BaseExporter, new()
+        {
+            var p = new T() { Sizes = sizes, Size = sizes[0] };
+            return p;
+
+        }
+
+        #region Properties
+
+        public int SizeIndex { get; set; }
+
+        #endregion Properties
+
+        #region Methods
+
+        /// <summary>
+        /// Always recolours icon.Svg, even for multicolour icons, and returns the text as UTF-8
+        /// bytes from the StreamWriter's default encoding.
+        /// </summary>
+        public byte[] GetIconSvgData(Icon icon, Color color, int size)
+        {
+            using (var stream = new MemoryStream())
+            using (var writer = new StreamWriter(stream))
+            {
+                writer.Write(ApplyColor(icon.Svg, color));
+                // The writer buffers its output, so it must be flushed before the stream's bytes
+                // are read.
+                writer.Flush();
+                return stream.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// outputFormat is passed to rsvg-convert as its -f value, and a width or height of 0
+        /// leaves that dimension out of the arguments. Any exception is logged and becomes false,
+        /// so callers only ever see a bool.
+        /// </summary>
+        protected virtual bool ExportIcon(string destPath, string outputFormat, Icon icon, Color color, int width = 0, int height = 0)
+        {
+            try
+            {
+                var svg = GetIconSvg(outputFormat, icon, color);
+
+                // SVG needs no renderer, so it bypasses the converter and the rating counter.
+                if (outputFormat == ("svg"))
+                {
+                    File.WriteAllText(destPath, svg);
+                    return true;
+                }
+
+                // Checks for the converter before any temp file is made and reports the problem to
+                // the UI through the messenger.
+                if (!File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "RsvgConvert", "rsvg-convert.exe")))
+                {
+                    Messenger.Default.Send(new ErrorMessage("Export Failed", $"Export component not found. Antiviruses usually block it.", "Add rsvg-convert.exe to the white list and reinstall Pichon."));
+                    return false;
+                }
+
+                // GetTempFileName creates an empty file; the writer below overwrites it because
+                // append is false.
+                var tempFile = Path.GetTempFileName();
+                using (var writer = new StreamWriter(tempFile, false))
+                {
+                    writer.Write(svg);
+                }
+
+                var data = ConvertFromSvg(tempFile, outputFormat, width, height);
+                if (data == null || data.Length == 0)
+                {
+                    return false;
+                }
+
+                File.WriteAllBytes(destPath, data);
+                // Only rendered exports reach this point, so SVG saves never count towards the
+                // rating prompt.
+                TryShowRateUsDialogAfterExport();
+                return true;
+            }
+            catch (Exception e)
+            {
+                Icons8Core.Log.Error(e, "Failed to export icon");
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Runs on the thread pool so the export returns at once. The counter rises on every call,
+        /// and only multiples of 20 send the message. For example, 19 to 20 triggers it and 20 to
+        /// 21 does not. The 2-second delay comes first, and the message is then sent on the UI
+        /// dispatcher.
+        /// </summary>
+        private static void TryShowRateUsDialogAfterExport()
+        {
+            Task.Run(async () =>
+            {
+                var settingsService = SimpleIoc.Default.GetInstance<ISettingsService>();
+                settingsService.RateUsCounter++;
+
+                if (settingsService.RateUsCounter % 20 == 0)
+                {
+                    await Task.Delay(2000);
+                    await DispatcherHelper.RunAsync(() => Messenger.Default.Send(new RateUsMessage()));
+                }
+            });
+        }
+
+
+        private string GetIconSvg(string outputFormat, Icon icon, Color color)
+        {
+            // The repository call fills in the icon's SVG data when it has not been loaded yet.
+            if (!icon.IsSvgDataLoaded)
+            {
+                SimpleIoc.Default.GetInstance<IUserRepository>().GetIconData(icon);
+            }
+
+            var svg = icon.Svg;
+            var settingsService = SimpleIoc.Default.GetInstance<ISettingsService>();
+            // The simplified variant is used only for SVG files, when the setting is on and such a
+            // variant exists; rendered formats always start from the full Svg.
+            if (outputFormat == "svg" && settingsService.SimplifiedSvg && icon.SvgS != null)
+            {
+                svg = icon.SvgS;
+            }
+
+            // Multicolour icons keep their own colours; the chosen colour is applied only to
+            // single-colour artwork.
+            if (!icon.IsMulticolor)
+            {
+                svg = ApplyColor(svg, color);
+            }
+
+            // Every "<svg " in the text gets the default namespace, so XML tools and the renderer
+            // read the elements as SVG.
+            if (!svg.Contains(@"xmlns=""http://www.w3.org/2000/svg"))
+            {
+                svg = svg.Replace("<svg ", @"<svg xmlns=""http://www.w3.org/2000/svg"" ");
+            }
+
+            return svg;
+        }
+
+        /// <summary>
+        /// Black returns the input text untouched, without parsing it. Any other colour parses the
+        /// SVG, so malformed markup throws XmlException, which the protected ExportIcon catches.
+        /// </summary>
+        protected static string ApplyColor(string svg, Color color)
+        {
+            if (color == Colors.Black)
+            {
+                return svg;
+            }
+
+            var doc = XDocument.Parse(svg);
+            var nm = new XmlNamespaceManager(new NameTable());
+            nm.AddNamespace("svg", "http://www.w3.org/2000/svg");
+
+            // Alpha is dropped. For example, R=255, G=128, B=0 gives "#FF8000".
+            var hexColor = "#" + color.R.ToString("X2") + color.G.ToString("X2") + color.B.ToString("X2");
+
+            if (doc.Root==null)
+            {
+                return doc.ToString();
+            }
+
+            // Fill attributes that are empty or "none" (any case) are kept, so holes and unfilled
+            // shapes stay unfilled.
+            foreach (var element in doc.Root.XPathSelectElements(@"//*[@fill]"))
+            {
+                var attribute = element.Attribute("fill");
+                if (!string.IsNullOrEmpty(attribute.Value) &&
+                    string.Compare(attribute.Value, "none", StringComparison.OrdinalIgnoreCase) != 0)
+                {
+                    attribute.Value = hexColor;
+                }
+            }
+
+            // Any non-empty stroke value is replaced, whatever it was.
+            foreach (var element in doc.Root.XPathSelectElements(@"//*[@stroke]"))
+            {
+                var attribute = element.Attribute("stroke");
+                if (!string.IsNullOrEmpty(attribute.Value))
+                {
+                    attribute.Value = hexColor;
+                }
+            }
+
+            // Colour values in inline style declarations are rewritten through
+            // ReplaceColorInStyle.
+            foreach (var element in doc.Root.XPathSelectElements(@"//*[@style]"))
+            {
+                var attribute = element.Attribute("style");
+                if (!string.IsNullOrEmpty(attribute.Value))
+                {
+                    attribute.Value = ReplaceColorInStyle(attribute.Value, hexColor);
+                }
+            }
+
+            // An element with no fill or stroke attribute, and with no fill: or stroke: in its
+            // style, gets an explicit fill. Otherwise it would fall back to the renderer's default
+            // black.
+            foreach (var element in doc.Root.XPathSelectElements(@"//*", nm))
+            {
+                if (element.Name == "style" || element.Name == "g" || element.Name == "svg" || element.Attribute("fill") != null || element.Attribute("stroke") != null)
+                {
+                    continue;
+                }
+
+                var style = element.Attribute("style")?.Value;
+                if (style == null || (!style.Contains("fill:") && !style.Contains("stroke:")))
+                {
+                    element.SetAttributeValue("fill", hexColor);
+                }
+            }
+
+            // The svg prefix is resolved through nm, so this finds only <style> elements in the
+            // SVG namespace; each {…} rule body is recoloured separately.
+            foreach (var element in doc.Root.XPathSelectElements(@"//svg:style", nm))
+            {
+                if (!string.IsNullOrEmpty(element.Value))
+                {
+                    element.Value = StyleRegex.Replace(element.Value, match => ReplaceColorInStyle(match.Value, hexColor));
+                }
+            }
+
+            return doc.ToString();
+        }
+
+
+        /// <summary>
+        /// Splits on ';' and then on ':', and replaces any value that is exactly #rrggbb, whatever
+        /// the property. For example, "fill:#112233;opacity:0.5" becomes
+        /// "fill:#FF8000;opacity:0.5". Declarations that do not split into exactly two parts are
+        /// kept unchanged, and empty segments are dropped, so a trailing ';' disappears.
+        /// </summary>
+        private static string ReplaceColorInStyle(string style, string newColor)
+        {
+            var parts = style.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 0; i < parts.Length; i++)
+            {
+                var keyValue = parts[i].Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
+                if (keyValue.Length != 2)
+                {
+                    continue;
+                }
+
+                var key = keyValue[0];
+                var value = ColorRegex.Replace(keyValue[1], newColor);
+                parts[i] = key + ":" + value;
+            }
+
+            return string.Join(";", parts);
+        }
+
+        /// <summary>
+        /// Returns null when the process produced nothing; otherwise every CR LF byte pair in the
+        /// output becomes a single LF.
+        /// </summary>
+        private static byte[] ConvertFromSvg(string svgFile, string outputFormat, int width = 0, int height = 0)
+        {
+            var d = RunProcess(svgFile, outputFormat, width, height);
+            if (d == null || d.Length == 0)
+            {
+                return null;
+            }
+
+            d = Replace(d, new byte[] { 13, 10 }, new byte[] { 10 });
+            return d;
+        }
+
+        /// <summary>
+        /// For width 32, height 32 and format png, the arguments are -w 32 -h 32 -f png followed by
+        /// the quoted temp file path. Data is returned only when the process exits with code 0;
+        /// otherwise the result is null.
+        /// </summary>
+        private static byte[] RunProcess(string svgFile, string outputFormat, int width = 0, int height = 0)
+        {
+            Icons8Core.Log.Debug($"Starting svg export process. SourceFile: '{svgFile}', OutputFormat: '{outputFormat}', Width: '{width}', Height: '{height}'");
+
+            byte[] data = null;
+            using (var stream = new MemoryStream())
+            {
+                using (var pro = new Process())
+                {
+                    var widthArg = string.Empty;
+                    if (width > 0)
+                    {
+                        widthArg = "-w " + width.ToString();
+                    }
+
+                    if (height > 0)
+                    {
+                        widthArg += " -h " + height;
+                    }
+
+                    pro.StartInfo.Arguments = widthArg + " -f " + outputFormat + " \"" + svgFile + "\"";
+                    pro.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "RsvgConvert", "rsvg-convert.exe");
+                    pro.StartInfo.RedirectStandardOutput = true;
+                    pro.StartInfo.CreateNoWindow = true;
+                    pro.StartInfo.UseShellExecute = false;
+                    pro.Start();
+
+                    // Stdout is read to its end before waiting. If the process were waited on
+                    // first, it could block on a full pipe and never exit.
+                    pro.StandardOutput.BaseStream.CopyTo(stream);
+
+                    // Waits at most 5000 ms, then tries to kill the process; a failed kill is only
+                    // logged.
+                    if (!pro.WaitForExit(5000))
+                    {
+                        Icons8Core.Log.Error($"rsvg-convert.exe process didn't exit after '{5000}' milliseconds. Going to kill it. SourceFile: '{svgFile}', OutputFormat: '{outputFormat}', Width: '{width}', Height: '{height}'");
+                        try
+                        {
+                            pro.Kill();
+                        }
+                        catch (Exception e)
+                        {
+                            Icons8Core.Log.Error(e, $"Failed to kill rsvg-convert.exe process. SourceFile: '{svgFile}', OutputFormat: '{outputFormat}', Width: '{width}', Height: '{height}'");
+                        }
+
+                    }
+
+                    if (pro.ExitCode == 0)
+                    {
+                        stream.Position = 0;
+                        data = stream.ToArray();
+                        Icons8Core.Log.Debug($"Succesully exported svg. SourceFile: '{svgFile}', OutputFormat: '{outputFormat}', Width: '{width}', Height: '{height}'");
+                    }
+                    else
+                    {
+                        Icons8Core.Log.Error($"Failed to export svg. ExitCode: '{pro.ExitCode}', SourceFile: '{svgFile}', OutputFormat: '{outputFormat}', Width: '{width}', Height: '{height}'");
+                    }
+                }
+            }
+
+            return data;
+        }
+
+        /// <summary>
+        /// Replaces non-overlapping matches from left to right. For example, [65,13,10,66] with
+        /// pattern [13,10] and replacement [10] gives [65,10,66]. A null or empty argument returns
+        /// the input unchanged.
+        /// </summary>
+        private static byte[] Replace(byte[] input, byte[] pattern, byte[] replacement)
+        {
+            if (input == null || input.Length == 0)
+                return input;
+            if (pattern == null || pattern.Length == 0)
+                return input;
+            if (replacement == null || replacement.Length == 0)
+                return input;
+
+            var output = new List<byte>(input.Length);
+            var i = 0;
+            while (i <= input.Length - pattern.Length)
+            {
+                bool match = true;
+                for (var j = 0; j < pattern.Length; j++)
+                {
+                    if (input[i + j] != pattern[j])
+                    {
+                        match = false;
+                        break;
+                    }
+                }
+
+                if (match)
+                {
+                    output.AddRange(replacement);
+                    // Together with the i++ below, this moves past the whole match, so its bytes
+                    // are not copied again.
+                    i += pattern.Length - 1;
+                }
+                else
+                {
+                    output.Add(input[i]);
+                }
+
+                i++;
+            }
+
+            // The scan loop stops once fewer bytes remain than the pattern's length, so those last
+            // bytes are copied here as they are.
+            for (; i < input.Length; i++)
+            {
+                output.Add(input[i]);
+            }
+
+            return output.ToArray();
+        }
+
+        /// <summary>
+        /// When Size is below 9 it is a one-based position in the platform's export sizes. For
+        /// example, Size 3 with five sizes gives sizes[2], and a position past the end gives the
+        /// last size.
+        /// </summary>
+        public int GetPlatformSize(PlatformType platform)
+        {
+            if (Size < 9)
+            {
+                var sizes = platform.GetExportSizes();
+                return sizes.Length > Size ? sizes[Size - 1] : sizes.Last();
+            }
+
+            return Size;
+        }
+
+        #endregion Methods
+    }
+}

@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace Velvotro.Api
+{
+    [JsonObject]
+    [JsonConverter(typeof(ApiJsonConverter<ApiCollection>))]
+    public class ApiCollection : ApiResponseUnit
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Velvotro.Api
+{
+    public interface IVersionedModel
+    {
+        string Version { get; }
+    }
+}

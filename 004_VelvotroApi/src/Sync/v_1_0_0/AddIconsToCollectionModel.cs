@@ -1,0 +1,135 @@
+using System;
+using System.Text;
+using Velvotro.Api.Models;
+using Velvotro.Interfaces;
+using NLog;
+
+namespace Velvotro.Api.Sync.v_1_0_0
+{
+	public class AddIconsToCollectionModel : ApiRequest
+	{
+		private readonly Collection _collection;
+		private readonly Icon[] _icons;
+		private static readonly Logger Log = LogManager.GetCurrentClassLogger();
+		/// <summary>
+		/// Starting value of client-side temporary IDs, shared by all instances and advanced by
+		/// each request so IDs from one run do not repeat. Example: at hour 14, second 37 it is
+		/// 1000000 + 14000 + 700000 = 1714000.
+		/// </summary>
+		private static int _startIndex = 1000000 + DateTime.UtcNow.Hour*1000 + DateTime.UtcNow.Second%10 * 100000;
+
+		public AddIconsToCollectionModel(Icon[] icons, Collection collection)
+		{
+			_icons = icons;
+			_collection = collection;
+		}
+
+		protected override void FillBody(StringBuilder builder, Unit parent)
+		{
+			using (var changes = new Array("changes", builder))
+			{
+				changes.Add("icon");
+			}
+			parent.And();
+			using (var uIcon = new Unit("icon", builder))
+			{
+				// The same start value is used for the "create" list and the "attributes" keys so
+				// each listed ID matches its attribute block.
+				int startIndex = _startIndex;
+				using (var createArray = new Array("create", builder))
+				{
+					// Not synchronized, so concurrent builds can reserve overlapping ranges.
+					_startIndex += _icons.Length;
+					var localStart = startIndex;
+					for (var index = 0; index < _icons.Length; index++)
+					{
+						var value = $"{localStart}";
+						createArray.Add(value);
+						// No separator after the last element, which keeps the JSON array valid.
+						if (index < _icons.Length - 1)
+						{
+							createArray.And();
+						}
+						localStart++;
+					}
+				}
+				uIcon.And();
+				using (var ua = new Unit("attributes", builder))
+				{
+					int localStart = startIndex;
+					for (var index = 0; index < _icons.Length; index++)
+					{
+						var icon = _icons[index];
+						using (var i = new Unit($"{localStart}", builder))
+						{
+							i.Add("id", $"{localStart}");
+							i.And();
+							i.Add("name", icon.Name);
+							i.And();
+							i.Add("collection", _collection.OriginID);
+							i.And();
+							i.Add("plarform_code", GetPlatformCode(icon.Platform));
+							i.And();
+							i.Add("plarform", GetPlatform(icon.Platform));
+							// Icons with a server ID are referenced by base_icon_id; new or Office
+							// icons send their full SVG instead.
+							if (icon.OriginId > 0 && icon.Platform != PlatformType.Office)
+							{
+								i.And();
+								i.Add("base_icon_id", icon.OriginId);
+							}
+							else
+							{
+								i.And();
+								// "s" gives a sortable ISO 8601 time without zone, e.g.
+								// 2015-06-01T10:20:30.
+								i.Add("created_datetime", icon.CreatedDate.ToString("s"));
+								i.And();
+								i.Add("svg", ClearSvg(icon));
+							}
+						}
+						if (index < _icons.Length - 1)
+						{
+							ua.And();
+						}
+						localStart++;
+					}
+				}
+			}
+		}
+
+		private static string ClearSvg(Icon icon)
+		{
+			// Escapes quotes and flattens whitespace so the SVG fits inside a JSON string;
+			// backslashes already present are not escaped.
+			return icon.Svg.Replace("\"", "\\\"").Replace('\t', ' ').Replace('\n', ' ').Replace('\r', ' ');
+		}
+
+		/// <summary>
+		/// Unlisted platforms map to "any".
+		/// </summary>
+		private string GetPlatformCode(PlatformType platform)
+		{
+			if (platform == PlatformType.Ios7) return "ios7";
+			if (platform == PlatformType.Win10) return "win10";
+			if (platform == PlatformType.Win8) return "win8";
+			if (platform == PlatformType.AndroidL) return "androidL";
+			if (platform == PlatformType.Android) return "android";
+			if (platform == PlatformType.Color) return "color";
+			if (platform == PlatformType.Office) return "office";
+			return "any";
+		}
+
+		private string GetPlatform(PlatformType platform)
+		{
+			if (platform == PlatformType.Ios7) return "iPhone/iOS 7";
+			if (platform == PlatformType.Win10) return "Windows 10/Threshold";
+			if (platform == PlatformType.Win8) return "Windows 8/Metro";
+			if (platform == PlatformType.AndroidL) return "Android L";
+			if (platform == PlatformType.Android) return "Android";
+			if (platform == PlatformType.Color) return "Color";
+			if (platform == PlatformType.Office) return "Office";
+			return "Any";
+		}
+	}
+}

@@ -1,0 +1,35 @@
+using System.Text;
+using Velvotro.Api.Models;
+using Velvotro.Interfaces;
+
+namespace Velvotro.Api.Sync.v_1_0_0
+{
+	public class RemoveIconFromCollectionModel : ApiRequest
+	{
+		private readonly Icon _icon;
+
+		public RemoveIconFromCollectionModel(Icon icon)
+		{
+			_icon = icon;
+		}
+
+		protected override void FillBody(StringBuilder builder, Unit parent)
+		{
+			// The "changes" array names the entity kinds touched, here only icons.
+			using (var changes = new Array("changes", builder))
+			{
+				changes.Add("icon");
+			}
+			// Separator between the "changes" array and the "icon" unit.
+			parent.And();
+			using (new Unit("icon", builder))
+			{
+				using (var createArray = new Array("remove", builder))
+				{
+					// Sends the local icon Id, not OriginId.
+					createArray.Add(_icon.Id);
+				}
+			}
+		}
+	}
+}

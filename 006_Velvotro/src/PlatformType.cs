@@ -1,0 +1,47 @@
+using Velvotro.Common;
+
+namespace Velvotro
+{
+	/// <summary>
+	/// Numeric values may be persisted or serialized, as Icon.Platform is, so existing numbers must
+	/// not change.
+	/// </summary>
+	public enum PlatformType
+	{
+		[DisplayName("All"), AnalyticsName("all")]
+		Any = 0,
+
+		[DisplayName("Windows 10"), AnalyticsName("win10")]
+		Windows10 = 1,
+
+		/// <summary>
+		/// Takes 2 implicitly; IOS, Android_L and Android follow with 3 to 5, so inserting a member
+		/// ahead of them shifts their values.
+		/// </summary>
+		[DisplayName("Windows 8"), AnalyticsName("win8")]
+		Windows,
+
+		/// <summary>
+		/// The analytics name is not the same as the display label.
+		/// </summary>
+		[DisplayName("iOS 10"), AnalyticsName("ios7")]
+		IOS,
+
+		[DisplayName("Material"), AnalyticsName("androidL")]
+		Android_L,
+
+		[DisplayName("Android 4"), AnalyticsName("android")]
+		Android,
+
+
+		[DisplayName("Color"), AnalyticsName("color")]
+		Color = 6,
+
+		[DisplayName("Office"), AnalyticsName("Office")]
+		Office,
+
+
+		[DisplayName("Personal"), AnalyticsName("Personal")]
+		My = 100,
+	}
+}

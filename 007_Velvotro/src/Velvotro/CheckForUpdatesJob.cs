@@ -1,0 +1,135 @@
+/*
+ * Decides whether an update check is due (forced, by the 14-day schedule, or after launch with the
+ * 7-day interval), then downloads the version list and compares each entry with the running
+ * version. Run only logs failures. GetVersions turns network or parse failures into an empty
+ * array, which then takes the no-updates path.
+ */
+using System;
+using System.Net;
+using System.Linq;
+using System.IO;
+
+namespace Velvotro
+{
+	using Velvotro.Notifications.Notifications;
+
+
+	public class CheckForUpdatesJob : Job
+	{
+		public bool ForceCheck { get; set; }
+		public bool IsShowNoUpdatesNotification { get; set; }
+		public bool IsAfterLaunchMode { get; set; }
+
+
+		public override void Run()
+		{
+			try
+			{
+				Core.Log.Debug("Check of updates is started");
+				OnRun();
+			}
+			catch (Exception exception)
+			{
+				Core.Log.Error(exception, "Failure to check of updates");
+			}
+		}
+
+
+		void OnRun()
+		{
+			var settings = Settings.Load<CheckForUpdatesSettings>();
+
+			// Stays true only while no trigger applies, and each trigger clears it, so true at the
+			// end means skip. Only the first matching reason is tracked, in the order force,
+			// schedule, launch.
+			var isNeedToCheck = true;
+
+			if (ForceCheck)
+			{
+				Core.Log.Track("job", "check_for_updates", "force");
+				isNeedToCheck = false;
+			}
+
+			if (isNeedToCheck && settings.IsNeedToCheckBySchedule())
+			{
+				Core.Log.Track("job", "check_for_updates", "schedule");
+				isNeedToCheck = false;
+			}
+
+			if (isNeedToCheck && IsAfterLaunchMode && settings.IsNeedToCheckAfterLaunch())
+			{
+				Core.Log.Track("job", "check_for_updates", "launch");
+				isNeedToCheck = false;
+			}
+
+			if (isNeedToCheck)
+			{
+				Core.Log.Debug("Check of updates is skipped");
+				return;
+			}
+
+			var softwareVersions = GetVersions();
+
+			if (softwareVersions == null || softwareVersions.Length == 0)
+			{
+				Core.Log.Warning("No found updates by check");
+
+				if (IsShowNoUpdatesNotification)
+				{
+					new CheckForUpdates_NoUpdatesNotification().Show();
+				}
+
+				return;
+			}
+
+			var currentVersion = SoftwareVersion.Parse("5.7.1.8");
+
+			var updateVersions = softwareVersions
+				.Where(v => currentVersion.IsLessThan(v, 5))
+				.ToArray();
+
+			if (updateVersions.Length > 0)
+			{
+				Core.Log.Debug(string.Format("Finded new {0} updates", updateVersions.Length));
+				new CheckForUpdates_NeedToUpdateNotification().Show();
+
+				// LastCheck is stamped only when updates are found, so the intervals stay due
+				// until then.
+				settings.LastCheck = Core.GetNow();
+				settings.Save();
+			}
+			else if (IsShowNoUpdatesNotification)
+			{
+				new CheckForUpdates_NoUpdatesNotification().Show();
+			}
+		}
+
+
+		public static SoftwareVersion[] GetVersions()
+		{
+			try
+			{
+				return OnGetVersions();
+			}
+			catch (Exception exception)
+			{
+				Core.Log.Error(exception, "Failure to check for updates");
+				return new SoftwareVersion[0];
+			}
+		}
+
+
+		static SoftwareVersion[] OnGetVersions()
+		{
+			var request = WebRequest.Create(Core.Urls.VersionsList);
+			var responseStr = string.Empty;
+
+			using (var stream = new StreamReader(request.GetResponse().GetResponseStream()))
+			{
+				responseStr = stream.ReadToEnd();
+			}
+
+			return SoftwareVersion.ParseArray(responseStr);
+		}
+	}
+}

@@ -1,0 +1,21 @@
+using System;
+using Velvotro.Core;
+
+namespace Velvotro.Sync
+{
+    public class SyncSettings : SettingsBase
+    {
+        #region properties
+
+        public DateTime LastLaunch { get; set; }
+
+        public bool IsLoginToSyncPopupShown { get; set; }
+
+        #endregion
+
+        public override void SetDefaults()
+        {
+            LastLaunch = DateTime.MinValue;
+        }
+    }
+}
