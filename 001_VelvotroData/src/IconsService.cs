@@ -84,7 +84,7 @@ namespace Velvotro.Data
         private static void StartBusyIndicator()
         {
             Messenger.Default.Send(
-                new BeginBusyMessage(Constants.LoadIconsLabel, Core.MaxFeatureIcons));
+                new BeginBusyMessage(Constants.LoadIconsLabel, Icons8Core.MaxFeatureIcons));
         }
 
         /// <summary>
@@ -100,20 +100,20 @@ namespace Velvotro.Data
                 // Runs before sending, so subscribers already see the adjusted popularity.
                 preProcessing?.Invoke(icons);
                 Messenger.Default.Send(new SystemIconsLoadedMessage(icons));
-                if (platform != PlatformType.Material)
+                if (platform != PlatformType.Android_L)
                 {
-                    Core.IconsCount += icons.Length;
+                    Icons8Core.IconsCount += icons.Length;
                 }
                 else
                 {
                     // Material icons count four times toward progress, for example 50 icons add
                     // 200.
-                    Core.IconsCount += 4 * icons.Length;
+                    Icons8Core.IconsCount += 4 * icons.Length;
                 }
                 Messenger.Default.Send(
-                    new ProgressBusyMessage(Constants.LoadIconsLabel, Core.IconsCount, Core.MaxFeatureIcons));
+                    new ProgressBusyMessage(Constants.LoadIconsLabel, Icons8Core.IconsCount, Icons8Core.MaxFeatureIcons));
                 // Busy completion is sent once the count passes 33000, even if passes remain.
-                if (Core.IconsCount > 33000)
+                if (Icons8Core.IconsCount > 33000)
                 {
                     CompleteBusyIndicator();
                 }
@@ -181,11 +181,11 @@ namespace Velvotro.Data
                                                    {
                                                        PlatformType.Small,
                                                        PlatformType.Bloomberg,
-                                                       PlatformType.Ios7,
+                                                       PlatformType.IOS,
                                                        PlatformType.FeatureIcons,
-                                                       PlatformType.Material,
+                                                       PlatformType.Android_L,
                                                        PlatformType.Windows81,
-                                                       PlatformType.Windows8
+                                                       PlatformType.Windows
                                                    };
 
         /// <summary>

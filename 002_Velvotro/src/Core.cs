@@ -9,6 +9,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -22,9 +23,9 @@ using Color = System.Windows.Media.Color;
 using Velvotro.License;
 using Velvotro.Messages;
 
-namespace Velvotro
+namespace Velvotro.Core
 {
-  public static class Core
+  public static class Icons8Core
   {
 
     public static int IconsCount { get; set; }
@@ -64,7 +65,7 @@ namespace Velvotro
     public static class Urls
     {
       public static string Pricing { get; } = "https://vendor.example/paid-license-99/";
-      public static string VersionsList { get; } = "http://downloads.vendor.example/download/App_for_Windows/info/list.txt";
+      public static string VersionsList { get; } = ConfigurationManager.AppSettings["VersionsList"] ?? "http://downloads.vendor.example/download/App_for_Windows/info/list.txt";
       public static string DownloadNewVersion { get; } = "https://vendor.example/downloader/?pack=appWin";
       public static string PaidLicense { get; } = "https://vendor.example/paid-license/";
       public static string RequestIcon { get; } = "https://vendor.example/request-icon/";
@@ -502,12 +503,12 @@ namespace Velvotro
     {
       if (writeError)
       {
-        Core.Log.Error(exception, $"Failure to: {title}");
+        Icons8Core.Log.Error(exception, $"Failure to: {title}");
       }
       else
       {
-        Core.Log.Debug($"Failure to: {title}");
-        Core.Log.Debug(exception.Message);
+        Icons8Core.Log.Debug($"Failure to: {title}");
+        Icons8Core.Log.Debug(exception.Message);
       }
     }
 

@@ -5,6 +5,7 @@
 using System;
 using System.Linq;
 using System.Xml.XPath;
+using Velvotro.Core;
 
 namespace Velvotro
 {
@@ -31,7 +32,7 @@ namespace Velvotro
       // returned; parsing is case-sensitive.
       if (Enum.TryParse(CurrentPlatform, out platformType).Not())
       {
-        Core.Log.Warning($"Failure to parse {typeof(PlatformType).Name} from [{CurrentPlatform}]");
+        Icons8Core.Log.Warning($"Failure to parse {typeof(PlatformType).Name} from [{CurrentPlatform}]");
       }
       return platformType;
     }

@@ -2,13 +2,14 @@
  * Stores each settings type as JSON in its own file, named after the concrete type, inside the
  * app's data folder. Load reads and deserialises that file. When the file is missing, empty or
  * unreadable, it falls back to SetDefaults and writes those defaults back. Save serialises on the
- * caller's thread and hands the write to the thread pool, and one lock shared by all settings
+ * caller's thread and hands the write to a thread of its own, and one lock shared by all settings
  * types keeps two writes from overlapping.
  */
 using System;
 using System.IO;
 using System.Xml.XPath;
 using Newtonsoft.Json;
+using Velvotro.Core;
 
 namespace Velvotro
 {
@@ -21,7 +22,7 @@ namespace Velvotro
 
     /// <summary>
     /// Errors while serialising are logged, not thrown; errors from the background write come
-    /// later, on a pool thread, outside this try.
+    /// later, on its own thread, outside this try.
     /// </summary>
     public void Save()
     {
@@ -31,7 +32,7 @@ namespace Velvotro
       }
       catch (System.Exception exception)
       {
-        Core.Log.Error(exception, "Failure to save settings " + GetType().Name);
+        Icons8Core.Log.Error(exception, "Failure to save settings " + GetType().Name);
       }
     }
 
@@ -46,10 +47,11 @@ namespace Velvotro
 
     private static void WriteToFileAsync(string filePath, string jsonStr)
     {
-      System.Threading.ThreadPool.QueueUserWorkItem(s =>
+      // A foreground thread, so a program that ends right after saving still finishes the write.
+      new System.Threading.Thread(() =>
       {
         WriteToFile(filePath, jsonStr);
-      });
+      }).Start();
     }
 
     private static void WriteToFile(string filePath, string jsonStr)
@@ -76,7 +78,7 @@ namespace Velvotro
       }
       catch (Exception ex)
       {
-        Core.Log.Error(ex, "Failure to load settings " + typeof(T).Name);
+        Icons8Core.Log.Error(ex, "Failure to load settings " + typeof(T).Name);
 
         var settings = new T();
         settings.SetDefaults();
@@ -109,7 +111,7 @@ namespace Velvotro
       }
       catch (Exception exception)
       {
-        Core.Log.Error(exception, $"Failure to load {typeof(T).Name}");
+        Icons8Core.Log.Error(exception, $"Failure to load {typeof(T).Name}");
         return CreateDefaultSettings<T>();
       }
     }
@@ -139,7 +141,7 @@ namespace Velvotro
 
     public static string GetFilePath(Type settingsType)
     {
-      var folderPath = Core.FileSystem.GetSettingsDirectory().FullName;
+      var folderPath = Icons8Core.FileSystem.GetSettingsDirectory().FullName;
       var settingsName = SettingsName(settingsType);
 
       return $"{folderPath}\\{settingsName}.json";

@@ -25,6 +25,7 @@ using Velvotro.License;
 using MahApps.Metro;
 using Microsoft.HockeyApp;
 using NLog;
+using Velvotro.Core;
 using Application = System.Windows.Application;
 
 namespace Velvotro
@@ -110,7 +111,7 @@ namespace Velvotro
                 settings.Save();
             }
 
-            Core.AppID = settings.AppId;
+            Icons8Core.AppID = settings.AppId;
         }
 
         private void UniquenessLaunchControl()

@@ -11,6 +11,7 @@ using System.Linq;
 using Velvotro.Common;
 using Velvotro.Interfaces;
 using NLog;
+using Velvotro.Core;
 using Forms = System.Windows.Forms;
 
 namespace Velvotro
@@ -52,7 +53,7 @@ namespace Velvotro
                 Svg = file,
                 Tags = null,
                 Popularity = 1000,
-                IsMulticolorForce = Core.Svg.IsColor(drawing)
+                IsMulticolorForce = Icons8Core.Svg.IsColor(drawing)
             };
         }
 

@@ -12,6 +12,7 @@ using Velvotro.Common;
 using Velvotro.Interfaces;
 using NLog;
 using Newtonsoft.Json;
+using Velvotro.Core;
 
 namespace Velvotro
 {
@@ -62,7 +63,7 @@ namespace Velvotro
                 SetSetting(nameof(SimplifiedSvg), value);
                 // Only this setter passes the value to Core. A value loaded from disk reaches Core
                 // only when something assigns this property.
-                Core.UseSimplifiedSvg = value;
+                Icons8Core.UseSimplifiedSvg = value;
             }
         }
 

@@ -14,6 +14,9 @@ namespace Velvotro {
 		renew,
 		upgrade,
 		compare,
-		reinstall
+		reinstall,
+		ClickedProLink,
+		ClickedUpgradeLink,
+		ClickedRenewLicenseLink
 	}
 }

@@ -11,6 +11,10 @@ namespace Velvotro
 		Pdf,
 		Ico,
 		Favicon,
-		Xaml
+		Xaml,
+		ICNS_PNG,
+		Thumb,
+		Sketch,
+		Figma
 	}
 }

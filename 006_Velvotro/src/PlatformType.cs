@@ -43,5 +43,44 @@ namespace Velvotro
 
 		[DisplayName("Personal"), AnalyticsName("Personal")]
 		My = 100,
+
+		[DisplayName("Small"), AnalyticsName("small")]
+		Small = 101,
+
+		[DisplayName("Bloomberg"), AnalyticsName("bloomberg")]
+		Bloomberg,
+
+		[DisplayName("Feature Icons"), AnalyticsName("featureicons")]
+		FeatureIcons,
+
+		[DisplayName("Windows 8.1"), AnalyticsName("win81")]
+		Windows81,
+
+		[DisplayName("Feather"), AnalyticsName("feather")]
+		Feather,
+
+		[DisplayName("Line"), AnalyticsName("line")]
+		Line,
+
+		[DisplayName("Stencil"), AnalyticsName("stencil")]
+		Stencil,
+
+		[DisplayName("Custom"), AnalyticsName("custom")]
+		Custom,
+
+		[DisplayName("Code Pages"), AnalyticsName("codepages")]
+		CodePages,
+
+		[DisplayName("Offline SVG"), AnalyticsName("offlinesvg")]
+		OfflineSvg,
+
+		[DisplayName("Unknown"), AnalyticsName("unknown")]
+		Unknown = 200,
+
+		[DisplayName("None"), AnalyticsName("none")]
+		None,
+
+		[DisplayName("Undefined"), AnalyticsName("undefined")]
+		Undefined,
 	}
 }

@@ -4,12 +4,13 @@
  */
 using System.Linq;
 using Velvotro;
+using Velvotro.Core;
 
 class Program
 {
 	static void Main(string[] args)
 	{
-		Core.Log.Debug("Launch");
+		Icons8Core.Log.Debug("Launch");
 
 		if (args == null || args.Length == 0)
 			return;
@@ -21,7 +22,7 @@ class Program
 			job.Run();
 		}
 
-		Core.Log.Debug("Done");
+		Icons8Core.Log.Debug("Done");
 	}
 
 
@@ -33,7 +34,7 @@ class Program
 				return new CheckForUpdatesJob();
 
 			default:
-				Core.Log.Out("Job not found");
+				Icons8Core.Log.Out("Job not found");
 				return null;
 		}
 	}

@@ -8,6 +8,7 @@ using Velvotro.Notifications;
 using Windows.Data.Xml.Dom;
 using Windows.Foundation;
 using Windows.UI.Notifications;
+using Velvotro.Core;
 
 namespace Velvotro
 {
@@ -84,7 +85,7 @@ namespace Velvotro
 
         public virtual void Activate(ToastNotification sender, object args)
         {
-            Core.Log.Track("notification", TrackKey, "activate"); 
+            Icons8Core.Log.Track("notification", TrackKey, "activate"); 
         }
 
         /// <summary>
@@ -92,7 +93,7 @@ namespace Velvotro
         /// </summary>
         public virtual void Dismissed(ToastNotification sender, ToastDismissedEventArgs args)
         {
-            Core.Log.Track("notification", 
+            Icons8Core.Log.Track("notification", 
                 new Dictionary<string, string>() {
                     {TrackKey, "dismissed"}, 
                     {"reason", args.Reason.ToString()}
@@ -101,7 +102,7 @@ namespace Velvotro
 
         public virtual void Failed(ToastNotification sender, ToastFailedEventArgs args)
         {
-            Core.Log.Track("notification",
+            Icons8Core.Log.Track("notification",
                 new Dictionary<string, string>() {
                     { TrackKey, "failed" }, 
                     {"error", args.ErrorCode.GetType().Name}
@@ -119,7 +120,7 @@ namespace Velvotro
         /// </summary>
         public static NotificationsDisplay GetDisplay()
         {
-            if (Core.GetOperationgSystemName().Contains("Windows 10"))
+            if (Icons8Core.GetOperationgSystemName().Contains("Windows 10"))
             {
                 return new ActionCenterDisplay();
             } 

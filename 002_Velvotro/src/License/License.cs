@@ -1,13 +1,14 @@
 /*
  * Plain data classes for a licence as read with Newtonsoft.Json: the hash, the user, and the
  * licence details with product, dates, features, and upgrade or renewal offers that include
- * new-icon counts per platform. Core.SetLicense reads Hash, UserInfo.Id and Email, and
+ * new-icon counts per platform. Icons8Core.SetLicense reads Hash, UserInfo.Id and Email, and
  * ProductInfo.Name; when ProductInfo.Name is absent, the licence is treated as free.
  */
 using System;
 using System.Windows;
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using Velvotro.Core;
 
 namespace Velvotro.License
 {

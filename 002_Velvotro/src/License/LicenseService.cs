@@ -16,6 +16,7 @@ using Org.BouncyCastle.OpenSsl;
 using Org.BouncyCastle.Security;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
+using Velvotro.Core;
 
 namespace Velvotro.License
 {
@@ -216,7 +217,7 @@ namespace Velvotro.License
                 NotifyNewLicenseApplied();
             }
 
-            Core.SetLicense(_license);
+            Icons8Core.SetLicense(_license);
         }
 
         /// <summary>
@@ -346,7 +347,7 @@ namespace Velvotro.License
                     throw new Exception(
                         "Failed to process login responce: wrong signature");
 
-                Core.SetLicense(license);
+                Icons8Core.SetLicense(license);
             }
             return license;
         }
@@ -431,7 +432,7 @@ namespace Velvotro.License
             else if (!CheckSignature(license.LicenseInfo))
                 return null;
 
-            Core.SetLicense(license);
+            Icons8Core.SetLicense(license);
             return license;
         }
 
@@ -456,7 +457,7 @@ namespace Velvotro.License
 
             Log.Debug("Saved license. File: '{0}'", filePath);
 
-            Core.SetLicense(license);
+            Icons8Core.SetLicense(license);
         }
 
         private void NotifyNewLicenseApplied()
@@ -464,9 +465,9 @@ namespace Velvotro.License
             UserLicenseInfo userLicenseInfo = UserLicenseInfo;
             Messenger.Default.Send(new LicenseAppliedMessage(userLicenseInfo));
             if (userLicenseInfo != null && userLicenseInfo.ProductName != null)
-                Core.Post.Send(new LicenseEnabledMessage());
+                Icons8Core.Post.Send(new LicenseEnabledMessage());
             if (userLicenseInfo == null)
-                Core.Post.Send(new LicenseDisabledMessage());
+                Icons8Core.Post.Send(new LicenseDisabledMessage());
             _analyticsService.SendIdentity();
         }
 
@@ -493,7 +494,7 @@ namespace Velvotro.License
                 Log.Error(ex, "Failed to delete license file");
             }
 
-            Core.SetLicense(null);
+            Icons8Core.SetLicense(null);
 
             NotifyNewLicenseApplied();
         }
@@ -529,7 +530,7 @@ namespace Velvotro.License
             if (exportType == FormatType.Png && size < MinPngPaidSize)
                 return true;
 
-            if (Core.IsFreeCategory(icon.Category) && size < MinPngPaidSize)
+            if (Icons8Core.IsFreeCategory(icon.Category) && size < MinPngPaidSize)
                 return true;
 
             if (CanUseExportType(exportType, size))

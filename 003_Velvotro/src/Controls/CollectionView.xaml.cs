@@ -37,7 +37,7 @@ using ColorConverter = System.Windows.Media.ColorConverter;
 using DataObject = System.Windows.DataObject;
 using DragEventArgs = System.Windows.DragEventArgs;
 using MenuItem = System.Windows.Controls.MenuItem;
-using Settings = Velvotro.Core.Settings;
+using Settings = Velvotro.Core.Icons8Core.Settings;
 using TextBox = System.Windows.Controls.TextBox;
 using UserControl = System.Windows.Controls.UserControl;
 
@@ -277,7 +277,7 @@ namespace Velvotro.Controls
         private void SyncCollections(object sender, RoutedEventArgs e)
         {
             // Guests get no sync. The true argument is passed to LoadCollections as is.
-            if (Velvotro.Core.Core.IsAuthentificated.Not()) return;
+            if (Icons8Core.IsAuthentificated.Not()) return;
             _syncService.LoadCollections(true);
         }
 
@@ -421,7 +421,7 @@ namespace Velvotro.Controls
                 {
                     _repository.SaveIcon(newIcon, _collection);
                 }
-                if (Velvotro.Core.Core.IsAuthentificated)
+                if (Icons8Core.IsAuthentificated)
                 {
                     _syncService.AddIconsToCollection(newIcons, _collection, false);
                 }
@@ -448,7 +448,7 @@ namespace Velvotro.Controls
                 {
                     if ((DateTime.UtcNow - _CollectionTooltipSettings.LastDisplayNeedToLogin).TotalDays > 1
                         && _TooltipSettings.Enabled
-                        && Velvotro.Core.Core.IsAuthentificated.Not())
+                        && Icons8Core.IsAuthentificated.Not())
                     {
                         // Saving the time before returning is what throttles the prompt; because
                         // the settings object is static, the next prompt from any tile waits
@@ -627,13 +627,13 @@ namespace Velvotro.Controls
         {
             // Tooltips are turned off at once through the shared
             // CollectionsListViewModel.TooltipSettings; saving and tracking run through
-            // Core.Async.
+            // Icons8Core.Async.
             CollectionPopup.IsOpen = false;
             CollectionsListViewModel.TooltipSettings.Enabled = false;
-            Velvotro.Core.Core.Async("Disable tooltips", () =>
+            Icons8Core.Async("Disable tooltips", () =>
             {
                 ((Settings)CollectionsListViewModel.TooltipSettings).Save();
-                Velvotro.Core.Core.Log.Track("tooltip", "disabled", "empty_collection");
+                Icons8Core.Log.Track("tooltip", "disabled", "empty_collection");
             }, true);
         }
 
@@ -662,8 +662,8 @@ namespace Velvotro.Controls
 
         private void Share(object sender, RoutedEventArgs e)
         {
-            // The tile's collection is handed to the overload below through Core.Async.
-            Velvotro.Core.Core.Async("Share collection", Share, ViewModel.Collection, true);
+            // The tile's collection is handed to the overload below through Icons8Core.Async.
+            Icons8Core.Async("Share collection", Share, ViewModel.Collection, true);
         }
 
         private void Share(Collection collection)
@@ -676,7 +676,7 @@ namespace Velvotro.Controls
                 CopyCollectionLinkToClipboard(collection.Link);
                 return;
             }
-            Velvotro.Core.Core.Async("Share collection", () =>
+            Icons8Core.Async("Share collection", () =>
             {
                 var link = _syncService.ShareCollection(collection);
                 if (link != null)
@@ -684,20 +684,20 @@ namespace Velvotro.Controls
                     collection.Link = link;
                     CopyCollectionLinkToClipboard(link);
                     _repository.SaveCollection(collection);
-                    Velvotro.Core.Core.Log.Track("share_collection");
+                    Icons8Core.Log.Track("share_collection");
                 }
             }, true);
         }
 
         static void CopyCollectionLinkToClipboard(string link)
         {
-            // The Windows Forms clipboard needs an STA thread and Share runs through Core.Async,
+            // The Windows Forms clipboard needs an STA thread and Share runs through Icons8Core.Async,
             // so setting the text is posted to the dispatcher; tracking happens right away.
             DispatcherHelper.RunAsync(() =>
             {
                 Clipboard.SetText(link);
             });
-            Velvotro.Core.Core.Log.Track("copy_to_clipboard", "collection_link", link);
+            Icons8Core.Log.Track("copy_to_clipboard", "collection_link", link);
         }
 
         #region CollectionPopup methods

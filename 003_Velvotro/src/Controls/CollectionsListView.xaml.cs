@@ -28,8 +28,9 @@ using Velvotro.Messages;
 using Velvotro.UI;
 using Velvotro.ViewModels;
 using NLog;
+using Velvotro.Core;
 using Colors = System.Windows.Media.Colors;
-using Core = Velvotro.Toolset.Core;
+using Core = Velvotro.Core.Icons8Core;
 using Core2 = Velvotro.Core;
 using Key = System.Windows.Input.Key;
 
@@ -257,8 +258,8 @@ namespace Velvotro.Controls
             {
                 Messenger.Default.Send(new CategoryChangedMessage(PlatformType.None, "All"));
 
-                Core.CurrentPlatform = PlatformType.None;
-                Core.CurrentCategory = "All";
+                Icons8Core.CurrentPlatform = PlatformType.None;
+                Icons8Core.CurrentCategory = "All";
             }
         }
 
@@ -324,7 +325,7 @@ namespace Velvotro.Controls
 
             UpdateVisiblity();
 
-            if (Core.IsAuthentificated)
+            if (Icons8Core.IsAuthentificated)
             {
                 LoadCollectionsFromRemoteServer();
 
@@ -340,7 +341,7 @@ namespace Velvotro.Controls
             // local storage.
             ViewModel.Collections.Clear();
 
-            if (Core.IsAuthentificated)
+            if (Icons8Core.IsAuthentificated)
             {
                 DeactivateTimer();
             }
@@ -354,7 +355,7 @@ namespace Velvotro.Controls
 
         private void OnChangeLicense(LicenseAppliedMessage licenseAppliedMessage)
         {
-            if (Core.IsAuthentificated)
+            if (Icons8Core.IsAuthentificated)
             {
                 // Before reloading, local collections not yet linked to the server are pushed up
                 // so the sign-in does not lose them.
@@ -395,7 +396,7 @@ namespace Velvotro.Controls
             }
             catch (Exception e)
             {
-                Core.Log.Error(e, "Failure to creat collection " + collection.Id);
+                Icons8Core.Log.Error(e, "Failure to creat collection " + collection.Id);
             }
         }
 
@@ -617,7 +618,7 @@ namespace Velvotro.Controls
         private void SyncCollections(object sender, RoutedEventArgs e)
         {
             // Manual sync is ignored for users who are not signed in.
-            if(!Core.IsAuthentificated)
+            if(!Icons8Core.IsAuthentificated)
                 return;
 
             _syncService.LoadCollections(true);

@@ -11,6 +11,7 @@ using GalaSoft.MvvmLight.Messaging;
 using Velvotro.Interfaces;
 using Velvotro.Messages;
 using NLog;
+using Velvotro.Core;
 
 namespace Velvotro.ViewModels
 {
@@ -42,7 +43,7 @@ namespace Velvotro.ViewModels
 
         private void OnSeePricing()
         {
-            var url = ApplicationCommon.Urls.Pricing;
+            var url = Icons8Core.Urls.Pricing;
 
             string analyticsPart = "";
             // Matching is exact and case-sensitive, so "png" or a null name goes to the default
@@ -82,7 +83,7 @@ namespace Velvotro.ViewModels
             // The parameters are appended exactly as returned, with no separator inserted here.
             url += analyticsPart;
 
-            ApplicationCommon.NavigateUrl(url);
+            Icons8Core.NavigatePath(url);
         }
 
         private void OnLogin()

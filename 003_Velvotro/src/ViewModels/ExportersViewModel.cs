@@ -19,6 +19,7 @@ using NLog;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using Velvotro.Core;
 
 namespace Velvotro.ViewModels
 {
@@ -516,7 +517,7 @@ namespace Velvotro.ViewModels
             
             IsOnlyFreeFormats =
                 _currentLicenseInfo.IsFreeLicense() &&
-                !ApplicationCommon.IsFreeCategory(_currentCategoryName);
+                !Icons8Core.IsFreeCategory(_currentCategoryName);
 
             IsOnlyFreeSizes = _currentLicenseInfo.IsFreeLicense();
             

@@ -25,6 +25,7 @@ using Velvotro.Interfaces;
 using Velvotro.Messages;
 using Velvotro.Views;
 using NLog;
+using Velvotro.Core;
 
 namespace Velvotro.ViewModels
 {
@@ -106,9 +107,9 @@ namespace Velvotro.ViewModels
         /// <summary>
         /// Find-similar is offered only for user icons, and open-icon only for all other platforms.
         /// </summary>
-        public Visibility IsFindSimilarVisiblity => Platform == PlatformType.UserIcons ? Visibility.Visible : Visibility.Collapsed;
+        public Visibility IsFindSimilarVisiblity => Platform == PlatformType.My ? Visibility.Visible : Visibility.Collapsed;
 
-        public Visibility IsOpenIconVisiblity => Platform != PlatformType.UserIcons ? Visibility.Visible : Visibility.Collapsed;
+        public Visibility IsOpenIconVisiblity => Platform != PlatformType.My ? Visibility.Visible : Visibility.Collapsed;
 
         public double Opacity => IsExportable ? 1d : 0.5;
 
@@ -242,7 +243,7 @@ namespace Velvotro.ViewModels
             {
                 System.Windows.Forms.Clipboard.SetText(link);
             });
-            Core.Log.Track("copy_to_clipboard", "icon_link", originIcon.OriginId.ToString());
+            Icons8Core.Log.Track("copy_to_clipboard", "icon_link", originIcon.OriginId.ToString());
         }
 
         public void OnDeleteIconCommadExecute()
@@ -263,7 +264,7 @@ namespace Velvotro.ViewModels
 
         /// <summary>
         /// Multicolor icons keep their own colors. An icon with unknown coloring has its drawing
-        /// checked once with Core.Svg.IsColor, and the result is stored so later calls skip the
+        /// checked once with Icons8Core.Svg.IsColor, and the result is stored so later calls skip the
         /// check; IsMulticolor is read again after that. Only a DrawingGroup drawing is recolored.
         /// </summary>
         private void UpdateColor()
@@ -278,7 +279,7 @@ namespace Velvotro.ViewModels
                 DrawingGroup source = VectorImageSource.Drawing as DrawingGroup;
                 if (_icon.UnknownColoring)
                 {
-                    _icon.IsMulticolorForce = Core.Svg.IsColor(source);
+                    _icon.IsMulticolorForce = Icons8Core.Svg.IsColor(source);
                     _icon.UnknownColoring = false;
                 }
                 if (_icon.IsMulticolor)

@@ -29,6 +29,7 @@ using System.ComponentModel;
 using System.Threading;
 using System.Runtime.CompilerServices;
 using Velvotro.Messages;
+using Velvotro.Core;
 
 namespace Velvotro.ViewModels
 {
@@ -74,7 +75,7 @@ namespace Velvotro.ViewModels
 		private int _searchNumber = 0;
 
 		/// <summary>
-		/// Set from CategoryChangedMessage; PlatformType.User sends lookups to _userIcons, and
+		/// Set from CategoryChangedMessage; PlatformType.My sends lookups to _userIcons, and
 		/// Undefined turns off the platform filter.
 		/// </summary>
 		private PlatformType _selectedPlatform;
@@ -202,7 +203,7 @@ namespace Velvotro.ViewModels
 					}
 
 					// Reset primary category icons
-					if (_selectedPlatform != PlatformType.User)
+					if (_selectedPlatform != PlatformType.My)
 					{
 						// Cleared only for catalogue platforms, so the user's own icons stay on
 						// screen during a system reload.
@@ -217,7 +218,7 @@ namespace Velvotro.ViewModels
 			{
 				AddIcons(msg.Icons);
 
-				if (_selectedPlatform != PlatformType.User && msg.ShowIcons)
+				if (_selectedPlatform != PlatformType.My && msg.ShowIcons)
 				{
 					LoadIcons(msg.Icons, false);
 				}
@@ -229,7 +230,7 @@ namespace Velvotro.ViewModels
 			{
 				_userIcons.AddRange(msg.Icons);
 
-				if (_selectedPlatform == PlatformType.User)
+				if (_selectedPlatform == PlatformType.My)
 				{
 					DispatcherHelper.RunAsync(() =>
 					{
@@ -557,7 +558,7 @@ namespace Velvotro.ViewModels
 
 			// User icons skip the platform, category and sort rules below and go through
 			// GetUserIcons.
-			if (platform == PlatformType.User)
+			if (platform == PlatformType.My)
 			{
 				return GetUserIcons(searchText);
 			}
@@ -1182,7 +1183,7 @@ namespace Velvotro.ViewModels
 		{
 			// User icons are not gated by licence here, so stubs and flags stay as they are in
 			// that view.
-			if (_selectedPlatform == PlatformType.User)
+			if (_selectedPlatform == PlatformType.My)
 				return;
 
 			// ReSharper disable once ConvertIfStatementToSwitchStatement
@@ -1199,7 +1200,7 @@ namespace Velvotro.ViewModels
 				var exporter = SelectedExporter;
 
 				// A free category lets every format through, whatever the licence allows.
-				if (!_licenseService.CanUseExportType(exporter.Type, exporter.Size) && !Core.IsFreeCategory(_selectedCategory))
+				if (!_licenseService.CanUseExportType(exporter.Type, exporter.Size) && !Icons8Core.IsFreeCategory(_selectedCategory))
 				{
 					Icons.Clear();
 					ShowNothingFoundStub = false;

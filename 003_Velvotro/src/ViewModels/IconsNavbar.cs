@@ -16,6 +16,7 @@ using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using Velvotro.Data;
 using Velvotro.UI;
+using Velvotro.Core;
 
 namespace Velvotro.ViewModels
 {
@@ -78,8 +79,8 @@ namespace Velvotro.ViewModels
                 var category = string.IsNullOrEmpty(_selectedCategory) ? "All" : _selectedCategory;
                 var message = new CategoryChangedMessage(platformType, category);
                 Messenger.Default.Send(message);
-                Core.CurrentPlatform = platformType;
-                Core.CurrentCategory = category;
+                Icons8Core.CurrentPlatform = platformType;
+                Icons8Core.CurrentCategory = category;
 
                 // The raw value is saved, not the "All" substitute used in the message.
                 Settings.CurrentCategory = value;
@@ -110,7 +111,7 @@ namespace Velvotro.ViewModels
             Platforms.Add(new Platform(PlatformType.Line));
             foreach (PlatformType platform in Enum.GetValues(typeof(PlatformType)))
             {
-                if (platform == PlatformType.UserIcons || !Platforms.All(p => p.PlatformType != platform))
+                if (platform == PlatformType.My || !Platforms.All(p => p.PlatformType != platform))
                 {
                     continue;
                 }
@@ -135,7 +136,7 @@ namespace Velvotro.ViewModels
                     _allCategories?.Clear();
                     _categoriesByPlatform?.Clear();
 
-                    if (_selectedPlatform == null || _selectedPlatform.PlatformType != PlatformType.UserIcons)
+                    if (_selectedPlatform == null || _selectedPlatform.PlatformType != PlatformType.My)
                     {
                         Categories.Clear();
                     }
@@ -146,9 +147,9 @@ namespace Velvotro.ViewModels
             // from adding the entry twice.
             Messenger.Default.Register<UserIconsLoadedMessage>(this, msg => DispatcherHelper.RunAsync(() =>
             {
-                if (Platforms.All(x => x.PlatformType != PlatformType.UserIcons))
+                if (Platforms.All(x => x.PlatformType != PlatformType.My))
                 {
-                    Platforms.Insert(1, new Platform(PlatformType.UserIcons));
+                    Platforms.Insert(1, new Platform(PlatformType.My));
                 }
             }));
         }
@@ -175,7 +176,7 @@ namespace Velvotro.ViewModels
                 _categoriesByPlatform[platform].AddRange(message.CategoriesByPlatform[platform].Where(c => !_categoriesByPlatform[platform].Contains(c)));
             }
 
-            if (SelectedPlatform == null || SelectedPlatform.PlatformType != PlatformType.UserIcons)
+            if (SelectedPlatform == null || SelectedPlatform.PlatformType != PlatformType.My)
             {
                 LoadCategories();
             }
@@ -190,7 +191,7 @@ namespace Velvotro.ViewModels
 
             Categories.Clear();
 
-            if (platformType != PlatformType.UserIcons)
+            if (platformType != PlatformType.My)
             {
                 foreach (var category in _predefinedCategories)
                 {
@@ -244,7 +245,7 @@ namespace Velvotro.ViewModels
         /// </summary>
         private IEnumerable<string> GetCategories(PlatformType platform)
         {
-            if (platform == PlatformType.UserIcons)
+            if (platform == PlatformType.My)
             {
                 return Enumerable.Empty<string>();
             }

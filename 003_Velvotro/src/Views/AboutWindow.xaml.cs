@@ -1,7 +1,7 @@
 /*
  * Shows a fixed-size about box: the constructor fills in the version and the icon count held by
- * Core, and the hyperlink handlers open pages through Core.NavigatePath, with the license link
- * picking its page by Core.LicenseIsFree.
+ * Core, and the hyperlink handlers open pages through Icons8Core.NavigatePath, with the license link
+ * picking its page by Icons8Core.LicenseIsFree.
  */
 using System.CodeDom.Compiler;
 using System.Windows;
@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using GalaSoft.MvvmLight.Ioc;
 using Velvotro.Interfaces;
 using MahApps.Metro.Controls;
+using Velvotro.Core;
 
 namespace Velvotro.Views
 {
@@ -24,7 +25,7 @@ namespace Velvotro.Views
             SimpleIoc.Default.GetInstance<IIconsService>();
             // Reads the count once when the window is built; it is not refreshed while the window
             // is open.
-            TotalIconsTextBox.Text = Core.IconsCount.ToString();
+            TotalIconsTextBox.Text = Icons8Core.IconsCount.ToString();
         }
 
         private void OnCloseButtonClick(object sender, RoutedEventArgs e)
@@ -34,17 +35,17 @@ namespace Velvotro.Views
 
         private void WebSite_Click(object sender, RoutedEventArgs e)
         {
-            Core.NavigatePath("https://www.iconshop.example/");
+            Icons8Core.NavigatePath("https://www.iconshop.example/");
         }
 
         private void LicenseAgreement_Click(object sender, RoutedEventArgs e)
         {
             // Free licenses open the license page, and all others open the terms-and-conditions
             // page.
-            if (Core.LicenseIsFree)
-                Core.NavigatePath("https://www.iconshop.example/license/");
+            if (Icons8Core.LicenseIsFree)
+                Icons8Core.NavigatePath("https://www.iconshop.example/license/");
             else
-                Core.NavigatePath("https://www.iconshop.example/terms-and-conditions/");
+                Icons8Core.NavigatePath("https://www.iconshop.example/terms-and-conditions/");
         }
     }
 }

@@ -4,6 +4,7 @@
  * closes its section.
  */
 using System.Text;
+using Velvotro.Core;
 
 namespace Velvotro.Api.Models
 {
@@ -35,7 +36,7 @@ namespace Velvotro.Api.Models
                 using (var auth = new Unit("auth", builder))
                 {
                     // The hash is read anew on every call.
-                    auth.Add("hash", Core.Core.LicenseHash);
+                    auth.Add("hash", Icons8Core.LicenseHash);
                 }
 
                 head.And();

@@ -8,6 +8,7 @@ using System;
 using System.Net;
 using System.Linq;
 using System.IO;
+using Velvotro.Core;
 
 namespace Velvotro
 {
@@ -25,12 +26,12 @@ namespace Velvotro
 		{
 			try
 			{
-				Core.Log.Debug("Check of updates is started");
+				Icons8Core.Log.Debug("Check of updates is started");
 				OnRun();
 			}
 			catch (Exception exception)
 			{
-				Core.Log.Error(exception, "Failure to check of updates");
+				Icons8Core.Log.Error(exception, "Failure to check of updates");
 			}
 		}
 
@@ -46,25 +47,25 @@ namespace Velvotro
 
 			if (ForceCheck)
 			{
-				Core.Log.Track("job", "check_for_updates", "force");
+				Icons8Core.Log.Track("job", "check_for_updates", "force");
 				isNeedToCheck = false;
 			}
 
 			if (isNeedToCheck && settings.IsNeedToCheckBySchedule())
 			{
-				Core.Log.Track("job", "check_for_updates", "schedule");
+				Icons8Core.Log.Track("job", "check_for_updates", "schedule");
 				isNeedToCheck = false;
 			}
 
 			if (isNeedToCheck && IsAfterLaunchMode && settings.IsNeedToCheckAfterLaunch())
 			{
-				Core.Log.Track("job", "check_for_updates", "launch");
+				Icons8Core.Log.Track("job", "check_for_updates", "launch");
 				isNeedToCheck = false;
 			}
 
 			if (isNeedToCheck)
 			{
-				Core.Log.Debug("Check of updates is skipped");
+				Icons8Core.Log.Debug("Check of updates is skipped");
 				return;
 			}
 
@@ -72,7 +73,7 @@ namespace Velvotro
 
 			if (softwareVersions == null || softwareVersions.Length == 0)
 			{
-				Core.Log.Warning("No found updates by check");
+				Icons8Core.Log.Warning("No found updates by check");
 
 				if (IsShowNoUpdatesNotification)
 				{
@@ -90,12 +91,12 @@ namespace Velvotro
 
 			if (updateVersions.Length > 0)
 			{
-				Core.Log.Debug(string.Format("Finded new {0} updates", updateVersions.Length));
+				Icons8Core.Log.Debug(string.Format("Finded new {0} updates", updateVersions.Length));
 				new CheckForUpdates_NeedToUpdateNotification().Show();
 
 				// LastCheck is stamped only when updates are found, so the intervals stay due
 				// until then.
-				settings.LastCheck = Core.GetNow();
+				settings.LastCheck = Icons8Core.GetNow();
 				settings.Save();
 			}
 			else if (IsShowNoUpdatesNotification)
@@ -113,7 +114,7 @@ namespace Velvotro
 			}
 			catch (Exception exception)
 			{
-				Core.Log.Error(exception, "Failure to check for updates");
+				Icons8Core.Log.Error(exception, "Failure to check for updates");
 				return new SoftwareVersion[0];
 			}
 		}
@@ -121,7 +122,7 @@ namespace Velvotro
 
 		static SoftwareVersion[] OnGetVersions()
 		{
-			var request = WebRequest.Create(Core.Urls.VersionsList);
+			var request = WebRequest.Create(Icons8Core.Urls.VersionsList);
 			var responseStr = string.Empty;
 
 			using (var stream = new StreamReader(request.GetResponse().GetResponseStream()))

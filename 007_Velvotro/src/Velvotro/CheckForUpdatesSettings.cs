@@ -3,6 +3,7 @@
  * or the 7-day launch interval, and never while Enabled is false.
  */
 using System;
+using Velvotro.Core;
 
 
 namespace Velvotro
@@ -41,7 +42,7 @@ namespace Velvotro
 			if (!Enabled)
 				return false;
 
-			return Core.GetNow() - LastCheck > interval;
+			return Icons8Core.GetNow() - LastCheck > interval;
 		}
 	}
 }

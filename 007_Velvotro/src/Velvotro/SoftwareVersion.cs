@@ -6,6 +6,7 @@
 using System;
 using System.Linq;
 using System.Globalization;
+using Velvotro.Core;
 
 
 namespace Velvotro
@@ -51,7 +52,7 @@ namespace Velvotro
 			}
 			catch (Exception exception)
 			{
-				Core.Log.Error(exception, string.Format("Failure to parse software version from [{0}], [{1}]", levelsStr, dateStr));
+				Icons8Core.Log.Error(exception, string.Format("Failure to parse software version from [{0}], [{1}]", levelsStr, dateStr));
 				return null;
 			}
 		}
@@ -85,7 +86,7 @@ namespace Velvotro
 			}
 			catch (Exception exception)
 			{
-				Core.Log.Error(exception, string.Format("Failure to parse levels array [{0}]", levelsStr));
+				Icons8Core.Log.Error(exception, string.Format("Failure to parse levels array [{0}]", levelsStr));
 				return MinLevels;
 			}
 		}

@@ -1,5 +1,6 @@
 using System;
 using Velvotro;
+using Velvotro.Core;
 
 namespace Velvotro.Notifications
 {
@@ -18,12 +19,12 @@ namespace Velvotro.Notifications
             var notificationType = notification?.GetType().Name.ToLower();
             try
             {
-                Core.Log.Track("notification", "show", notificationType);
+                Icons8Core.Log.Track("notification", "show", notificationType);
                 ShowOn(notification);
             }
             catch (Exception ex)
             {
-                Core.Log.Error(ex, "Failure to show notification " + notification?.GetType().Name);
+                Icons8Core.Log.Error(ex, "Failure to show notification " + notification?.GetType().Name);
             }
         }
     }

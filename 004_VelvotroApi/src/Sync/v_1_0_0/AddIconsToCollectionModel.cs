@@ -110,10 +110,10 @@ namespace Velvotro.Api.Sync.v_1_0_0
 		/// </summary>
 		private string GetPlatformCode(PlatformType platform)
 		{
-			if (platform == PlatformType.Ios7) return "ios7";
-			if (platform == PlatformType.Win10) return "win10";
-			if (platform == PlatformType.Win8) return "win8";
-			if (platform == PlatformType.AndroidL) return "androidL";
+			if (platform == PlatformType.IOS) return "ios7";
+			if (platform == PlatformType.Windows10) return "win10";
+			if (platform == PlatformType.Windows) return "win8";
+			if (platform == PlatformType.Android_L) return "androidL";
 			if (platform == PlatformType.Android) return "android";
 			if (platform == PlatformType.Color) return "color";
 			if (platform == PlatformType.Office) return "office";
@@ -122,10 +122,10 @@ namespace Velvotro.Api.Sync.v_1_0_0
 
 		private string GetPlatform(PlatformType platform)
 		{
-			if (platform == PlatformType.Ios7) return "iPhone/iOS 7";
-			if (platform == PlatformType.Win10) return "Windows 10/Threshold";
-			if (platform == PlatformType.Win8) return "Windows 8/Metro";
-			if (platform == PlatformType.AndroidL) return "Android L";
+			if (platform == PlatformType.IOS) return "iPhone/iOS 7";
+			if (platform == PlatformType.Windows10) return "Windows 10/Threshold";
+			if (platform == PlatformType.Windows) return "Windows 8/Metro";
+			if (platform == PlatformType.Android_L) return "Android L";
 			if (platform == PlatformType.Android) return "Android";
 			if (platform == PlatformType.Color) return "Color";
 			if (platform == PlatformType.Office) return "Office";

@@ -1,5 +1,6 @@
 using Windows.UI.Notifications;
 using Velvotro;
+using Velvotro.Core;
 
 namespace Velvotro.Notifications.Notifications
 {
@@ -29,7 +30,7 @@ namespace Velvotro.Notifications.Notifications
             // Tracks the activation before navigating, so the event is logged even if navigation
             // throws.
             base.Activate(sender, args);
-            Core.NavigatePath(Core.Urls.DownloadNewVersion);
+            Icons8Core.NavigatePath(Icons8Core.Urls.DownloadNewVersion);
         }
     }
 }

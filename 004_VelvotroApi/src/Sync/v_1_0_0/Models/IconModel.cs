@@ -68,18 +68,18 @@ namespace Velvotro.Api.Sync.v_1_0_0.Models
         PlatformType GetPlatform()
         {
             if (PlatformCode == "ios7")
-                return PlatformType.IOS7;
+                return PlatformType.IOS;
 
             if (PlatformCode == "win10")
                 return PlatformType.Windows10;
 
             if (PlatformCode == "win8")
 			{
-                return PlatformType.Windows8;
+                return PlatformType.Windows;
 			}
 
             if (PlatformCode == "androidL")
-                return PlatformType.AndroidL;
+                return PlatformType.Android_L;
 
             if (PlatformCode == "android")
                 return PlatformType.Android;
