@@ -10,7 +10,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 
@@ -27,6 +29,12 @@ namespace Velvotro.StandInServer
     {
       DataDirectory = Path.GetFullPath(dataDirectory);
       _listener.Prefixes.Add(prefix);
+      // Each part of the server is a method named Handle* in a file of its own; it answers a
+      // request it knows and returns true, or returns false to leave it to the others.
+      foreach (var method in GetType().GetMethods(BindingFlags.NonPublic | BindingFlags.Instance).Where(m => m.Name.StartsWith("Handle")))
+      {
+        _handlers.Add((Func<HttpListenerContext, bool>)Delegate.CreateDelegate(typeof(Func<HttpListenerContext, bool>), this, method));
+      }
       _handlers.Add(ServeDataFile);
     }
 
