@@ -2,7 +2,6 @@
  * Base for top-level responses, adding the version field and the auth subtree to the field access
  * of ApiResponseUnit.
  */
-using Velvotro.Api.Models.Auth;
 
 namespace Velvotro.Api.Models
 {
