@@ -61,7 +61,7 @@ namespace Velvotro.License
             }
 
             _license = license;
-            NotifyNewLicenseApplied();
+            NotifyNewLicenseApplied(true);
 
             if (string.IsNullOrEmpty(_license.Hash))
                 return;
@@ -90,7 +90,7 @@ namespace Velvotro.License
         {
             try
             {
-                var request = (HttpWebRequest)WebRequest.Create("https://api.graphics-shop.example/api/auth/register");
+                var request = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["ApiRegisterUrl"] ?? "https://api.graphics-shop.example/api/auth/register");
                 request.Method = "POST";
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.Headers["charset"] = "UTF-8";
@@ -460,10 +460,10 @@ namespace Velvotro.License
             Icons8Core.SetLicense(license);
         }
 
-        private void NotifyNewLicenseApplied()
+        private void NotifyNewLicenseApplied(bool saved = false)
         {
             UserLicenseInfo userLicenseInfo = UserLicenseInfo;
-            Messenger.Default.Send(new LicenseAppliedMessage(userLicenseInfo));
+            Messenger.Default.Send(new LicenseAppliedMessage(userLicenseInfo, saved));
             if (userLicenseInfo != null && userLicenseInfo.ProductName != null)
                 Icons8Core.Post.Send(new LicenseEnabledMessage());
             if (userLicenseInfo == null)
@@ -510,10 +510,10 @@ namespace Velvotro.License
             switch (exportType)
             {
                 case FormatType.Png:
-                case FormatType.ICNS_PNG:
+                case FormatType.Ico:
                     return size < MinPngPaidSize || _license != null && _license.LicenseInfo.Features.HasFlag(LicenseFeature.NoLink);
                 case FormatType.Svg:
-                case FormatType.Thumb:
+                case FormatType.Xaml:
                 case FormatType.Pdf:
                 case FormatType.Eps:
                     return _license != null && _license.LicenseInfo.Features.HasFlag(LicenseFeature.Vector);
@@ -581,9 +581,15 @@ namespace Velvotro.License
     {
         public UserLicenseInfo LicenseInfo { get; }
 
-        public LicenseAppliedMessage(UserLicenseInfo licenseInfo)
+        /// <summary>
+        /// True when the licence was restored from the saved file at start.
+        /// </summary>
+        public bool Saved { get; }
+
+        public LicenseAppliedMessage(UserLicenseInfo licenseInfo, bool saved = false)
         {
             LicenseInfo = licenseInfo;
+            Saved = saved;
         }
     }
 
