@@ -12,8 +12,6 @@ namespace Velvotro
 		Ico,
 		Favicon,
 		Xaml,
-		ICNS_PNG,
-		Thumb,
 		Sketch,
 		Figma
 	}

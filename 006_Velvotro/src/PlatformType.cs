@@ -71,9 +71,6 @@ namespace Velvotro
 		[DisplayName("Code Pages"), AnalyticsName("codepages")]
 		CodePages,
 
-		[DisplayName("Offline SVG"), AnalyticsName("offlinesvg")]
-		OfflineSvg,
-
 		[DisplayName("Unknown"), AnalyticsName("unknown")]
 		Unknown = 200,
 

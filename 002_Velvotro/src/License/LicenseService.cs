@@ -524,7 +524,7 @@ namespace Velvotro.License
 
         public bool IsIconExportable(Velvotro.Interfaces.Icon icon, FormatType exportType, int size)
         {
-            if (icon.Platform == PlatformType.OfflineSvg)
+            if (icon.Platform == PlatformType.My)
                 return true;
 
             if (exportType == FormatType.Png && size < MinPngPaidSize)

@@ -132,7 +132,7 @@ namespace Velvotro.Tests.License
       var freeIcon = new Icon { Platform = PlatformType.IOS, Category = "Logos" };
 
       Assert.True(_service.CanUseExportType(FormatType.Ico, 16));
-      Assert.True(_service.IsIconExportable(new Icon { Platform = PlatformType.OfflineSvg }, FormatType.Svg, 512));
+      Assert.True(_service.IsIconExportable(new Icon { Platform = PlatformType.My }, FormatType.Svg, 512));
       SignUp(NewEmail());
 
       foreach (var service in new[] { NewService(), _service })
