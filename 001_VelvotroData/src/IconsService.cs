@@ -6,6 +6,7 @@ using System.Threading;
 using GalaSoft.MvvmLight.Messaging;
 
 using Velvotro.Core;
+using static Velvotro.Core.Icons8Core;
 using Velvotro.Interfaces;
 using Velvotro.Messages;
 

@@ -101,7 +101,7 @@ namespace Velvotro
 
         public override IconDatabase GetDatabase(string dbConnectionString)
         {
-            var dataProvider = new SQLiteDataProvider();
+            var dataProvider = SQLiteTools.GetDataProvider(SQLiteProvider.Microsoft);
             return new IconDatabase(dataProvider, dbConnectionString);
         }
 
@@ -130,7 +130,7 @@ namespace Velvotro
             }
         }
 
-        private byte[] Pack(Icon icon)
+        internal static byte[] Pack(Icon icon)
         {
             using (var ms = new MemoryStream())
             {
@@ -141,7 +141,7 @@ namespace Velvotro
             }
         }
 
-        private Icon Unpack(byte[] icon)
+        internal static Icon Unpack(byte[] icon)
         {
             try
             {

@@ -23,6 +23,8 @@ namespace Velvotro
             var fileName = GetDatabaseFileName();
             //C:\Users\user\AppData\Roaming\Velvotro\DB\icons.db
             var sqlitePath = $"{appData}{iconDataPath}\\{fileName}";
+            // SQLite opens the file natively, where Mono's MONO_IOMAP maps no backslashes.
+            sqlitePath = sqlitePath.Replace('\\', System.IO.Path.DirectorySeparatorChar);
 
             var connection = $"Data Source={sqlitePath}";
 
