@@ -41,7 +41,12 @@ namespace Velvotro.Tests.Catalogue
       var receiver = new object();
       Messenger.Default.Register<CategoriesLoadedMessage>(receiver, m => { lock (messages) messages.Add(m); });
       Messenger.Default.Register<SystemIconsLoadedMessage>(receiver, m => { lock (messages) messages.Add(m); });
-      Messenger.Default.Register<BusyMessage>(receiver, true, m => { lock (messages) messages.Add(m); if (m is CompleteBusyMessage) done.Set(); });
+      Messenger.Default.Register<BusyMessage>(receiver, true, m =>
+      {
+        if (m.ProgressLabel != Icons8Core.Constants.LoadIconsLabel) return;
+        lock (messages) messages.Add(m);
+        if (m is CompleteBusyMessage) done.Set();
+      });
       try
       {
         new IconsService().Initialize();
