@@ -16,10 +16,17 @@ namespace Velvotro.Tests.UpdateCheck
       Assert.Equal(DateTime.MinValue, missing.LastCheck);
       Assert.True(missing.Enabled);
 
+      // The defaults are written back on a thread of their own; let that write land first.
+      Assert.True(System.Threading.SpinWait.SpinUntil(() => ReadOrNull(path)?.Contains("Enabled") == true, 5000));
       File.WriteAllText(path, "{ not json");
       var broken = Settings.Load<CheckForUpdatesSettings>();
       Assert.Equal(DateTime.MinValue, broken.LastCheck);
       Assert.True(broken.Enabled);
+    }
+
+    private static string ReadOrNull(string path)
+    {
+      try { return File.ReadAllText(path); } catch (IOException) { return null; }
     }
 
     [Fact]
