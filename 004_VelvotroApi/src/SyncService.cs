@@ -272,7 +272,7 @@ namespace Velvotro.Api
 
 		public void RemoveIconFromCollection(Collection collection, Icon icon)
 		{
-			var url = GetUrl(EditCollectionPath);
+			var url = GetUrl(RemoveIconFromCollectionPath);
 			var content = new RemoveIconFromCollectionModel(icon).GetContent();
 			AsyncPostJsonRequest(url, content, r => Log.Debug($"Deleting {icon.Id} from collection {collection.Id}"), r => Log.Debug($"Deleted icon {icon.Id} from collection {collection.Id}"), e => Log.Error(e, $"Failure to delete icon {icon.Id} from collection {collection.Id}"));
 		}

@@ -100,9 +100,8 @@ namespace Velvotro.Api.Sync.v_1_0_0
 
 		private static string ClearSvg(Icon icon)
 		{
-			// Escapes quotes and flattens whitespace so the SVG fits inside a JSON string;
-			// backslashes already present are not escaped.
-			return icon.Svg.Replace("\"", "\\\"").Replace('\t', ' ').Replace('\n', ' ').Replace('\r', ' ');
+			// Flattens whitespace so the SVG fits on one line; Unit.Add escapes quotes and backslashes.
+			return icon.Svg.Replace('\t', ' ').Replace('\n', ' ').Replace('\r', ' ');
 		}
 
 		/// <summary>

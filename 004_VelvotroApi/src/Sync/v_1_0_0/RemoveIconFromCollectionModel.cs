@@ -26,8 +26,8 @@ namespace Velvotro.Api.Sync.v_1_0_0
 			{
 				using (var createArray = new Array("remove", builder))
 				{
-					// Sends the local icon Id, not OriginId.
-					createArray.Add(_icon.Id);
+					// The server's id of the icon: a local Id of an added icon is never sent to it.
+					createArray.Add(_icon.OriginId.ToString());
 				}
 			}
 		}
