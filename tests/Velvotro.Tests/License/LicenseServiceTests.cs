@@ -24,6 +24,15 @@ namespace Velvotro.Tests.License
 
     public LicenseServiceTests(StandInServerFixture server)
     {
+      RegisterServices();
+      File.Delete(LicenseFile);
+      Icons8Core.SetLicense(null);
+      _service = NewService();
+    }
+
+    /// <summary>Registers the licence service as LicenseModule does, with the settings and analytics services.</summary>
+    internal static void RegisterServices()
+    {
       lock (SimpleIoc.Default)
       {
         if (!SimpleIoc.Default.IsRegistered<ISettingsService>())
@@ -33,9 +42,6 @@ namespace Velvotro.Tests.License
         if (!SimpleIoc.Default.IsRegistered<ILicenseService>())
           new LicenseModule().Configure();
       }
-      File.Delete(LicenseFile);
-      Icons8Core.SetLicense(null);
-      _service = NewService();
     }
 
     /// <summary>The app's services are internal to its assembly; AppModule creates them with new.</summary>
@@ -151,7 +157,7 @@ namespace Velvotro.Tests.License
     }
 
     /// <summary>Collects the messages of one type that the service sends, from any thread.</summary>
-    private sealed class Inbox<T> : IDisposable
+    internal sealed class Inbox<T> : IDisposable
     {
       private readonly BlockingCollection<T> _messages = new BlockingCollection<T>();
 
