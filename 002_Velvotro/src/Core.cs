@@ -514,41 +514,40 @@ namespace Velvotro.Core
 
     /// <summary>
     /// Queues the action on the thread pool and returns at once; value goes through the state
-    /// object and is cast back to T. The try covers only the queueing call, because the action runs
-    /// later on a pool thread, outside it.
+    /// object and is cast back to T. The try runs on the pool thread around the action, so a
+    /// failing action is logged instead of ending the process.
     /// </summary>
     public static void Async<T>(string title, Action<T> action, T value, bool writeError = true)
     {
-      try
+      ThreadPool.QueueUserWorkItem(v =>
       {
-        ThreadPool.QueueUserWorkItem(v =>
+        try
         {
           action?.Invoke((T)v);
-        }, value);
-      }
-      catch (Exception exception)
-      {
-        HandleAsyncException(title, writeError, exception);
-      }
+        }
+        catch (Exception exception)
+        {
+          HandleAsyncException(title, writeError, exception);
+        }
+      }, value);
     }
 
     /// <summary>
-    /// Same as the generic form but without a value; a queueing failure is always logged as an
-    /// error.
+    /// Same as the generic form but without a value; a failure is always logged as an error.
     /// </summary>
     public static void Async(string title, Action action, bool writeError = true)
     {
-      try
+      ThreadPool.QueueUserWorkItem(v =>
       {
-        ThreadPool.QueueUserWorkItem(v =>
+        try
         {
           action?.Invoke();
-        }, null);
-      }
-      catch (Exception exception)
-      {
-        Log.Error(exception, $"Failure to: {title}");
-      }
+        }
+        catch (Exception exception)
+        {
+          Log.Error(exception, $"Failure to: {title}");
+        }
+      }, null);
     }
 
   }
