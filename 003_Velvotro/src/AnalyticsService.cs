@@ -289,7 +289,7 @@ namespace Velvotro
                                     postData += "&";
                                 // sentAt is computed at each attempt, so a retried request carries
                                 // the time of its latest attempt.
-                                postData += "sentAt=" + DateTime.UtcNow.ToUnixTime();
+                                postData += "sentAt=" + DateTime.UtcNow.ToUnixTime().ToString(CultureInfo.InvariantCulture);
                                 writer.Write(postData);
                             }
 
