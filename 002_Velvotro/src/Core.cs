@@ -91,6 +91,7 @@ namespace Velvotro.Core
       /// </summary>
       private static DirectoryInfo _applicationDirectory;
       private static DirectoryInfo _settingsDirectory;
+      private static DirectoryInfo _dataBaseDirectory;
 
       public static DirectoryInfo GetApplicationDirectory()
       {
@@ -120,6 +121,24 @@ namespace Velvotro.Core
         }
 
         return _settingsDirectory;
+      }
+
+      /// <summary>
+      /// The icon database files (NewIconsRepository); the local, not the roaming, app data, where
+      /// the repository also looks for another user's copy.
+      /// </summary>
+      public static DirectoryInfo GetDataBaseDirectory()
+      {
+        if (_dataBaseDirectory == null)
+        {
+          _dataBaseDirectory = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "\\AppData\\Local\\Velvotro\\Pichon\\Db");
+          if (!_dataBaseDirectory.Exists)
+          {
+            _dataBaseDirectory.Create();
+          }
+        }
+
+        return _dataBaseDirectory;
       }
     }
 

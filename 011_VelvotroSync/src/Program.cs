@@ -7,11 +7,13 @@ namespace Velvotro.Sync
     {
         static void Main(string[] args)
         {
+            Icons8Core.Log.Out = Log.Debug;
             Log.Debug("Launch");
             if (IsRun())
             {
                 Log.Debug("Run");
-                new SyncManager().Run();
+                using (var syncManager = new SyncManager())
+                    syncManager.Run().Wait();
             }
             else
                 Log.Debug("Skip");

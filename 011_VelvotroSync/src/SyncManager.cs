@@ -27,7 +27,7 @@ namespace Velvotro.Sync
         // Проверка истечения интервала
         public static bool IsRun()
         {
-            var settings = SettingsBase.Load<SyncSettings>();
+            var settings = Settings.Load<SyncSettings>();
             
             var interval = 18;
             if ((DateTime.UtcNow - settings.LastLaunch).TotalHours < interval)

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -28,7 +29,7 @@ namespace Velvotro.Sync
 
         DatabaseInfo_v2 OnGetDescription()
         {
-            using (var webStream = WebRequest.Create("https://desktop.catalog-host.example/sync/4/list.json")
+            using (var webStream = WebRequest.Create(ConfigurationManager.AppSettings["SyncListUrl"] ?? "https://desktop.catalog-host.example/sync/4/list.json")
                 .GetResponse()
                 .GetResponseStream())
             using (var webStreamReader = new StreamReader(webStream))

@@ -3,7 +3,7 @@ using Velvotro.Core;
 
 namespace Velvotro.Sync
 {
-    public class SyncSettings : SettingsBase
+    public class SyncSettings : Settings
     {
         #region properties
 

@@ -88,6 +88,8 @@ namespace Velvotro.Core.Model
         public Icon Clone(string newId)
         {
             var icon = (Icon)MemberwiseClone();
+            icon.IconIndex = Serializer.DeepClone(IconIndex);
+            icon.SearchIndex = Serializer.DeepClone(SearchIndex);
             icon.Id = newId;
             return icon;
         }

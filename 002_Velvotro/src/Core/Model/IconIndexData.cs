@@ -10,7 +10,7 @@ namespace Velvotro.Core.Model
         public string Id { get; set; }
 
         [ProtoMember(2)]
-        public Enums.PlatformType Platform { get; set; }
+        public PlatformType Platform { get; set; }
 
         [ProtoMember(3)]
         public long Popularity { get; set; }
