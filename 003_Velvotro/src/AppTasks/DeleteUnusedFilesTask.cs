@@ -6,9 +6,6 @@
 using System;
 using System.IO;
 using System.Threading;
-using Velvotro.CommandService;
-using Velvotro.CommandService.Commands;
-using Velvotro.UI.Snippets;
 using NLog;
 
 namespace Velvotro.AppTasks {
