@@ -82,5 +82,14 @@ namespace Velvotro
 
 		[DisplayName("Undefined"), AnalyticsName("undefined")]
 		Undefined,
+
+		[DisplayName("Windows Phone"), AnalyticsName("winphone")]
+		WindowsPhone,
+
+		[DisplayName("Mac OS"), AnalyticsName("macos")]
+		MacOS,
+
+		[DisplayName("BlackBerry"), AnalyticsName("blackberry")]
+		BlackBerry,
 	}
 }

@@ -7,6 +7,7 @@ namespace Velvotro
 	{
 		Unknown,
 		PlatformDependent,
-		Pixels
+		Pixels,
+		Percents
 	}
 }

@@ -4,17 +4,13 @@
  * and adds the SVG namespace. SVG text is written straight to disk. Every other format is written
  * to a temp file, rendered by the bundled rsvg-convert process, and its captured output has CR LF
  * pairs reduced to LF before it is saved. Subclasses supply the format metadata and a public
- * ExportIcon that chooses the path and pixel size, then call the protected ExportIcon. Each
- * successful rendered export bumps a counter in the settings service, and every twentieth one asks
- * for a rating.
+ * ExportIcon that chooses the path and pixel size, then call the protected ExportIcon.
  */
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using Velvotro.Core;
-using Velvotro.Core.Enums;
-using Velvotro.Core.Interfaces;
-using Velvotro.Core.Model;
+using Velvotro.Interfaces;
 using Velvotro.Messages;
 using System;
 using System.Collections.Generic;
@@ -62,6 +58,19 @@ namespace Velvotro.Exporters
         /// </summary>
         public abstract int Size { get; protected set; }
 
+        private string _name;
+
+        /// <summary>
+        /// The format, a space and the size, such as "PNG 50", unless a constructor names it.
+        /// </summary>
+        public string Name
+        {
+            get { return _name ?? $"{Type.ToString().ToUpperInvariant()} {Size}"; }
+            protected set { _name = value; }
+        }
+
+        public SizeUnits Units { get; protected set; }
+
 
         public abstract bool ExportIcon(Icon icon, Color color, string exportPath = null);
 
@@ -74,9 +83,9 @@ namespace Velvotro.Exporters
         /// The sizes array must be non-empty, because Size is taken from its first entry; an empty
         /// array throws IndexOutOfRangeException.
         /// </summary>
-        public static T Create<T>(int[] sizes) where T : BaseExporter, new()
+        public static T Create<T>(int[] sizes, SizeUnits units) where T : BaseExporter, new()
         {
-            var p = new T() { Sizes = sizes, Size = sizes[0] };
+            var p = new T() { Sizes = sizes, Size = sizes[0], Units = units };
             return p;
 
         }
@@ -93,7 +102,7 @@ namespace Velvotro.Exporters
         /// Always recolours icon.Svg, even for multicolour icons, and returns the text as UTF-8
         /// bytes from the StreamWriter's default encoding.
         /// </summary>
-        public byte[] GetIconSvgData(Icon icon, Color color, int size)
+        public byte[] GetIconSvgData(Icon icon, Color color)
         {
             using (var stream = new MemoryStream())
             using (var writer = new StreamWriter(stream))
@@ -147,9 +156,6 @@ namespace Velvotro.Exporters
                 }
 
                 File.WriteAllBytes(destPath, data);
-                // Only rendered exports reach this point, so SVG saves never count towards the
-                // rating prompt.
-                TryShowRateUsDialogAfterExport();
                 return true;
             }
             catch (Exception e)
@@ -159,36 +165,8 @@ namespace Velvotro.Exporters
             }
         }
 
-        /// <summary>
-        /// Runs on the thread pool so the export returns at once. The counter rises on every call,
-        /// and only multiples of 20 send the message. For example, 19 to 20 triggers it and 20 to
-        /// 21 does not. The 2-second delay comes first, and the message is then sent on the UI
-        /// dispatcher.
-        /// </summary>
-        private static void TryShowRateUsDialogAfterExport()
-        {
-            Task.Run(async () =>
-            {
-                var settingsService = SimpleIoc.Default.GetInstance<ISettingsService>();
-                settingsService.RateUsCounter++;
-
-                if (settingsService.RateUsCounter % 20 == 0)
-                {
-                    await Task.Delay(2000);
-                    await DispatcherHelper.RunAsync(() => Messenger.Default.Send(new RateUsMessage()));
-                }
-            });
-        }
-
-
         private string GetIconSvg(string outputFormat, Icon icon, Color color)
         {
-            // The repository call fills in the icon's SVG data when it has not been loaded yet.
-            if (!icon.IsSvgDataLoaded)
-            {
-                SimpleIoc.Default.GetInstance<IUserRepository>().GetIconData(icon);
-            }
-
             var svg = icon.Svg;
             var settingsService = SimpleIoc.Default.GetInstance<ISettingsService>();
             // The simplified variant is used only for SVG files, when the setting is on and such a
@@ -469,7 +447,7 @@ namespace Velvotro.Exporters
         /// example, Size 3 with five sizes gives sizes[2], and a position past the end gives the
         /// last size.
         /// </summary>
-        public int GetPlatformSize(PlatformType platform)
+        public virtual int GetPlatformSize(PlatformType platform)
         {
             if (Size < 9)
             {

@@ -2,8 +2,7 @@
  * Saves an icon as EPS: asks for a path when none is given, then renders through the base pipeline
  * at the platform size.
  */
-using Velvotro.Core.Enums;
-using Velvotro.Core.Model;
+using Velvotro.Interfaces;
 using Velvotro.Properties;
 using Microsoft.Win32;
 using System;
@@ -30,9 +29,11 @@ namespace Velvotro.Exporters
             
         }
 
-        public EpsExporter(int size) : this()
+        public EpsExporter(string name, int size, SizeUnits units) : this()
         {
+            Name = name;
             Size = size;
+            Units = units;
         }
 
         #endregion Contructors

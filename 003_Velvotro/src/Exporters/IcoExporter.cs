@@ -4,8 +4,7 @@
  * container. Images below 256 wide are stored as 32-bit bitmaps with an AND mask, and wider ones
  * as embedded PNG data.
  */
-using Velvotro.Core.Enums;
-using Velvotro.Core.Model;
+using Velvotro.Interfaces;
 using Velvotro.Properties;
 using Microsoft.Win32;
 using System;
@@ -43,6 +42,15 @@ namespace Velvotro.Exporters
         {
             Size = sizes[0];
             Sizes = sizes;
+        }
+
+        /// <summary>
+        /// The export menu names the format only; the file then holds the usual Windows icon
+        /// sizes.
+        /// </summary>
+        public IcoExporter(string name) : this(new[] { 16, 32, 48, 256 })
+        {
+            Name = name;
         }
 
         #endregion Contructors

@@ -4,8 +4,7 @@
  */
 using System;
 using System.Windows.Media;
-using Velvotro.Core.Enums;
-using Velvotro.Core.Model;
+using Velvotro.Interfaces;
 using Microsoft.Win32;
 
 namespace Velvotro.Exporters
@@ -27,9 +26,11 @@ namespace Velvotro.Exporters
             
         }
 
-        public PdfExporter(int size) : this()
+        public PdfExporter(string name, int size, SizeUnits units) : this()
         {
+            Name = name;
             Size = size;
+            Units = units;
         }
 
         public override bool ExportIcon(Icon icon, Color color, string exportPath = null)

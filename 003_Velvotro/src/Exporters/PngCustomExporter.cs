@@ -14,7 +14,7 @@ namespace Velvotro.Exporters
 
         public override int Size => CustomSize;
 
-        public PngCustomExporter() : base("PNG", DefaultSize, SizeUnits.Percent)
+        public PngCustomExporter() : base("PNG", DefaultSize, SizeUnits.Percents)
         {
             CustomSize = DefaultSize;
         }

@@ -5,8 +5,7 @@
 using System;
 using System.Linq;
 using Velvotro.Core;
-using Velvotro.Core.Enums;
-using Velvotro.Core.Model;
+using Velvotro.Interfaces;
 using Microsoft.Win32;
 using System.Windows.Media;
 
@@ -19,9 +18,15 @@ namespace Velvotro.Exporters
 
         }
 
-        public PngExporter(int size) : this()
+        public PngExporter(int size, SizeUnits units) : this()
         {
             Size = size;
+            Units = units;
+        }
+
+        public PngExporter(string name, int size, SizeUnits units) : this(size, units)
+        {
+            Name = name;
         }
 
         public override FormatType Type => FormatType.Png;

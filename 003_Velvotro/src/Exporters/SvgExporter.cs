@@ -2,8 +2,7 @@
  * Saves an icon as SVG text, asking for a path when none is given; the recolouring and namespace
  * handling happen in the base exporter.
  */
-using Velvotro.Core.Enums;
-using Velvotro.Core.Model;
+using Velvotro.Interfaces;
 using Microsoft.Win32;
 using System;
 using System.IO.MemoryMappedFiles;
@@ -16,9 +15,11 @@ namespace Velvotro.Exporters
         #region Constructors
         public SvgExporter():base() { }
 
-        public SvgExporter(int size) : this()
+        public SvgExporter(string name, int size, SizeUnits units) : this()
         {
+            Name = name;
             Size = size;
+            Units = units;
         }
 
         #endregion Contructors

@@ -5,8 +5,7 @@
  * before being written to the chosen path.
  */
 using Velvotro.Common;
-using Velvotro.Core.Enums;
-using Velvotro.Core.Model;
+using Velvotro.Interfaces;
 using Microsoft.Win32;
 using System;
 using System.IO;

@@ -105,7 +105,7 @@ namespace Velvotro.ViewModels
             // SizeIndex 0..6. The custom slot is rebuilt only in this branch, with index -1, so
             // other platforms keep the existing SizeC. A platform matching no branch keeps the
             // previous fixed slots.
-            if (message.SelectedPlatform == PlatformType.Default)
+            if (message.SelectedPlatform == PlatformType.Any)
             {
                 Size0 = new ExporterFormatSizeViewModel(this, size: 25, isAvaliable: true, isCustom: false) { SizeIndex = 0, IsHided = true };
                 Size1 = new ExporterFormatSizeViewModel(this, size: 50, isAvaliable: true, isCustom: false) { SizeIndex = 1 };

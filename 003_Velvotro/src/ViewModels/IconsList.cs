@@ -8,7 +8,6 @@
  * category or collection change, the licence checks decide whether icons are shown or a purchase
  * stub replaces them.
  */
-using Microsoft.HockeyApp;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -18,7 +17,6 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using NLog;
-using Velvotro.UI;
 using Velvotro.Interfaces;
 using Velvotro.License;
 using Velvotro.Data;
@@ -187,7 +185,7 @@ namespace Velvotro.ViewModels
 			}
 
 			// Starting exporter until the first ExportChangedMessage replaces it.
-			_selectedExporter = new PngExporter(50, SizeUnits.Abstract){ SizeIndex = 1 };
+			_selectedExporter = new PngExporter(50, SizeUnits.PlatformDependent){ SizeIndex = 1 };
 			this.Icons = new ObservableCollection<IconItem>();
 
 			// A new load empties the cache on the UI thread; in the User platform the visible list
@@ -457,7 +455,7 @@ namespace Velvotro.ViewModels
 			// Indexing the first entry means an empty size list throws here, before any exporter
 			// is built.
 			var firstExportSizes = sizes[0];
-			var sizeUnits = message.Sizes[0].IsAbstract ? SizeUnits.Abstract : SizeUnits.Pixel;
+			var sizeUnits = message.Sizes[0].IsAbstract ? SizeUnits.PlatformDependent : SizeUnits.Pixels;
 
 			// Each branch goes through the SelectedExporter setter, so the property notice and
 			// licence check run for every format.

@@ -15,7 +15,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using Velvotro.Data;
-using Velvotro.UI;
 using Velvotro.Core;
 
 namespace Velvotro.ViewModels

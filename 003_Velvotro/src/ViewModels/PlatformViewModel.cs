@@ -1,12 +1,12 @@
 /*
- * Wraps a PlatformType with a display title taken once from platformType.GetName(). ToString
+ * Wraps a PlatformType with a display title taken once from its DisplayName attribute. ToString
  * returns that title, so lists and combo boxes that show the object directly display it.
  */
-using Velvotro.Core.Enums;
+using Velvotro.Common;
 
 namespace Velvotro.ViewModels
 {
-    public class PlatformViewModel
+    public class Platform
     {
         #region Properties
 
@@ -15,10 +15,10 @@ namespace Velvotro.ViewModels
 
         #endregion Properties
 
-        public PlatformViewModel(PlatformType platformType)
+        public Platform(PlatformType platformType)
         {
             PlatformType = platformType;
-            Title = platformType.GetName();
+            Title = platformType.GetName<DisplayNameAttribute>();
         }
 
         public override string ToString()

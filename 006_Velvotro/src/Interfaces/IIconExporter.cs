@@ -5,6 +5,7 @@ namespace Velvotro.Interfaces
 	public interface IIconExporter
 	{
 		FormatType Type { get; }
+		string Name { get; }
 		string FileExtension { get; }
 		string MimeType { get; }
 		int Size { get; }
