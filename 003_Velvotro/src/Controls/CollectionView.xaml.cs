@@ -30,7 +30,6 @@ using Clipboard = System.Windows.Forms.Clipboard;
 using System.IO;
 using Velvotro.Core;
 using Microsoft.Win32;
-using Velvotro.UI;
 using Application = System.Windows.Application;
 using Color = System.Windows.Media.Color;
 using ColorConverter = System.Windows.Media.ColorConverter;
@@ -38,6 +37,7 @@ using DataObject = System.Windows.DataObject;
 using DragEventArgs = System.Windows.DragEventArgs;
 using MenuItem = System.Windows.Controls.MenuItem;
 using Settings = Velvotro.Core.Icons8Core.Settings;
+using Svg = Velvotro.Core.Icons8Core.Svg;
 using TextBox = System.Windows.Controls.TextBox;
 using UserControl = System.Windows.Controls.UserControl;
 
@@ -328,16 +328,16 @@ namespace Velvotro.Controls
         private void OnDrop(object sender, DragEventArgs e)
         {
             // Two drop sources. IconItem arrays under the custom format are converted and added
-            // directly; dropped files arrive as paths under DataFormats.FileName and go through
+            // directly; dropped files arrive as paths under the "FileName" format and go through
             // the SVG upload path. Other formats are ignored.
             if (e.Data.GetFormats().Contains("icons8svg"))
             {
                 var iconItems = e.Data.GetData("icons8svg") as IconItem[];
                 AddIcons(iconItems.Select(i => i.GetIcon()).ToArray());
             }
-            else if (e.Data.GetFormats().Contains(DataFormats.FileName))
+            else if (e.Data.GetFormats().Contains("FileName"))
             {
-                var files = e.Data.GetData(DataFormats.FileName) as string[];
+                var files = e.Data.GetData("FileName") as string[];
                 UploadSvg(files.Select(f => new FileInfo(f)).ToArray());
             }
         }

@@ -25,13 +25,12 @@ using Velvotro.Api.Sync.Messages;
 using Velvotro.Interfaces;
 using Velvotro.License;
 using Velvotro.Messages;
-using Velvotro.UI;
 using Velvotro.ViewModels;
 using NLog;
 using Velvotro.Core;
 using Colors = System.Windows.Media.Colors;
 using Core = Velvotro.Core.Icons8Core;
-using Core2 = Velvotro.Core;
+using Core2 = Velvotro;
 using Key = System.Windows.Input.Key;
 
 namespace Velvotro.Controls

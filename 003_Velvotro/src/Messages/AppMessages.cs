@@ -126,6 +126,13 @@ namespace Velvotro
     }
 
     /// <summary>
+    /// Asks for the sign-in screen.
+    /// </summary>
+    public class RequireLoginMessage
+    {
+    }
+
+    /// <summary>
     /// A failure to show the user: its title, what went wrong and what to do.
     /// </summary>
     public class ErrorMessage

@@ -31,12 +31,12 @@ namespace Velvotro.ViewModels
 
         public int SizeIndex { get; set; }
 
-        public ExporterFormatSizeViewModel(ExportersViewModel parent, int size, bool isGeneral = false, bool isCustom = false)
+        public ExporterFormatSizeViewModel(ExportersViewModel parent, int size, bool isAvaliable = false, bool isCustom = false)
         {
             Size = size;
 
             Parent = parent;
-            IsGeneral = isGeneral;
+            IsGeneral = isAvaliable;
             IsCustom = isCustom;
 
             SetSize = new RelayCommand(OnSetSize);

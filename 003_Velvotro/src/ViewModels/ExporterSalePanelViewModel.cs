@@ -51,23 +51,23 @@ namespace Velvotro.ViewModels
             switch (Parent.CoreSelectedFormatName)
             {
                 case "PNG":
-                    analyticsPart = _analyticsService.GetAnalyticsParameters(AnalyticsEventType.PngPanel);
+                    analyticsPart = _analyticsService.GetAnalyticsParameters(AnalyticsEventType.unlockpng);
                 break;
                 
                 case "SVG":
-                    analyticsPart = _analyticsService.GetAnalyticsParameters(AnalyticsEventType.SvgPanel);
+                    analyticsPart = _analyticsService.GetAnalyticsParameters(AnalyticsEventType.unlocksvg);
                     break;
                 
                 case "PDF":
-                    analyticsPart = _analyticsService.GetAnalyticsParameters(AnalyticsEventType.PdfPanel);
+                    analyticsPart = _analyticsService.GetAnalyticsParameters(AnalyticsEventType.unlockpdf);
                     break;
 
                 case "EPS":
-                    analyticsPart = _analyticsService.GetAnalyticsParameters(AnalyticsEventType.EpsPanel);
+                    analyticsPart = _analyticsService.GetAnalyticsParameters(AnalyticsEventType.unlockeps);
                     break;
 
                 case "ICO":
-                    analyticsPart = _analyticsService.GetAnalyticsParameters(AnalyticsEventType.IcoPanel);
+                    analyticsPart = _analyticsService.GetAnalyticsParameters(AnalyticsEventType.unlockico);
                     break;
 
                 default:

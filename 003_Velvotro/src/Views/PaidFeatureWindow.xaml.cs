@@ -54,16 +54,16 @@ namespace Velvotro.Views
                 // its XAML value.
                 switch (iconsList?.SelectedExporter.Type)
                 {
-                    case FormatType.PNG:
+                    case FormatType.Png:
                         TitleTextBlock.Text = "Unlock Big PNGs";
                         break;
-                    case FormatType.SVG:
+                    case FormatType.Svg:
                         TitleTextBlock.Text = "Unlock SVGs";
                         break;
-                    case FormatType.EPS:
+                    case FormatType.Eps:
                         TitleTextBlock.Text = "Unlock EPS";
                         break;
-                    case FormatType.PDF:
+                    case FormatType.Pdf:
                         TitleTextBlock.Text = "Unlock PDFs";
                         break;
                 }

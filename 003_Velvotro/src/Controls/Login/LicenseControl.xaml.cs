@@ -9,10 +9,9 @@ using System.Windows.Controls;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using Velvotro.Core;
-using Velvotro.Core.Enums;
-using Velvotro.Core.Interfaces;
-using Velvotro.Core.Messages;
-using Velvotro.Messages;
+using Velvotro.Interfaces;
+using Velvotro.License;
+using Velvotro.Messages.Authorization;
 
 namespace Velvotro.Controls.Login
 {
@@ -60,14 +59,6 @@ namespace Velvotro.Controls.Login
 
             Email.Text = _licenseService.UserLicenseInfo?.UserEmail;
 
-            // A store license takes precedence over the service's product name, so the early
-            // return skips the fallback below.
-            if (Icons8Core.IsUwpLicenseActive)
-            {
-                Plan.Text = "Microsoft Store subscription";
-                return;
-            }
-
             Plan.Text = _licenseService.UserLicenseInfo?.ProductName ?? "Free plan";
         }
 
@@ -84,23 +75,9 @@ namespace Velvotro.Controls.Login
 
         private void Upgrade_Click(object sender, RoutedEventArgs e)
         {
-            // On the UWP build, a signed-in user buys through the store service; anyone else is
-            // sent to login first.
-            if (Icons8Core.IsUWP)
-            {
-                if (Icons8Core.IsAuthentificated)
-                {
-                    SimpleIoc.Default.GetInstance<IStoreService>().PurchaseUnlock();
-                    return;
-                }
-
-                Messenger.Default.Send(new NeedToShowLogin());
-                return;
-            }
-
-            // Outside UWP the paid-license page always opens, with a query for this click's
-            // analytics event, and a login request follows only for anonymous users.
-            Icons8Core.NavigatePath(Icons8Core.Urls.PaidLicense + Icons8Core.Urls.GetQuery(AnalyticsEventType.PlanUpgradeManageScreenClick));
+            // The paid-license page opens with a query for this click's analytics event, and a
+            // login request follows only for anonymous users.
+            Icons8Core.NavigatePath(Icons8Core.Urls.PaidLicense + SimpleIoc.Default.GetInstance<IAnalyticsService>().GetAnalyticsParameters(AnalyticsEventType.ClickedUpgradeLink));
 
             if (!Icons8Core.IsAuthentificated)
             {

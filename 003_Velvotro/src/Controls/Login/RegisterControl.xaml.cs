@@ -15,9 +15,9 @@ using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using Velvotro.Core;
-using Velvotro.Core.Interfaces;
-using Velvotro.Core.Messages;
-using Velvotro.Messages;
+using Velvotro.Interfaces;
+using Velvotro.License;
+using Velvotro.Messages.Authorization;
 using Velvotro.Utils;
 
 namespace Velvotro.Controls.Login
