@@ -1,6 +1,7 @@
 /*
  * Chooses which authorization screen to show by replacing its DataContext with a fresh view model
- * for login, registration, the authentication choice or the account panel. Each switch is
+ * for login, registration, the authentication choice or the account panel; a DataTemplate per view
+ * model shows its screen, and the choice's buttons lead to login and registration. Each switch is
  * triggered by its own messenger message. On load it registers for those messages. If no
  * DataContext is set yet, it picks the account panel when the license service holds user license
  * info, and the authentication screen otherwise.
@@ -79,6 +80,16 @@ namespace Velvotro.Controls
         public void ToRegister(NeedToShowRegister obj)
         {
             DataContext = new RegisterFormViewModel();
+        }
+
+        private void OnLoginClick(object sender, RoutedEventArgs e)
+        {
+            ToLogin(null);
+        }
+
+        private void OnRegisterClick(object sender, RoutedEventArgs e)
+        {
+            ToRegister(null);
         }
     }
 }
