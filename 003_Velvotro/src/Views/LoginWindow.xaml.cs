@@ -12,6 +12,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
+using GalaSoft.MvvmLight.Threading;
 using Velvotro.Interfaces;
 using Velvotro.License;
 using MahApps.Metro.Controls;
@@ -40,10 +41,11 @@ namespace Velvotro.Views
         {
             // Registering with this window as recipient lets Unregister(this) in OnWindowClosed
             // remove exactly these handlers; a request failure carries no text, so it passes null
-            // to get the generic message.
-            Messenger.Default.Register<LicenseAppliedMessage>(this, msg => OnChangedLicenseMessage(msg.LicenseInfo));
-            Messenger.Default.Register<LicenseRequestFailedMessage>(this, msg => OnGotLicenseErrorMessage(null));
-            Messenger.Default.Register<LicenseResponceProcessingFailedMessage>(this, msg => OnGotLicenseErrorMessage(msg.Message));
+            // to get the generic message. The service answers from a pool thread, so each handler
+            // runs on the window's thread.
+            Messenger.Default.Register<LicenseAppliedMessage>(this, msg => DispatcherHelper.CheckBeginInvokeOnUI(() => OnChangedLicenseMessage(msg.LicenseInfo)));
+            Messenger.Default.Register<LicenseRequestFailedMessage>(this, msg => DispatcherHelper.CheckBeginInvokeOnUI(() => OnGotLicenseErrorMessage(null)));
+            Messenger.Default.Register<LicenseResponceProcessingFailedMessage>(this, msg => DispatcherHelper.CheckBeginInvokeOnUI(() => OnGotLicenseErrorMessage(msg.Message)));
         }
 
         private void OnWindowClosed(object sender, EventArgs e)

@@ -20,6 +20,7 @@ using Velvotro.Messages.Authorization;
 using Microsoft.Win32;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
+using GalaSoft.MvvmLight.Threading;
 
 namespace Velvotro.Views
 {
@@ -81,8 +82,9 @@ namespace Velvotro.Views
         private void OnWindowLoaded(object sender, RoutedEventArgs e)
         {
             // Registering on Loaded pairs with the Unregister in OnWindowClosed, so license
-            // changes reach this window only while it is open.
-            Messenger.Default.Register<LicenseAppliedMessage>(this, msg => OnChangedLicenseMessage(msg.LicenseInfo));
+            // changes reach this window only while it is open. The service may send from a pool
+            // thread, so the handler runs on the window's thread.
+            Messenger.Default.Register<LicenseAppliedMessage>(this, msg => DispatcherHelper.CheckBeginInvokeOnUI(() => OnChangedLicenseMessage(msg.LicenseInfo)));
 
             UserLicenseInfo licenseInfo = _licenseService.UserLicenseInfo;
             // With no license, the XAML defaults stay in place: the user info panel is collapsed,
@@ -274,14 +276,17 @@ namespace Velvotro.Views
         }
 
         /// <summary>
-        /// A null license means the user signed out: the panel is hidden and analytics records the
-        /// logout. Any other value redraws the account details in the same way as OnWindowLoaded.
+        /// A null license means the user signed out (here or on the account tab): the panel is
+        /// hidden, the box unchecked and analytics records the logout. Any other value redraws the
+        /// account details in the same way as OnWindowLoaded.
         /// </summary>
         private void OnChangedLicenseMessage(UserLicenseInfo licenseInfo)
         {
             if (licenseInfo == null)
             {
                 UserInfoGrid.Visibility = Visibility.Collapsed;
+                PaidAccountCheckbox.IsChecked = false;
+                PaidAccountInfoTextBlock.Visibility = Visibility.Visible;
                 _analyticsService.UserLoggedOut();
 
             }

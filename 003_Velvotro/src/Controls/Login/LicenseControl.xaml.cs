@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
+using GalaSoft.MvvmLight.Threading;
 using Velvotro.Core;
 using Velvotro.Interfaces;
 using Velvotro.License;
@@ -64,7 +65,8 @@ namespace Velvotro.Controls.Login
 
         private void LicenseApplied(LicenseAppliedMessage message)
         {
-            SetValues();
+            // The service may send from a pool thread; the labels change on the UI thread.
+            DispatcherHelper.CheckBeginInvokeOnUI(SetValues);
         }
 
         private void Logout_Click(object sender, RoutedEventArgs e)
