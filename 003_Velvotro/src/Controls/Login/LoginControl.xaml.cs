@@ -90,8 +90,7 @@ namespace Velvotro.Controls.Login
             Disable(true);
 
             // The request runs off the UI thread so the window stays responsive. Its result is not
-            // read here; it comes back through LicenseAppliedMessage or
-            // LicenseResponceProcessingFailedMessage.
+            // read here; it comes back through LicenseAppliedMessage or a failure message.
             await Task.Run(() => { _licenseService.SendLoginRequest(email, password); });
         }
 
@@ -111,12 +110,15 @@ namespace Velvotro.Controls.Login
         {
             Messenger.Default.Unregister<LicenseAppliedMessage>(this);
             Messenger.Default.Unregister<LicenseResponceProcessingFailedMessage>(this);
+            Messenger.Default.Unregister<LicenseRequestFailedMessage>(this);
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             Messenger.Default.Register<LicenseAppliedMessage>(this, LicenseApplied);
             Messenger.Default.Register<LicenseResponceProcessingFailedMessage>(this, LoginFailed);
+            // A request that could not be sent carries no text.
+            Messenger.Default.Register<LicenseRequestFailedMessage>(this, m => LoginFailed(new LicenseResponceProcessingFailedMessage()));
         }
 
         private void LoginFailed(LicenseResponceProcessingFailedMessage message)

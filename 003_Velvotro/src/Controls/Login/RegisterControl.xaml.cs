@@ -82,7 +82,7 @@ namespace Velvotro.Controls.Login
             Disable(true);
 
             // Runs on a worker thread so the window stays responsive; the outcome comes back only
-            // as LicenseAppliedMessage or LicenseResponceProcessingFailedMessage.
+            // as LicenseAppliedMessage or a failure message.
             await Task.Run(() => { _licenseService.SendRegisterRequest("", email, pass); });
         }
 
@@ -107,12 +107,15 @@ namespace Velvotro.Controls.Login
         {
             Messenger.Default.Unregister<LicenseAppliedMessage>(this);
             Messenger.Default.Unregister<LicenseResponceProcessingFailedMessage>(this);
+            Messenger.Default.Unregister<LicenseRequestFailedMessage>(this);
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             Messenger.Default.Register<LicenseAppliedMessage>(this, LicenseApplied);
             Messenger.Default.Register<LicenseResponceProcessingFailedMessage>(this, LoginFailed);
+            // A request that could not be sent carries no text.
+            Messenger.Default.Register<LicenseRequestFailedMessage>(this, m => LoginFailed(new LicenseResponceProcessingFailedMessage()));
         }
 
         private void LoginFailed(LicenseResponceProcessingFailedMessage message)
