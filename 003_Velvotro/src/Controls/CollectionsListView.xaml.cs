@@ -340,10 +340,8 @@ namespace Velvotro.Controls
             // local storage.
             ViewModel.Collections.Clear();
 
-            if (Icons8Core.IsAuthentificated)
-            {
-                DeactivateTimer();
-            }
+            // Runs after sign-out, so the timer is stopped whatever the licence now says.
+            DeactivateTimer();
         }
 
         private void ChangeLicense(LicenseAppliedMessage licenseAppliedMessage)
@@ -404,6 +402,8 @@ namespace Velvotro.Controls
             // The period is read in minutes from app settings; int.Parse throws if the key is
             // missing or not an integer.
             var updateTime = TimeSpan.FromMinutes(int.Parse(ConfigurationManager.AppSettings["ApiSyncLoadCollectionsPeriodMin"]));
+            // Each licence message activates again, so a running timer is replaced, not doubled.
+            DeactivateTimer();
             // The timer ticks on the current dispatcher at Background priority, so the reload
             // request does not compete with input and rendering.
             _updateTimer = new DispatcherTimer(updateTime, DispatcherPriority.Background, UpdateCollectionsByTimer, Dispatcher.CurrentDispatcher);
