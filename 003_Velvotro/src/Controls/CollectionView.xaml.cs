@@ -725,11 +725,11 @@ namespace Velvotro.Controls
         private void RegisterButton_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // Closes the popup, then opens the options window modally on its register page. The
-            // window is owned by the active window, or by none if no window is active; ShowDialog
-            // blocks until it closes.
+            // window is owned by the main window, whose taskbar and topmost choices it applies;
+            // ShowDialog blocks until it closes.
             CollectionPopup.IsOpen = false;
             var optionsWindow = new OptionsWindow();
-            optionsWindow.Owner = Application.Current.Windows.OfType<Window>().SingleOrDefault(x => x.IsActive);
+            optionsWindow.Owner = Application.Current.MainWindow;
             optionsWindow.ShowRegister();
             optionsWindow.ShowDialog();
         }
@@ -749,7 +749,7 @@ namespace Velvotro.Controls
             // Same as the register handler, but opens the login page.
             CollectionPopup.IsOpen = false;
             var optionsWindow = new OptionsWindow();
-            optionsWindow.Owner = Application.Current.Windows.OfType<Window>().SingleOrDefault(x => x.IsActive);
+            optionsWindow.Owner = Application.Current.MainWindow;
             optionsWindow.ShowLogin();
             optionsWindow.ShowDialog();
         }
