@@ -22,7 +22,7 @@ namespace Velvotro.Views
         {
             InitializeComponent();
             VersionTextBox.Text = "5.7.1.8 ";
-            SimpleIoc.Default.GetInstance<IIconsService>();
+            LastSyncTimeTextBox.Text = SimpleIoc.Default.GetInstance<IIconsService>().LastSyncDate.ToString();
             // Reads the count once when the window is built; it is not refreshed while the window
             // is open.
             TotalIconsTextBox.Text = Icons8Core.IconsCount.ToString();
