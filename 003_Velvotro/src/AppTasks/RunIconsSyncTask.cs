@@ -1,8 +1,10 @@
 /*
  * Runs the icon-database sync (011's SyncManager) in the app's process: first after the waiting
- * time, then once each period.
+ * time, then once each period, while synchronization is on in the options.
  */
 using System;
+using GalaSoft.MvvmLight.Ioc;
+using Velvotro.Interfaces;
 using Velvotro.Sync;
 
 namespace Velvotro.AppTasks {
@@ -17,6 +19,8 @@ namespace Velvotro.AppTasks {
         }
 
         public override void Execution(object parameter) {
+            if (!SimpleIoc.Default.GetInstance<ISettingsService>().EnableSynchronization)
+                return;
             using(var syncManager = new SyncManager()) {
                 syncManager.Run().Wait();
             }
