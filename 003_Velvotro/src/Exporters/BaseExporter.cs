@@ -2,9 +2,9 @@
  * Exports an icon by turning its SVG into the target file. GetIconSvg loads the data if needed,
  * picks the simplified variant for SVG output, recolours single-colour artwork through ApplyColor
  * and adds the SVG namespace. SVG text is written straight to disk. Every other format is written
- * to a temp file, rendered by the bundled rsvg-convert process, and its captured output has CR LF
- * pairs reduced to LF before it is saved. Subclasses supply the format metadata and a public
- * ExportIcon that chooses the path and pixel size, then call the protected ExportIcon.
+ * to a temp file and rendered by the bundled rsvg-convert process into a file of its own, whose
+ * bytes are saved. Subclasses supply the format metadata and a public ExportIcon that chooses the
+ * path and pixel size, then call the protected ExportIcon.
  */
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
@@ -306,8 +306,7 @@ namespace Velvotro.Exporters
         }
 
         /// <summary>
-        /// Returns null when the process produced nothing; otherwise every CR LF byte pair in the
-        /// output becomes a single LF.
+        /// Returns null when the process produced nothing.
         /// </summary>
         private static byte[] ConvertFromSvg(string svgFile, string outputFormat, int width = 0, int height = 0)
         {
@@ -317,14 +316,14 @@ namespace Velvotro.Exporters
                 return null;
             }
 
-            d = Replace(d, new byte[] { 13, 10 }, new byte[] { 10 });
             return d;
         }
 
         /// <summary>
-        /// For width 32, height 32 and format png, the arguments are -w 32 -h 32 -f png followed by
-        /// the quoted temp file path. Data is returned only when the process exits with code 0;
-        /// otherwise the result is null.
+        /// For width 32, height 32 and format png, the arguments are -w 32 -h 32 -f png -o and the
+        /// quoted output path (the temp file's path plus ".png"), then the quoted temp file path. The
+        /// converter writes that file itself, so no converter's text-mode output can alter the bytes.
+        /// Data is returned only when the process exits with code 0; otherwise the result is null.
         /// </summary>
         private static byte[] RunProcess(string svgFile, string outputFormat, int width = 0, int height = 0)
         {
@@ -346,7 +345,7 @@ namespace Velvotro.Exporters
                         widthArg += " -h " + height;
                     }
 
-                    pro.StartInfo.Arguments = widthArg + " -f " + outputFormat + " \"" + svgFile + "\"";
+                    pro.StartInfo.Arguments = widthArg + " -f " + outputFormat + " -o \"" + svgFile + "." + outputFormat + "\" \"" + svgFile + "\"";
                     pro.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "RsvgConvert", "rsvg-convert.exe");
                     pro.StartInfo.RedirectStandardOutput = true;
                     pro.StartInfo.CreateNoWindow = true;
@@ -376,7 +375,7 @@ namespace Velvotro.Exporters
                     if (pro.ExitCode == 0)
                     {
                         stream.Position = 0;
-                        data = stream.ToArray();
+                        data = File.ReadAllBytes(svgFile + "." + outputFormat);
                         Icons8Core.Log.Debug($"Succesully exported svg. SourceFile: '{svgFile}', OutputFormat: '{outputFormat}', Width: '{width}', Height: '{height}'");
                     }
                     else
