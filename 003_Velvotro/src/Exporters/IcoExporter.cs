@@ -46,9 +46,9 @@ namespace Velvotro.Exporters
 
         /// <summary>
         /// The export menu names the format only; the file then holds the usual Windows icon
-        /// sizes.
+        /// sizes below the paid 128 pixels, as the licence checks an ICO by its first size.
         /// </summary>
-        public IcoExporter(string name) : this(new[] { 16, 32, 48, 256 })
+        public IcoExporter(string name) : this(new[] { 16, 32, 48 })
         {
             Name = name;
         }
@@ -189,7 +189,7 @@ namespace Velvotro.Exporters
 
                     var lineAdd = width / 8;
                     if ((lineAdd % 4) != 0)
-                        lineAdd += (3 - (lineAdd % 4));
+                        lineAdd += 4 - lineAdd % 4;
 
                     //header
                     wrtr.Write(40); //fixed
