@@ -1,6 +1,7 @@
 /*
  * Saves an icon as PNG, and for free-category icons also lets the save dialog pick SVG, PDF, EPS,
- * XAML or ICO by the chosen extension, all through the base pipeline.
+ * XAML or ICO by the chosen extension: the first three through the base pipeline, ICO and XAML
+ * through their own exporters.
  */
 using System;
 using System.Linq;
@@ -84,14 +85,15 @@ namespace Velvotro.Exporters
                     fileExtension = "eps";
                 }
 
+                // The converter makes neither ICO nor XAML, so their own exporters write those.
                 if (exportPath.Split('.').Last() == "ico")
                 {
-                    fileExtension = "ico";
+                    return new IcoExporter("ICO").ExportIcon(icon, color, exportPath);
                 }
 
                 if (exportPath.Split('.').Last() == "xaml")
                 {
-                    fileExtension = "xaml";
+                    return new XamlExporter(size).ExportIcon(icon, color, exportPath);
                 }
             }
             else
