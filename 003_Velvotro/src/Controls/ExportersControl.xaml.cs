@@ -7,6 +7,7 @@
 using System.ComponentModel;
 using System.Threading;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
 using Velvotro.ViewModels;
 using GalaSoft.MvvmLight.Command;
@@ -48,6 +49,7 @@ namespace Velvotro.Controls {
         private void CustomSize_OnGotFocus( object sender, RoutedEventArgs e ) => _breakHiding = true;
 
         private void OnLoaded( object sender, RoutedEventArgs e ) {
+            GetViewModel()?.Loaded.Execute( null );
             var mainWindow = Window.GetWindow( this );
             if (mainWindow == null) return;
             mainWindow.LocationChanged += ( s, e1 ) => ExportersPopup.IsOpen = false;
@@ -61,8 +63,10 @@ namespace Velvotro.Controls {
         private Velvotro.ViewModels.ExportersViewModel GetViewModel() => DataContext as ExportersViewModel;
 
         private void CustomSize_OnKeyDown( object sender, KeyEventArgs e ) {
-            if (e.Key == Key.Return)
-                ExportersPopup.IsOpen = false;
+            if (e.Key != Key.Return) return;
+            // Return takes the typed size at once, as leaving the box would.
+            ((TextBox) sender).GetBindingExpression( TextBox.TextProperty )?.UpdateSource();
+            ExportersPopup.IsOpen = false;
         }
 
         /// <summary>
