@@ -29,7 +29,6 @@ using Velvotro.ViewModels;
 using NLog;
 using Velvotro.Core;
 using Colors = System.Windows.Media.Colors;
-using Core = Velvotro.Core.Icons8Core;
 using Core2 = Velvotro;
 using Key = System.Windows.Input.Key;
 

@@ -374,7 +374,6 @@ namespace Velvotro.Exporters
 
                     if (pro.ExitCode == 0)
                     {
-                        stream.Position = 0;
                         data = File.ReadAllBytes(svgFile + "." + outputFormat);
                         Icons8Core.Log.Debug($"Succesully exported svg. SourceFile: '{svgFile}', OutputFormat: '{outputFormat}', Width: '{width}', Height: '{height}'");
                     }
@@ -386,59 +385,6 @@ namespace Velvotro.Exporters
             }
 
             return data;
-        }
-
-        /// <summary>
-        /// Replaces non-overlapping matches from left to right. For example, [65,13,10,66] with
-        /// pattern [13,10] and replacement [10] gives [65,10,66]. A null or empty argument returns
-        /// the input unchanged.
-        /// </summary>
-        private static byte[] Replace(byte[] input, byte[] pattern, byte[] replacement)
-        {
-            if (input == null || input.Length == 0)
-                return input;
-            if (pattern == null || pattern.Length == 0)
-                return input;
-            if (replacement == null || replacement.Length == 0)
-                return input;
-
-            var output = new List<byte>(input.Length);
-            var i = 0;
-            while (i <= input.Length - pattern.Length)
-            {
-                bool match = true;
-                for (var j = 0; j < pattern.Length; j++)
-                {
-                    if (input[i + j] != pattern[j])
-                    {
-                        match = false;
-                        break;
-                    }
-                }
-
-                if (match)
-                {
-                    output.AddRange(replacement);
-                    // Together with the i++ below, this moves past the whole match, so its bytes
-                    // are not copied again.
-                    i += pattern.Length - 1;
-                }
-                else
-                {
-                    output.Add(input[i]);
-                }
-
-                i++;
-            }
-
-            // The scan loop stops once fewer bytes remain than the pattern's length, so those last
-            // bytes are copied here as they are.
-            for (; i < input.Length; i++)
-            {
-                output.Add(input[i]);
-            }
-
-            return output.ToArray();
         }
 
         /// <summary>
