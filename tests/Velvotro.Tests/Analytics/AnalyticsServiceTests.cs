@@ -8,6 +8,7 @@ using GalaSoft.MvvmLight.Messaging;
 using Newtonsoft.Json.Linq;
 using Velvotro.Interfaces;
 using Velvotro.License;
+using Velvotro.Tests.License;
 using Xunit;
 using AnalyticsPost = Velvotro.StandInServer.StandInServer.AnalyticsPost;
 
@@ -27,14 +28,12 @@ namespace Velvotro.Tests.Analytics
       lock (SimpleIoc.Default)
       {
         if (!SimpleIoc.Default.IsRegistered<ISettingsService>())
-          SimpleIoc.Default.Register(() => AppService<ISettingsService>("Velvotro.SettingsService"));
+          SimpleIoc.Default.Register(() => LicenseServiceTests.AppService<ISettingsService>("Velvotro.SettingsService"));
       }
       // App.OnStartup gives the app its id before anything is tracked.
       SimpleIoc.Default.GetInstance<ISettingsService>().AppId = _appId;
-      _analytics = AppService<IAnalyticsService>("Velvotro.AnalyticsService");
+      _analytics = LicenseServiceTests.AppService<IAnalyticsService>("Velvotro.AnalyticsService");
     }
-
-    private static T AppService<T>(string name) => (T)Activator.CreateInstance(typeof(T).Assembly.GetType(name), true);
 
     private static JObject Fields(AnalyticsPost post) => JObject.Parse(post.Form["properties"] ?? post.Form["traits"]);
 

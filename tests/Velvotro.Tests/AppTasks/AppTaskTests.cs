@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Velvotro.AppTasks;
@@ -10,14 +9,6 @@ namespace Velvotro.Tests.AppTasks
   /// <summary>Job 17: the app's background tasks run on their timers.</summary>
   public class AppTaskTests
   {
-    private static bool WaitFor(Func<bool> condition)
-    {
-      var watch = Stopwatch.StartNew();
-      while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(10))
-        Thread.Sleep(20);
-      return condition();
-    }
-
     [Fact]
     public void DeleteUnusedFilesTask_deletes_the_old_cache_files_once_it_is_due()
     {
@@ -27,7 +18,7 @@ namespace Velvotro.Tests.AppTasks
 
       var task = new DeleteUnusedFilesTask(TimeSpan.FromMilliseconds(100));
 
-      Assert.True(WaitFor(() => !File.Exists(cache)));
+      Assert.True(SpinWait.SpinUntil(() => !File.Exists(cache), 10000));
       GC.KeepAlive(task);
     }
 
@@ -55,7 +46,7 @@ namespace Velvotro.Tests.AppTasks
     {
       var task = new FailingTask();
 
-      Assert.True(WaitFor(() => task.Runs >= 3));
+      Assert.True(SpinWait.SpinUntil(() => task.Runs >= 3, 10000));
       Assert.Equal("state", task.Parameter);
     }
   }

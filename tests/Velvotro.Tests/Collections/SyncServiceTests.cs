@@ -58,14 +58,6 @@ namespace Velvotro.Tests.Collections
       }
     }
 
-    /// <summary>Edits and removals send no message: the server's lists show when they are done.</summary>
-    private static void Eventually(Func<bool> done)
-    {
-      for (int i = 0; i < 100 && !done(); i++)
-        Thread.Sleep(100);
-      Assert.True(done());
-    }
-
     [Fact]
     public void A_signed_in_user_creates_lists_renames_fills_empties_shares_and_removes_a_collection()
     {
@@ -82,7 +74,8 @@ namespace Velvotro.Tests.Collections
 
       collection.Name = "Logos \"2\"";
       _service.EditCollection(collection);
-      Eventually(() => LoadCollections()[0].Name == "Logos \"2\"");
+      // Edits and removals send no message: the server's lists show when they are done.
+      Assert.True(SpinWait.SpinUntil(() => LoadCollections()[0].Name == "Logos \"2\"", 10000));
 
       // A catalogue icon goes by its id, an icon of the user's with its SVG.
       var icons = new[]
@@ -103,12 +96,12 @@ namespace Velvotro.Tests.Collections
 
       // The icon added in this session is removed by the id the server gave it.
       _service.RemoveIconFromCollection(collection, icons[0]);
-      Eventually(() => LoadIcons(filled.Id).Icons.Select(i => i.Name).SequenceEqual(new[] { "mine" }));
+      Assert.True(SpinWait.SpinUntil(() => LoadIcons(filled.Id).Icons.Select(i => i.Name).SequenceEqual(new[] { "mine" }), 10000));
 
       Assert.StartsWith("http://127.0.0.1:8700/", _service.ShareCollection(collection));
 
       _service.RemoveCollection(collection);
-      Eventually(() => LoadCollections() == null);
+      Assert.True(SpinWait.SpinUntil(() => LoadCollections() == null, 10000));
     }
 
     [Fact]

@@ -45,7 +45,7 @@ namespace Velvotro.Tests.License
     }
 
     /// <summary>The app's services are internal to its assembly; AppModule creates them with new.</summary>
-    private static T AppService<T>(string name) => (T)Activator.CreateInstance(typeof(T).Assembly.GetType(name), true);
+    internal static T AppService<T>(string name) => (T)Activator.CreateInstance(typeof(T).Assembly.GetType(name), true);
 
     private static ILicenseService NewService() => SimpleIoc.Default.GetInstanceWithoutCaching<ILicenseService>();
 
