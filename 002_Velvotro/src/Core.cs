@@ -9,10 +9,13 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Configuration;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using System.Windows.Media;
 using GalaSoft.MvvmLight.Messaging;
@@ -69,7 +72,7 @@ namespace Velvotro.Core
       public static string DownloadNewVersion { get; } = "https://vendor.example/downloader/?pack=appWin";
       public static string PaidLicense { get; } = "https://vendor.example/paid-license/";
       public static string RequestIcon { get; } = "https://vendor.example/request-icon/";
-      public static string AnalyticsTrack { get; } = "https://api.vendor.example/api/analytics/identify";
+      public static string AnalyticsTrack { get; } = ConfigurationManager.AppSettings["AnalyticsTrackUrl"] ?? "https://api.vendor.example/api/analytics/identify";
     }
 
 
@@ -457,8 +460,35 @@ namespace Velvotro.Core
         }
       }
 
+      /// <summary>
+      /// Posts the event to the analytics server's track address in the form the app's
+      /// AnalyticsService posts its events, on a foreground thread, so a program that ends right
+      /// after tracking still sends it; a failure is logged.
+      /// </summary>
       public static void Send(string eventName, Dictionary<string, string> values)
       {
+        var parameters = new TrackParameters(eventName, values);
+        new Thread(() =>
+        {
+          try
+          {
+            using (var client = new WebClient())
+            {
+              client.UploadValues(Urls.AnalyticsTrack, new NameValueCollection
+              {
+                ["userId"] = UserID == 0 ? "anonymous" : UserID.ToString(),
+                ["anonymousId"] = AppID,
+                ["event"] = parameters.EventName,
+                ["properties"] = JsonConvert.SerializeObject(parameters.Values ?? new Dictionary<string, string>()),
+                ["sentAt"] = DateTime.UtcNow.ToUnixTime().ToString(CultureInfo.InvariantCulture)
+              });
+            }
+          }
+          catch (Exception exception)
+          {
+            Log.Error(exception, $"Failure to track {parameters.EventName}");
+          }
+        }).Start();
       }
     }
 

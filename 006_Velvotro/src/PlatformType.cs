@@ -74,14 +74,18 @@ namespace Velvotro
 		[DisplayName("Unknown"), AnalyticsName("unknown")]
 		Unknown = 200,
 
-		[DisplayName("None"), AnalyticsName("none")]
-		None,
+		/// <summary>
+		/// None and Undefined mean every platform, as Any does; they carry its names, so the title
+		/// is "All" whichever name ToString picks.
+		/// </summary>
+		[DisplayName("All"), AnalyticsName("all")]
+		None = Any,
 
-		[DisplayName("Undefined"), AnalyticsName("undefined")]
-		Undefined,
+		[DisplayName("All"), AnalyticsName("all")]
+		Undefined = Any,
 
 		[DisplayName("Windows Phone"), AnalyticsName("winphone")]
-		WindowsPhone,
+		WindowsPhone = 203,
 
 		[DisplayName("Mac OS"), AnalyticsName("macos")]
 		MacOS,

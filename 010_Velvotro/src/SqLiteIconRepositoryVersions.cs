@@ -1,7 +1,9 @@
 /*
  * Brings the icon database file up to the schema SqLiteIconRepository reads: creates the folder,
- * the file and the tables when missing, and records the schema version under "dbVersion".
+ * starts a missing file from the catalogue shipped beside the programs (Db/icons.db), creates the
+ * tables when missing, and records the schema version under "dbVersion".
  */
+using System;
 using System.IO;
 using System.Linq;
 using LinqToDB;
@@ -16,6 +18,11 @@ namespace Velvotro
         public void CheckDatabase(string dbFullPath, string dbConnectionString)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(dbFullPath));
+            var shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Db", Path.GetFileName(dbFullPath));
+            if (!File.Exists(dbFullPath) && File.Exists(shipped))
+            {
+                File.Copy(shipped, dbFullPath);
+            }
             using (var db = new SqLiteIconRepository().GetDatabase(dbConnectionString))
             {
                 db.CreateTable<IconRow>(tableOptions: TableOptions.CreateIfNotExists);

@@ -93,9 +93,14 @@ namespace Velvotro
                     return;
                 }
                 // A new icon goes ahead of those stored before, as the collection view puts it, in
-                // its order among the collection's icons. Example: C and D added ahead of A and B
-                // (positions 0 and 1) get 0 - 4 and 1 - 4.
-                var position = Array.IndexOf(collection.Icons ?? new Icon[0], icon) - (collection.Icons?.Length ?? 0);
+                // its order among the collection's icons: the lowest stored place of the icons after
+                // it, less their count and its own. Example: C and D added ahead of A and B
+                // (positions 0 and 1) get 0 - 4 and 0 - 3.
+                var icons = collection.Icons ?? new Icon[0];
+                var index = Array.IndexOf(icons, icon);
+                var after = icons.Skip(index + 1).Select(i => i.Id).ToArray();
+                var next = db.CollectionIcons.Where(i => i.CollectionId == collection.Id && after.Contains(i.IconId)).Min(i => (long?)i.Position) ?? 0;
+                var position = next + index - icons.Length;
                 db.CollectionIcons.InsertOrUpdate(
                     () => new CollectionIconRow
                     {

@@ -4,6 +4,7 @@
  * it answer 500 to the next posts of one event (null: the identity posts), as a server that is
  * down does, so the program's retries can be seen.
  */
+using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
@@ -45,6 +46,8 @@ namespace Velvotro.StandInServer
       var post = new AnalyticsPost { Path = path, Headers = context.Request.Headers, Form = new NameValueCollection() };
       foreach (var field in ReadForm(ReadBody(context)).Where(f => f.Value != null))
         post.Form[field.Key] = field.Value;
+      if (post.Form["event"] != null)
+        Console.WriteLine($"  event {post.Form["event"]} {post.Form["properties"]}");
       lock (_analyticsPosts)
       {
         var @event = post.Form["event"] ?? "";

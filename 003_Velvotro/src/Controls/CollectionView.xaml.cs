@@ -380,14 +380,14 @@ namespace Velvotro.Controls
                 {
                     newIcons = newIcons.Where(ni => _collection.Icons.All(ei => ei.Id != ni.Id)).ToArray();
                 }
-                // A Custom icon is also dropped when a stored icon has identical Svg text, while
-                // icons of other platforms skip this check. Example: a Custom icon matching a
+                // A user's own icon (My) is also dropped when a stored icon has identical Svg text,
+                // while icons of other platforms skip this check. Example: an own SVG matching a
                 // stored Svg is removed, but a Stencil icon with the same Svg is kept.
                 if (_collection.Icons != null)
                 {
                     //to finally get rid of duplicated icons
-                    newIcons = newIcons.Where(i => i.Platform != PlatformType.Custom
-                    || (i.Platform == PlatformType.Custom && _collection.Icons.All(ei => ei.Svg != i.Svg))).ToArray();
+                    newIcons = newIcons.Where(i => i.Platform != PlatformType.My
+                    || (i.Platform == PlatformType.My && _collection.Icons.All(ei => ei.Svg != i.Svg))).ToArray();
                 }
                 // Returning 0 here means nothing is new, so no prompt, save or sync happens.
                 if (newIcons.Length == 0) return 0;

@@ -8,7 +8,7 @@ namespace Velvotro.Tests.Catalogue
   public class SqLiteUserRepositoryTests
   {
     private static Icon NewIcon(string name) =>
-      new Icon { Id = Guid.NewGuid().ToString(), Name = name, Platform = PlatformType.IOS, Category = "Arrows", Svg = "<svg id=\"" + name + "\"/>" };
+      new Icon { Id = name, Name = name, Platform = PlatformType.IOS, Category = "Arrows", Svg = "<svg id=\"" + name + "\"/>" };
 
     [Fact]
     public void Collections_and_their_icons_are_kept_across_repository_instances()
@@ -41,6 +41,11 @@ namespace Velvotro.Tests.Catalogue
 
       new SqLiteUserRepository().RemoveIcon(collection, a);
       Assert.Equal(new[] { c.Id, b.Id }, new SqLiteUserRepository().GetCollection(collection.Id).Icons.Select(i => i.Id));
+      // One added after the removal still goes ahead of every stored icon.
+      Icon d = NewIcon("d");
+      collection.Icons = new[] { d, c, b };
+      repository.SaveIcon(d, collection);
+      Assert.Equal(new[] { d.Id, c.Id, b.Id }, new SqLiteUserRepository().GetCollection(collection.Id).Icons.Select(i => i.Id));
 
       new SqLiteUserRepository().RemoveCollection(collection.Id);
       Assert.Null(new SqLiteUserRepository().GetCollection(collection.Id));

@@ -1,3 +1,4 @@
+using System.Linq;
 using Velvotro.Utils;
 using Velvotro.ViewModels;
 using Xunit;
@@ -18,12 +19,18 @@ namespace Velvotro.Tests.DesktopApp
       Assert.Equal(sent, EmailValidation.BuildRegex().IsMatch(email));
     }
 
-    /// <summary>Job 4: the navbar lists each platform under its display name.</summary>
+    /// <summary>Job 4: the navbar lists each platform once under its display name; a first start
+    /// selects "All", the platform the icon grid does not filter by.</summary>
     [Fact]
     public void NavbarShowsPlatformsByTheirDisplayNames()
     {
       Assert.Equal("iOS 10", new Platform(PlatformType.IOS).ToString());
       Assert.Equal("Personal", new Platform(PlatformType.My).ToString());
+      var titles = new IconsNavbar().Platforms.Select(p => p.Title).ToList();
+      Assert.Equal(titles.Distinct(), titles);
+      var first = new Platform(IconsCategorySettings.DefaultPlatformType);
+      Assert.Equal("All", first.Title);
+      Assert.Equal(PlatformType.Undefined, first.PlatformType);
     }
   }
 }

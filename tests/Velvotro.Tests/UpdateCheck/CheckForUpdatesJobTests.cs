@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -36,11 +37,15 @@ namespace Velvotro.Tests.UpdateCheck
     {
       ServeVersions("5.7.1.8 03.14.2017 10:00\nbroken row\n5.7.2.0 06.01.2017 12:00\n");
       var home = StandInServerFixture.NewHome();
+      var posts = _server.Server.AnalyticsPosts.Length;
 
       var output = StandInServerFixture.RunProgram(_checker, home, "check_version");
 
       Assert.Contains(NeedToUpdate, output);
       Assert.True(DateTime.UtcNow - LastCheck(home) < TimeSpan.FromMinutes(5));
+      // The check's reason is tracked on the analytics server.
+      Assert.Contains(_server.Server.AnalyticsPosts.Skip(posts), p => p.Path == "/api/analytics/track" && p.Form["event"] == "job"
+        && p.Form["userId"] == "anonymous" && p.Form["properties"] == "{\"check_for_updates\":\"schedule\"}");
     }
 
     [Fact]
