@@ -12,7 +12,16 @@ namespace Velvotro.Sync
         public SyncLocalStorage(NewIconsRepository repo = null)
         {
             _repository = repo ?? new NewIconsRepository("FullIconsIndex.ldb", "FullIconsSearchIndex.ldb", "FullIcons.ldb");
-            _repository.LoadIconsIndex().Wait();
+            try
+            {
+                _repository.LoadIconsIndex().Wait();
+            }
+            catch
+            {
+                if (repo == null)
+                    _repository.Dispose();
+                throw;
+            }
         }
 
         // Получить текущую версию БД

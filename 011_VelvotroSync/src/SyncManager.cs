@@ -62,7 +62,16 @@ namespace Velvotro.Sync
 
             IsRunning = true;
             CompletionSource = new TaskCompletionSource<bool>();
-            await UpdateLocalDatabase();
+            try
+            {
+                await UpdateLocalDatabase();
+            }
+            catch
+            {
+                IsRunning = false;
+                CompletionSource.TrySetResult(false);
+                throw;
+            }
             if (IsRunning)
             {
                 _localStorage.SaveIconsIndex();
@@ -498,7 +507,7 @@ namespace Velvotro.Sync
                         break;
                     }
                     
-                    if (!value.Contains(","))
+                    if (!value.TrimStart().StartsWith("{"))
                     {
                         icon.SubCategory = value;
                         break; // Одинарная строка

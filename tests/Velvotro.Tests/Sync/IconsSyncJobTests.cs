@@ -62,6 +62,7 @@ namespace Velvotro.Tests.Sync
       var words = search.TagsAndNames;
       Assert.Equal("check mark", words[search.Index["1001"].Name]);
       Assert.Equal(new[] { "check", "done", "ok" }, search.Index["1001"].Tags.Select(t => words[t]));
+      Assert.Equal("Checks", search.SubCategories[search.Index["1001"].SubCategory]);
       using (var db = new LiteDatabase(new ConnectionString { Filename = DbFile(home, "FullIcons.ldb"), Connection = ConnectionType.Direct }))
       {
         var svgs = db.GetCollection<NewIconData>();
@@ -109,6 +110,19 @@ namespace Velvotro.Tests.Sync
 
       Assert.Contains("Failure to download revision 2", output);
       Assert.False(File.Exists(DbFile(home, "FullIconsIndex.ldb")));
+    }
+
+    [Fact]
+    public void A_failed_revision_ends_the_run_and_completes_its_waiters()
+    {
+      File.WriteAllText(ListFile, File.ReadAllText(ListFile).Replace("\"id\": 2", "\"id\": 3"));
+      var db = StandInServerFixture.NewHome();
+
+      using (var sync = new SyncManager(new NewIconsRepository(Path.Combine(db, "FullIconsIndex.ldb"), Path.Combine(db, "FullIconsSearchIndex.ldb"), Path.Combine(db, "FullIcons.ldb"))))
+        sync.Run().Wait();
+
+      Assert.False(SyncManager.IsRunning);
+      Assert.True(SyncManager.CompletionSource.Task.IsCompleted);
     }
   }
 }
