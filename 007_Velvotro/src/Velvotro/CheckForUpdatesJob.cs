@@ -89,15 +89,15 @@ namespace Velvotro
 				.Where(v => currentVersion.IsLessThan(v, 5))
 				.ToArray();
 
+			// LastCheck is stamped once the list is received, so the intervals start again
+			// whether or not it holds a newer version.
+			settings.LastCheck = Icons8Core.GetNow();
+			settings.Save();
+
 			if (updateVersions.Length > 0)
 			{
 				Icons8Core.Log.Debug(string.Format("Finded new {0} updates", updateVersions.Length));
 				new CheckForUpdates_NeedToUpdateNotification().Show();
-
-				// LastCheck is stamped only when updates are found, so the intervals stay due
-				// until then.
-				settings.LastCheck = Icons8Core.GetNow();
-				settings.Save();
 			}
 			else if (IsShowNoUpdatesNotification)
 			{

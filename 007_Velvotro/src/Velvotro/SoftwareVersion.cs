@@ -65,7 +65,7 @@ namespace Velvotro
 			if (arr.Length < 2)
 				return null;
 
-			return Parse(arr[0], arr[1]);
+			return Parse(arr[0], string.Join(" ", arr.Skip(1)));
 		}
 
 

@@ -49,7 +49,7 @@ namespace Velvotro.Tests.UpdateCheck
     }
 
     [Fact]
-    public void No_newer_version_shows_nothing_in_schedule_mode_and_leaves_the_check_due()
+    public void No_newer_version_shows_nothing_in_schedule_mode_and_stamps_the_last_check()
     {
       ServeVersions("5.7.1.8 03.14.2017 10:00\n5.6.9.9 01.02.2017 12:00\n");
       var home = StandInServerFixture.NewHome();
@@ -58,7 +58,7 @@ namespace Velvotro.Tests.UpdateCheck
 
       Assert.DoesNotContain(NeedToUpdate, output);
       Assert.DoesNotContain(NoUpdates, output);
-      Assert.Equal(DateTime.MinValue, LastCheck(home));
+      Assert.True(DateTime.UtcNow - LastCheck(home) < TimeSpan.FromMinutes(5));
     }
 
     [Fact]

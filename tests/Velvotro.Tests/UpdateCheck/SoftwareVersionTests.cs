@@ -11,7 +11,7 @@ namespace Velvotro.Tests.UpdateCheck
 
       Assert.Equal(2, versions.Length);
       Assert.Equal(new[] { 1, 2, 3, 456 }, versions[0].Levels);
-      Assert.Equal(new System.DateTime(2015, 5, 8), versions[0].Date);
+      Assert.Equal(new System.DateTime(2015, 5, 8, 14, 2, 0), versions[0].Date);
       Assert.Empty(SoftwareVersion.ParseArray(""));
     }
 
