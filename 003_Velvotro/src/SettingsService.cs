@@ -108,12 +108,12 @@ namespace Velvotro
 
         /// <summary>
         /// Stores value.ToString(), so bools are saved as "True" or "False", which ChangeType
-        /// parses back.
+        /// parses back; a null string is stored as null and read back as null.
         /// </summary>
         private void SetSetting<T>(string name, T value)
         {
             AssertSettings();
-            _settings[name] = value.ToString();
+            _settings[name] = value?.ToString();
         }
 
         /// <summary>
@@ -132,8 +132,8 @@ namespace Velvotro
         }
 
         /// <summary>
-        /// A missing file, empty text or any failure gives an empty dictionary, so every property
-        /// falls back to its default.
+        /// A missing file, empty text, the JSON text null or any failure gives an empty dictionary,
+        /// so every property falls back to its default.
         /// </summary>
         private static Dictionary<string, string> Load()
         {
@@ -147,7 +147,7 @@ namespace Velvotro
                 if (string.IsNullOrEmpty(json))
                     return new Dictionary<string, string>();
 
-                return JsonConvert.DeserializeObject<Dictionary<string, string>>(json);
+                return JsonConvert.DeserializeObject<Dictionary<string, string>>(json) ?? new Dictionary<string, string>();
             }
             catch (Exception e)
             {
@@ -157,13 +157,14 @@ namespace Velvotro
         }
 
         /// <summary>
-        /// Overwrites the whole file with the current in-memory dictionary. Failures are logged and
-        /// not rethrown.
+        /// Overwrites the whole file with the current in-memory dictionary, loading it first if no
+        /// property was read yet. Failures are logged and not rethrown.
         /// </summary>
         public void Save()
         {
             try
             {
+                AssertSettings();
                 var json = JsonConvert.SerializeObject(_settings);
                 var folderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Velvotro", "Data");
                 if (!Directory.Exists(folderPath))

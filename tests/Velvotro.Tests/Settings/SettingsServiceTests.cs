@@ -48,9 +48,25 @@ namespace Velvotro.Tests.SettingsStore
     }
 
     [Fact]
+    public void A_save_before_any_read_keeps_the_file_and_a_colour_can_be_cleared()
+    {
+      File.WriteAllText(SettingsFile, "{\"AutoRun\":\"True\",\"LastChoosenColor\":\"#FF1A2B3C\"}");
+      NewSettings().Save();
+
+      var settings = NewSettings();
+      Assert.True(settings.AutoRun);
+      settings.LastChoosenColor = null;
+      settings.Save();
+
+      var restarted = NewSettings();
+      Assert.Null(restarted.LastChoosenColor);
+      Assert.True(restarted.AutoRun);
+    }
+
+    [Fact]
     public void A_missing_or_broken_file_or_value_gives_the_defaults()
     {
-      foreach (var content in new[] { null, "{ broken", "{\"AutoRun\":\"yes\",\"ShowInTaskbar\":\"nope\"}" })
+      foreach (var content in new[] { null, "null", "{ broken", "{\"AutoRun\":\"yes\",\"ShowInTaskbar\":\"nope\"}" })
       {
         if (content != null)
           File.WriteAllText(SettingsFile, content);
