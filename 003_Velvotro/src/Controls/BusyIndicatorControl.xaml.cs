@@ -3,8 +3,8 @@
  * complete messages from the MVVM Light messenger. Each message handler runs on the UI thread. It
  * first closes any run that has lasted longer than the maximum. It then acts only when the
  * message's label matches the active run or when no run is active. The active run is the current
- * label plus its start time, and a null label means idle. Completion fills the bar, then hides the
- * control and clears that state after a short delay.
+ * label plus its start time, and a null label means idle. Completion fills the bar and clears that
+ * state, then hides the control after a short delay unless a new run has started meanwhile.
  */
 using System;
 using System.Windows;
@@ -137,20 +137,19 @@ namespace Velvotro.Controls
         private void Complete()
         {
             ProgressBar.Value = ProgressBar.Maximum;
+            _currentProgressLabel = null;
+            _currentProgressStart = DateTime.MinValue;
 
             // The delay runs on a background worker so the UI thread is not blocked, and the
-            // visibility change is sent back through Dispatcher.Invoke. The label and start time
-            // are reset on the worker thread, so IsProgressNow stays true for about 400 ms after
-            // this call.
+            // visibility change is sent back through Dispatcher.Invoke. The run is over at once,
+            // so a begin within those 400 ms starts its own run, which the worker leaves shown.
             var worker = new System.ComponentModel.BackgroundWorker();
 
             worker.DoWork += delegate
             {
                 System.Threading.Thread.Sleep(400);
 
-                Dispatcher.Invoke(() => Visibility = Visibility.Hidden);
-                _currentProgressLabel = null;
-                _currentProgressStart = DateTime.MinValue;
+                Dispatcher.Invoke(() => { if (!IsProgressNow) Visibility = Visibility.Hidden; });
             };
 
             worker.RunWorkerAsync();
