@@ -69,6 +69,11 @@ namespace Velvotro.Controls
         /// it even if ViewModel.Collection is replaced.
         /// </summary>
         private Collection _collection;
+        /// <summary>
+        /// Taken while the icon array of _collection is read and replaced, since upload workers
+        /// add their files' icons at the same time.
+        /// </summary>
+        private readonly object _iconsLock = new object();
 
         /// <summary>
         /// The TextBox sits inside the NameEdit Thumb's ControlTemplate, so it is looked up through
@@ -375,44 +380,50 @@ namespace Velvotro.Controls
             {
                 // correct Id, delete useless svgs
                 newIcons = newIcons.Select(i => CloneIconForCollection(i)).ToArray();
-                // Removes incoming icons whose id already exists in the collection.
-                if (_collection.Icons != null)
+                // The checks and the update below run under the lock, so concurrent upload
+                // workers neither overwrite each other's icons nor let a duplicate through.
+                lock (_iconsLock)
                 {
-                    newIcons = newIcons.Where(ni => _collection.Icons.All(ei => ei.Id != ni.Id)).ToArray();
-                }
-                // A user's own icon (My) is also dropped when a stored icon has identical Svg text,
-                // while icons of other platforms skip this check. Example: an own SVG matching a
-                // stored Svg is removed, but a Stencil icon with the same Svg is kept.
-                if (_collection.Icons != null)
-                {
-                    //to finally get rid of duplicated icons
-                    newIcons = newIcons.Where(i => i.Platform != PlatformType.My
-                    || (i.Platform == PlatformType.My && _collection.Icons.All(ei => ei.Svg != i.Svg))).ToArray();
-                }
-                // Returning 0 here means nothing is new, so no prompt, save or sync happens.
-                if (newIcons.Length == 0) return 0;
-
-                // The check sets ShowTooltip, which opens CollectionPopup through its two-way
-                // binding, so it has to run on the UI thread.
-                DispatcherHelper.RunAsync(() =>
-                {
-                    if (NeedToShowLoginTooltip(ViewModel.Collection, newIcons))
+                    // Removes incoming icons whose id already exists in the collection.
+                    if (_collection.Icons != null)
                     {
-                        ViewModel.ShowTooltip = true;
+                        newIcons = newIcons.Where(ni => _collection.Icons.All(ei => ei.Id != ni.Id)).ToArray();
                     }
-                });
+                    // A user's own icon (My) is also dropped when a stored icon has identical Svg
+                    // text, while icons of other platforms skip this check. Example: an own SVG
+                    // matching a stored Svg is removed, but a Stencil icon with the same Svg is kept.
+                    if (_collection.Icons != null)
+                    {
+                        //to finally get rid of duplicated icons
+                        newIcons = newIcons.Where(i => i.Platform != PlatformType.My
+                        || (i.Platform == PlatformType.My && _collection.Icons.All(ei => ei.Svg != i.Svg))).ToArray();
+                    }
+                    // Returning 0 here means nothing is new, so no prompt, save or sync happens.
+                    if (newIcons.Length == 0) return 0;
 
-                // New icons go ahead of existing ones in the stored array. Example: existing [A,
-                // B] plus new [C] gives [C, A, B].
-                var iconList = newIcons.ToList();
-                if (_collection.Icons != null)
-                {
-                    iconList.AddRange(_collection.Icons);
+                    // The check sets ShowTooltip, which opens CollectionPopup through its two-way
+                    // binding, so it has to run on the UI thread.
+                    DispatcherHelper.RunAsync(() =>
+                    {
+                        if (NeedToShowLoginTooltip(ViewModel.Collection, newIcons))
+                        {
+                            ViewModel.ShowTooltip = true;
+                        }
+                    });
+
+                    // New icons go ahead of existing ones in the stored array. Example: existing
+                    // [A, B] plus new [C] gives [C, A, B].
+                    var iconList = newIcons.ToList();
+                    if (_collection.Icons != null)
+                    {
+                        iconList.AddRange(_collection.Icons);
+                    }
+                    _collection.Icons = iconList.ToArray();
                 }
-                _collection.Icons = iconList.ToArray();
                 // The view model receives a copy of the array, not the array stored on the
-                // collection.
-                DispatcherHelper.RunAsync(() => { ViewModel.SetIcons(_collection.Icons.ToArray()); });
+                // collection; SetIcons stores that copy back on the collection, so it takes the
+                // lock too.
+                DispatcherHelper.RunAsync(() => { lock (_iconsLock) ViewModel.SetIcons(_collection.Icons.ToArray()); });
                 DispatcherHelper.RunAsync(() => { ViewModel.FillColor(GetLastChoosenColor()); });
                 // Every new icon is saved locally on the calling thread. Only signed-in users also
                 // send them to the sync service, so guests keep their icons locally; false is
