@@ -247,12 +247,13 @@ namespace Velvotro.Controls
 
             // The blank entry stays last, so Count - 2 is the last real collection. Example: with
             // three collections plus the blank, deleting index 2 leaves three items and selects
-            // min(2, 1) = 1; Math.Max keeps the index at least 0.
-            CollectionsList.SelectedIndex = Math.Max(0, Math.Min(idx, CollectionsList.Items.Count - 2));
+            // min(2, 1) = 1; Math.Max keeps the index at least 0. With only the blank entry left
+            // nothing is selected, since selecting the blank entry creates a collection.
+            CollectionsList.SelectedIndex = CollectionsList.Items.Count > 1 ? Math.Max(0, Math.Min(idx, CollectionsList.Items.Count - 2)) : -1;
 
-            // With no items left, the category is reset to all platforms, both by message and in
-            // Core's shared state.
-            if (!CollectionsList.HasItems)
+            // With no collection left, only the blank entry, the category is reset to all
+            // platforms, both by message and in Core's shared state.
+            if (CollectionsList.Items.Count < 2)
             {
                 Messenger.Default.Send(new CategoryChangedMessage(PlatformType.None, "All"));
 
