@@ -46,6 +46,12 @@ namespace Velvotro.Controls
         /// </summary>
         private DispatcherTimer _updateTimer;
 
+        /// <summary>
+        /// The window whose moves and focus changes close the hints while the control is loaded;
+        /// null while none is.
+        /// </summary>
+        private Window _popupWindow;
+
         private static readonly Logger Log = LogManager.GetCurrentClassLogger();
 
         /// <summary>
@@ -87,6 +93,7 @@ namespace Velvotro.Controls
             Messenger.Default.Unregister<AddUserIconsToCollectionMessage>(this);
             Messenger.Default.Unregister<UpdatedCollectionIdentifierMessage>(this);
             Messenger.Default.Unregister<UpdatedIconsIdentifierMessage>(this);
+            UnregisterClosePopupHandles();
         }
 
         private void OnLoaded(object sender, RoutedEventArgs e)
@@ -118,12 +125,29 @@ namespace Velvotro.Controls
                 return;
 
             // Moving, resizing, hiding or deactivating the window would leave a hint floating out
-            // of place, so each one closes all hints.
-            window.LocationChanged += (s, e) => ClosePopups();
-            window.SizeChanged += (s, e) => ClosePopups();
-            window.IsVisibleChanged += (s, e) => ClosePopups();
-            window.Deactivated += (s, e) => ClosePopups();
+            // of place, so each one closes all hints. OnUnloaded removes them again.
+            window.LocationChanged += ClosePopups;
+            window.SizeChanged += ClosePopups;
+            window.IsVisibleChanged += ClosePopups;
+            window.Deactivated += ClosePopups;
+            _popupWindow = window;
         }
+
+        private void UnregisterClosePopupHandles()
+        {
+            if (_popupWindow == null)
+                return;
+
+            _popupWindow.LocationChanged -= ClosePopups;
+            _popupWindow.SizeChanged -= ClosePopups;
+            _popupWindow.IsVisibleChanged -= ClosePopups;
+            _popupWindow.Deactivated -= ClosePopups;
+            _popupWindow = null;
+        }
+
+        private void ClosePopups(object sender, EventArgs e) => ClosePopups();
+
+        private void ClosePopups(object sender, DependencyPropertyChangedEventArgs e) => ClosePopups();
 
         private void ClosePopups()
         {
