@@ -237,7 +237,7 @@ namespace Velvotro.Exporters
                         }
 
                         //Line add
-                        for (var x = 0; x < ((width / 8) % 4); x++)
+                        for (var x = 0; x < lineAdd - width / 8; x++)
                             wrtr.Write((byte)0);
                     }
                 }
@@ -279,8 +279,8 @@ namespace Velvotro.Exporters
             wrtr.Write((ushort)0x0001); //idType, 1=ICON
             wrtr.Write((ushort)_Images.Count); //idCount, number of icons in the file
 
-            //ICONDIRENTRY
-            foreach (var bmpFrame in _Images)
+            //ICONDIRENTRY, in the ascending order the data is written in
+            foreach (var bmpFrame in _Images.OrderBy(i => i.PixelWidth))
             {
                 var data = GetImageData(bmpFrame);
 
