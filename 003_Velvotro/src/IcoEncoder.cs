@@ -16,8 +16,8 @@ namespace Velvotro
     public sealed class IcoEncoder
     {
         /// <summary>
-        /// Kept in the order images were added, and Save writes the directory entries in this
-        /// order.
+        /// Kept in the order images were added; Save writes the directory entries and data in
+        /// ascending width order.
         /// </summary>
         private readonly List<BitmapSource> _Images = new List<BitmapSource>();
 
@@ -124,14 +124,14 @@ namespace Velvotro
         {
             if (fileName == null)
                 throw new ArgumentNullException("fileName");
-            using (var fs = File.OpenWrite(fileName))
+            using (var fs = File.Create(fileName))
                 Save(fs);
         }
 
         public void Save(Stream stream)
         {
             var iw = new BinaryWriter(stream);
-            var imgData = new Dictionary<int, byte[]>();
+            var imgData = new List<byte[]>();
 
             // ICO header
             var offset = _Images.Count*16 + 6;
@@ -141,12 +141,10 @@ namespace Velvotro
             iw.Write((ushort) 0);
             iw.Write((ushort) 1);
             iw.Write((ushort) _Images.Count);
-            foreach (var image in _Images)
+            foreach (var image in _Images.OrderBy(i => i.PixelWidth))
             {
                 var data = GetImageData(image);
-                // Keyed by pixel width, so adding a second image with the same width makes Add
-                // throw.
-                imgData.Add(image.PixelWidth, data);
+                imgData.Add(data);
                 // Width and height are written as single bytes, so 256 becomes 0, which the format
                 // reads as 256.
                 iw.Write((byte) image.PixelWidth);
@@ -159,9 +157,8 @@ namespace Velvotro
                 iw.Write(offset);
                 offset += data.Length;
             }
-            // Data blocks are written in ascending width order. The offsets computed above assume
-            // the same order, so images must be added smallest first.
-            foreach (var data in imgData.OrderBy(i => i.Key).Select(i => i.Value))
+            // Data blocks are written in the order of the entries above, whose offsets assume it.
+            foreach (var data in imgData)
                 iw.Write(data);
         }
     }
