@@ -40,10 +40,11 @@ namespace Velvotro.Exporters
         private static readonly Regex StyleRegex = new Regex(@"\{([^\}]+)\}", RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
 
         /// <summary>
-        /// Matches only a value that is exactly '#' plus six hex digits with nothing around it, so
-        /// short forms, named colours and rgb() values are left as they are.
+        /// Matches only a value that is '#' plus six hex digits with nothing but whitespace around
+        /// it, or the closing brace of a rule's last declaration after it, so short forms, named
+        /// colours and rgb() values are left as they are.
         /// </summary>
-        private static readonly Regex ColorRegex = new Regex(@"^#[a-fA-F0-9]{6}$", RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
+        private static readonly Regex ColorRegex = new Regex(@"(?<=^\s*)#[a-fA-F0-9]{6}(?=\s*\}?\s*$)", RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
 
 
         public abstract FormatType Type { get; }
@@ -149,7 +150,18 @@ namespace Velvotro.Exporters
                     writer.Write(svg);
                 }
 
-                var data = ConvertFromSvg(tempFile, outputFormat, width, height);
+                byte[] data;
+                try
+                {
+                    data = ConvertFromSvg(tempFile, outputFormat, width, height);
+                }
+                finally
+                {
+                    // Both temp files go, whether the conversion worked or not.
+                    File.Delete(tempFile);
+                    File.Delete(tempFile + "." + outputFormat);
+                }
+
                 if (data == null || data.Length == 0)
                 {
                     return false;
@@ -281,8 +293,8 @@ namespace Velvotro.Exporters
 
 
         /// <summary>
-        /// Splits on ';' and then on ':', and replaces any value that is exactly #rrggbb, whatever
-        /// the property. For example, "fill:#112233;opacity:0.5" becomes
+        /// Splits on ';' and then on ':', and replaces any value that is #rrggbb, whatever the
+        /// property. For example, "fill:#112233;opacity:0.5" becomes
         /// "fill:#FF8000;opacity:0.5". Declarations that do not split into exactly two parts are
         /// kept unchanged, and empty segments are dropped, so a trailing ';' disappears.
         /// </summary>
