@@ -39,8 +39,8 @@ namespace Velvotro
             if (drawing == null)
                 return null;
 
-            // The Id is the current tick count modulo int.MaxValue followed by a comma. Name keeps
-            // only the text before the first dot, so "arrow.left.svg" gives "arrow".
+            // The Id is the current tick count modulo int.MaxValue followed by a comma. Name drops
+            // only the extension, so "arrow.left.svg" gives "arrow.left".
             return new Icon
             {
                 Id = (DateTime.UtcNow.Ticks % int.MaxValue) + ",",
@@ -49,7 +49,7 @@ namespace Velvotro
                 Bitmap = true,
                 Vector = true,
                 CreatedDate = DateTime.UtcNow,
-                Name = fi.Name.Split('.')[0],
+                Name = Path.GetFileNameWithoutExtension(fi.Name),
                 Svg = file,
                 Tags = null,
                 Popularity = 1000,

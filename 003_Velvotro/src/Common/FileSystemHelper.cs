@@ -40,7 +40,7 @@ namespace Velvotro.Common
                 Bitmap = true,
                 Vector = true,
                 CreatedDate = DateTime.UtcNow,
-                Name = info.Name.Split('.')[0],
+                Name = Path.GetFileNameWithoutExtension(info.Name),
                 Svg = content,
                 Tags = null,
                 Popularity = 1000
