@@ -99,6 +99,7 @@ namespace Velvotro.ViewModels
             {
                 _isCollectionMode = value;
                 RaisePropertyChanged(nameof(IsCollectionMode));
+                RaisePropertyChanged(nameof(IsCollectionModeVisiblity));
             }
         }
 
