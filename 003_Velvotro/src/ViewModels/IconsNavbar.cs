@@ -121,9 +121,10 @@ namespace Velvotro.ViewModels
             _allCategories = new List<string>();
 
             // The field is set directly because the setter would rebuild Categories, which does
-            // not exist yet, and save settings. First requires the stored platform to be one of
-            // those just added.
-            _selectedPlatform = Platforms.First(x => x.PlatformType == Settings.GetCurrentPlatformType());
+            // not exist yet, and save settings. A stored platform that is not listed yet, such as
+            // user icons, falls back to the default one.
+            _selectedPlatform = Platforms.FirstOrDefault(x => x.PlatformType == Settings.GetCurrentPlatformType())
+                ?? Platforms.First(x => x.PlatformType == IconsCategorySettings.DefaultPlatformType);
             Categories = new ObservableCollection<string>();
 
             // A new load empties both caches; the visible list is kept for user icons because

@@ -13,6 +13,7 @@ using Xunit;
 
 namespace Velvotro.Tests.Catalogue
 {
+  [Collection("IconsCategorySettings")]
   public class IconsServiceTests
   {
     private static string IconsDbPath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "AppData", "Roaming", "Velvotro", "Db", "icons.db");

@@ -1,11 +1,15 @@
+using System.IO;
 using System.Linq;
+using GalaSoft.MvvmLight.Messaging;
 using Velvotro.Utils;
 using Velvotro.ViewModels;
 using Xunit;
 
 namespace Velvotro.Tests.DesktopApp
 {
-  /// <summary>Rules of the desktop app's screens that run without WPF.</summary>
+  /// <summary>Rules of the desktop app's screens that run without WPF. The catalogue's tests
+  /// write the same saved platform, so these do not run beside them.</summary>
+  [Collection("IconsCategorySettings")]
   public class AppRulesTests
   {
     /// <summary>Job 11: the sign-in and registration forms send only an email address.</summary>
@@ -31,6 +35,17 @@ namespace Velvotro.Tests.DesktopApp
       var first = new Platform(IconsCategorySettings.DefaultPlatformType);
       Assert.Equal("All", first.Title);
       Assert.Equal(PlatformType.Undefined, first.PlatformType);
+    }
+
+    /// <summary>Job 4: a saved platform that is not listed at start (the user's own icons join
+    /// the list only once they load) starts the navbar on "All".</summary>
+    [Fact]
+    public void NavbarStartsOnAllWhenTheSavedPlatformIsNotListed()
+    {
+      File.WriteAllText(Settings.GetFilePath<IconsCategorySettings>(), "{\"CurrentPlatform\":\"My\",\"CurrentCategory\":\"All\"}");
+      var navbar = new IconsNavbar();
+      Messenger.Default.Unregister(navbar);
+      Assert.Equal("All", navbar.SelectedPlatform.Title);
     }
   }
 }
