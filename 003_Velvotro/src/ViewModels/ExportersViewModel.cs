@@ -213,6 +213,8 @@ namespace Velvotro.ViewModels
             RaisePropertyChanged(() => Size4);
             RaisePropertyChanged(() => Size5);
             RaisePropertyChanged(() => Size6);
+            RaisePropertyChanged(() => SizeC);
+            RaisePropertyChanged(() => Sizes);
 
             // Any sale prompt left from the previous platform is dismissed.
             SaleFormats.IsShown = false;
@@ -483,12 +485,14 @@ namespace Velvotro.ViewModels
         }
 
         /// <summary>
-        /// Detaches the Parent handler and the license subscription added in OnLoaded.
+        /// Detaches the Parent handler and the license and category subscriptions added in
+        /// OnLoaded.
         /// </summary>
         private void OnUnloaded()
         {
             Parent.PropertyChanged -= Parent_PropertyChanged;
             Messenger.Default.Unregister<LicenseAppliedMessage>(this);
+            Messenger.Default.Unregister<CategoryChangedMessage>(this);
         }
 
         #endregion wpf api
