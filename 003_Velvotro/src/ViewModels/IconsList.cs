@@ -226,7 +226,10 @@ namespace Velvotro.ViewModels
 			// full on the UI thread with each new batch.
 			Messenger.Default.Register<UserIconsLoadedMessage>(this, (msg) =>
 			{
-				_userIcons.AddRange(msg.Icons);
+				lock (_userIcons)
+				{
+					_userIcons.AddRange(msg.Icons);
+				}
 
 				if (_selectedPlatform == PlatformType.My)
 				{
@@ -534,10 +537,17 @@ namespace Velvotro.ViewModels
 			if (source?.Name == null)
 				return new Icon[0];
 
+			// A copy taken under the writers' lock, as a batch may be appended meanwhile.
+			Icon[] cached;
+			lock (_icons)
+			{
+				cached = _icons.ToArray();
+			}
+
 			var icons = new List<Icon>();
-			icons.AddRange(_icons.Where(i => i.Name.Contains(source.Name)));
-			icons.AddRange(_icons.Where(i => source.Name.Contains(i.Name)));
-			icons.AddRange(_icons.Where(i => i.Tags != null && i.Tags.Any(t => t.Contains(source.Name))));
+			icons.AddRange(cached.Where(i => i.Name.Contains(source.Name)));
+			icons.AddRange(cached.Where(i => source.Name.Contains(i.Name)));
+			icons.AddRange(cached.Where(i => i.Tags != null && i.Tags.Any(t => t.Contains(source.Name))));
 
 			// GroupBy keeps groups in the order each Id first appears, so earlier rules decide
 			// where an icon lands.
@@ -551,8 +561,13 @@ namespace Velvotro.ViewModels
 			// checks below return an empty array.
 			var oldSearchNumber = _searchNumber;
 
-			// Copies the cache so that later filtering works on a fixed array.
-			var icons = _icons.ToArray();
+			// Copies the cache, under the lock its writers take, so that later filtering works on
+			// a fixed array.
+			Icon[] icons;
+			lock (_icons)
+			{
+				icons = _icons.ToArray();
+			}
 
 			// User icons skip the platform, category and sort rules below and go through
 			// GetUserIcons.
@@ -879,7 +894,11 @@ namespace Velvotro.ViewModels
 		/// </summary>
 		private Icon[] GetUserIcons(string searchText)
 		{
-			var icons = _userIcons as IEnumerable<Icon>;
+			IEnumerable<Icon> icons;
+			lock (_userIcons)
+			{
+				icons = _userIcons.ToArray();
+			}
 			
 			// Null, empty and whitespace-only text all count as no search.
 			if (string.IsNullOrWhiteSpace(searchText))
@@ -1017,12 +1036,7 @@ namespace Velvotro.ViewModels
 		/// </summary>
 		private void LoadIcons(bool reset = true)
 		{
-			if (reset)
-			{
-				_searchNumber++;
-			}
-
-			var oldSearchNumber = _searchNumber;
+			var oldSearchNumber = reset ? Interlocked.Increment(ref _searchNumber) : _searchNumber;
 			
 			// True only for a non-reset run whose platform, category and filter match the last
 			// run; the list is then appended to instead of cleared.
@@ -1107,7 +1121,7 @@ namespace Velvotro.ViewModels
 			// logged only once.
 			if (!string.IsNullOrWhiteSpace(SearchFilter))
 			{
-				SearchAnalitycsTimer(SearchFilter, Icons.Count);
+				SearchAnalitycsTimer(SearchFilter, iconItems.Count);
 			}
 		}
 
