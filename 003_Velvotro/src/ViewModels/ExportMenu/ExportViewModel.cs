@@ -145,9 +145,10 @@ namespace Velvotro.ViewModels.ExportMenu
             SetFormat(Settings.GetFormatType(Settings.SelectedFormat), true);
 
 
+            // The custom size is restored before the unchecks, whose handler saves the settings.
+            SizeC.Size = Settings.CustomSize;
             UnselectSizes();
             UncheckedSizes();
-            SizeC.Size = Settings.CustomSize;
             // The loop stops at the first hidden or locked slot, so later slots are never
             // considered. A slot is selected only when it is strictly closer to the saved size
             // than every slot of another size. For example, with 16, 32 and 48 and a saved 30,
