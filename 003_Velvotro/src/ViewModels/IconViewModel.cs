@@ -174,7 +174,7 @@ namespace Velvotro.ViewModels {
                 colorPostfix = "/" + System.Drawing.ColorTranslator.ToHtml(System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B)).TrimStart('#');
             }
 
-            var url = "///png.velvotro.com/" + iconName + "/" + platformType + "/" + size + colorPostfix;
+            var url = "https://png.velvotro.com/" + iconName + "/" + platformType + "/" + size + colorPostfix;
 
             ClipboardHelper.SetText(url);
         }
@@ -321,9 +321,10 @@ namespace Velvotro.ViewModels {
             } catch(DatabaseCorruptedException) {
                 DispatcherHelper.RunAsync(() => Messenger.Default.Send(new DatabaseCorruptedMessage()));
             } finally {
-                // Always clears the in-flight marker, whether the load succeeded, was cancelled or
-                // failed, so a later request can start a new load.
-                _imageLoadingTokenSource = null;
+                // Clears the in-flight marker, whether the load succeeded, was cancelled or failed,
+                // so a later request can start a new load; a newer load's marker is left alone.
+                if(_imageLoadingTokenSource?.Token == token)
+                    _imageLoadingTokenSource = null;
             }
         }
 
