@@ -595,7 +595,7 @@ namespace Velvotro.ViewModels
         /// </summary>
         private IEnumerable<IconViewModel> SearchByText(string searchText, IEnumerable<IconViewModel> icons, CancellationToken token)
         {
-            var searchWords = searchText.Trim().ToLowerInvariant().Split(' ')
+            var searchWords = searchText.Trim().ToLowerInvariant().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(x => new SearchWordContainer(x)).ToArray();
             var icons2 = icons.ToArray();
             return icons2.Length < 2000
@@ -705,7 +705,7 @@ namespace Velvotro.ViewModels
 
             if (string.IsNullOrWhiteSpace(searchText))
                 return icons.OrderByDescending(x => x.Icon.CreatedDate);
-            var words = searchText.Trim().ToLowerInvariant().Split(' ')
+            var words = searchText.Trim().ToLowerInvariant().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(x => new SearchWordContainer(x)).ToArray();
 
             return icons.Select(icon => new { Rating = words.Sum(word => GetIconSearchRating(icon.Icon, word, CancellationToken.None)), Icon = icon }).
@@ -721,7 +721,7 @@ namespace Velvotro.ViewModels
             _cancellationTokenSource?.Cancel();
             _cancellationTokenSource = new CancellationTokenSource();
             var token = _cancellationTokenSource.Token;
-            var data = GetIcons(_selectedPlatform, _selectedCategory, SearchFilter, token);
+            var data = GetIcons(_selectedPlatform, _selectedCategory, SearchFilter, token).ToArray();
             SimilarIconAvaliable = false;
             if (!token.IsCancellationRequested) LoadIcons(data);
         }
@@ -816,6 +816,7 @@ namespace Velvotro.ViewModels
                 {
                     Icons.Clear();
                     Groups.Clear();
+                    RaiseIconsChanged();
                 }).Task.DoNotWait();
             }
 
@@ -890,9 +891,9 @@ namespace Velvotro.ViewModels
         }
 
         /// <summary>
-        /// Recomputes the exportable and collection flags for the flat list against the current
-        /// exporter's type and size; grouped icons keep the flags set during LoadIcons. The in-app
-        /// purchase platform is left untouched, including the core platform value.
+        /// Recomputes the exportable and collection flags for the grouped and flat icons against
+        /// the current exporter's type and size. The in-app purchase platform is left untouched,
+        /// including the core platform value.
         /// </summary>
         private void ApplyLicenseConditions()
         {
@@ -900,7 +901,7 @@ namespace Velvotro.ViewModels
             {
                 return;
             }
-            foreach (var icon in Icons)
+            foreach (var icon in AllIcons)
             {
                 icon.IsExportable = _licenseService.IsIconExportable(icon.Icon, SelectedExporter.Type, SelectedExporter.Size);
                 icon.IsCollectionMode = IsCollectionMode;
