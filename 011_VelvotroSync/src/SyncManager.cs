@@ -514,7 +514,7 @@ namespace Velvotro.Sync
                     }
 
                     var dic = JsonConvert.DeserializeObject<Dictionary<string, string>>(value);
-                    icon.SubCategory = dic.ContainsKey(icon.Category) ? dic[icon.Category] : dic.FirstOrDefault().Value;
+                    icon.SubCategory = dic.ContainsKey(icon.Category ?? "") ? dic[icon.Category] : dic.FirstOrDefault().Value;
                     
                 } break;
             }
@@ -528,7 +528,7 @@ namespace Velvotro.Sync
             icon.Name = data.Name; 
             icon.Category = data.Category;
             icon.SubCategory = data.SubCategories == null ? null :  
-                data.SubCategories.TryGetValue(icon.Category, out var cat) 
+                data.SubCategories.TryGetValue(icon.Category ?? "", out var cat) 
                     ? cat : data.SubCategories.FirstOrDefault().Value;  
             icon.CreatedDate = data.Created.FromUnixTime(); 
             icon.Platform = data.Platform.ParsePlatformCode();

@@ -3,6 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using Xunit;
 
+// The tests share the stand-in's port and the settings files of one home, so they run one class at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Velvotro.Tests
 {
   /// <summary>

@@ -649,9 +649,9 @@ namespace Velvotro.ViewModels
 		/// </summary>
 		private Icon[] SearchByText(string searchText, Icon[] icons)
 		{
-			// Words are split on single spaces after trimming and lowercasing, and they are
-			// matched against the icons' lowercased names and tags.
-			var searchWords = searchText.Trim().ToLowerInvariant().Split(' ');
+			// Words are split on spaces, empty ones dropped, after trimming and lowercasing, and
+			// they are matched against the icons' lowercased names and tags.
+			var searchWords = searchText.Trim().ToLowerInvariant().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
 			// Checked once per icon, so a newer reload stops a long scan part-way and returns an
 			// empty array.
@@ -904,7 +904,7 @@ namespace Velvotro.ViewModels
 			if (string.IsNullOrWhiteSpace(searchText))
 				return icons.OrderByDescending(x => x.CreatedDate).ToArray();
 
-			var searchWords = searchText.Trim().ToLowerInvariant().Split(' ');
+			var searchWords = searchText.Trim().ToLowerInvariant().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			icons = icons.Select(icon => new
 			{
 				Rating = searchWords.Sum(word => GetIconSearchRating(icon, word)),
