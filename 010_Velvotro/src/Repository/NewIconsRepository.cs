@@ -227,7 +227,7 @@ namespace Velvotro.Repository
 
             Parallel.ForEach(Icons, icon =>
             {
-                icon.IconIndex.CategoryNumber = (byte) Array.IndexOf(categories, icon.Category);
+                icon.IconIndex.CategoryNumber = Array.IndexOf(categories, icon.Category);
                 icon.SearchIndex.SubCategory = (short) Array.IndexOf(subcategories, icon.SubCategory);
                 icon.SearchIndex.Name = Array.IndexOf(tagsAndNames, icon.Name);
                 icon.SearchIndex.Tags =
@@ -262,7 +262,7 @@ namespace Velvotro.Repository
                 MoveDbFromOtherUserIfNeeded();
                 _data = LoadIconsIndex<NewRepositoryData>() ?? new NewRepositoryData();
 
-                Icons = new List<Icon>(_data.IconIndex.Select(x => new Icon(x) {Category = _data.Categories[x.CategoryNumber]}));
+                Icons = new List<Icon>(_data.IconIndex.Select(x => new Icon(x) {Category = x.CategoryNumber > -1 && x.CategoryNumber < _data.Categories.Length ? _data.Categories[x.CategoryNumber] : null}));
 
                 await Task.Delay(500);
 

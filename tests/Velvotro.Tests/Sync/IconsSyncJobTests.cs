@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using LiteDB;
 using Newtonsoft.Json;
@@ -97,6 +98,24 @@ namespace Velvotro.Tests.Sync
       Assert.Contains("Skip", output);
       Assert.False(File.Exists(DbFile(home, "FullIconsIndex.ldb")));
       Assert.Equal(lastLaunch, JsonConvert.DeserializeObject<SyncSettings>(File.ReadAllText(StandInServerFixture.SettingsFile(home, "SyncSettings"))).LastLaunch);
+    }
+
+    [Fact]
+    public void An_icon_created_without_a_category_is_saved_and_the_index_loads_again()
+    {
+      using (var writer = new StreamWriter(new GZipStream(File.Create(_server.DataFile("sync/4/3.json.gz")), CompressionMode.Compress)))
+        writer.Write("[{\"icon_id\": \"1005\", \"action\": \"create\", \"data\": {\"id\": \"1005\", \"canonical_name\": \"star\", \"platform\": \"ios7\", "
+          + "\"created\": 1500000400, \"tags\": [\"star\"], \"files\": {\"svg\": \"<svg viewBox=\\\"0 0 24 24\\\"/>\"}, \"popularity\": 100}}]");
+      File.WriteAllText(ListFile, File.ReadAllText(ListFile).Replace("\"last_revision\": 2", "\"last_revision\": 3")
+        .Replace("\"revisions\": [", "\"revisions\": [{\"id\": 3, \"url\": \"http://127.0.0.1:8700/sync/4/3.json.gz\"},"));
+      var home = NewHome();
+      StandInServerFixture.RunProgram(_sync, home);
+      SetLastLaunch(home, DateTime.UtcNow.AddHours(-19));
+
+      var output = StandInServerFixture.RunProgram(_sync, home);
+
+      Assert.Contains("Last revision on local: 3", output);
+      Assert.Contains("Not necessary to update", output);
     }
 
     [Fact]

@@ -16,6 +16,6 @@ namespace Velvotro.Core.Model
         public long Popularity { get; set; }
 
         [ProtoMember(4)]
-        public byte CategoryNumber { get; set; }
+        public int CategoryNumber { get; set; }
     }
 }
