@@ -134,8 +134,6 @@ namespace Velvotro.Repository
 
         public void Add(Icon icon)
         {
-            if (Icons.Any(x => x.Id == icon.Id))
-                DeleteIcon(icon.Id);
             LockSlim.EnterWriteLock();
             try
             {
@@ -143,6 +141,7 @@ namespace Velvotro.Repository
                 collection.Delete(icon.Id);
                 collection.Insert(new NewIconData(icon));
 
+                Icons.RemoveAll(x => x.Id == icon.Id);
                 Icons.Add(icon);
             }
             finally
