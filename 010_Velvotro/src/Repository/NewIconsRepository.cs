@@ -370,11 +370,13 @@ namespace Velvotro.Repository
                                 File.Copy(dbFile, file.FullName, true);
                                 File.Copy(indexFile, file1.FullName, true);
                                 File.Copy(ipiFile, file2.FullName, true);
+                                break;
                             }
                         }
                         catch
                         {
-                            // ignored
+                            // a partial copy leaves no index, so the next profile or the sync rebuilds the database
+                            File.Delete(file1.FullName);
                         }
                 }
                 catch
