@@ -75,7 +75,7 @@ namespace Velvotro.Repository
 
         protected void SaveIconsIndex<T>(T data)
         {
-            LockSlim.EnterReadLock();
+            LockSlim.EnterWriteLock();
             try
             {
                 using (var fs = new FileStream(IconsIndexDbFilePath, FileMode.Create, FileAccess.Write,
@@ -90,13 +90,13 @@ namespace Velvotro.Repository
             }
             finally
             {
-                LockSlim.ExitReadLock();
+                LockSlim.ExitWriteLock();
             }
         }
 
         protected void SaveIconsSearchIndex<T>(T data)
         {
-            LockSlim.EnterReadLock();
+            LockSlim.EnterWriteLock();
             try
             {
                 using (var fs = new FileStream(IconsSearchIndexDbFilePath, FileMode.Create, FileAccess.Write,
@@ -111,7 +111,7 @@ namespace Velvotro.Repository
             }
             finally
             {
-                LockSlim.ExitReadLock();
+                LockSlim.ExitWriteLock();
             }
         }
 
