@@ -175,16 +175,9 @@ namespace Velvotro.Repository
         {
             Dispose();
             DB = null;
-            try
-            {
-                File.Delete(IconsSearchIndexDbFilePath);
-                File.Delete(IconsIndexDbFilePath);
-                File.Delete(IconsDbFilePath);
-            }
-            catch
-            {
-                // ignored
-            }
+            File.Delete(IconsSearchIndexDbFilePath);
+            File.Delete(IconsIndexDbFilePath);
+            File.Delete(IconsDbFilePath);
             
             LoadIconsIndex();
         }
@@ -210,19 +203,6 @@ namespace Velvotro.Repository
             catch (InvalidCastException e)
             {
                 throw new DatabaseCorruptedException($@"LiteDB fail", e);
-            }
-            catch (UnauthorizedAccessException)
-            {
-            }
-            catch (IOException)
-            {
-            }
-            catch (OutOfMemoryException)
-            {
-            }
-            catch
-            {
-                // ignored
             }
             finally
             {

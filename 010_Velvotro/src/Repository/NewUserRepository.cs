@@ -102,6 +102,7 @@ namespace Velvotro.Repository {
                     dbMustBeRebuilt = true;
                 } catch (Exception ex) {
                     Console.WriteLine(ex);
+                    throw;
                 }
             } finally {
 
