@@ -134,8 +134,6 @@ namespace Velvotro.Repository
 
         public void Add(Icon icon)
         {
-            if (Icons.Any(x => x.Id == icon.Id))
-                DeleteIcon(icon.Id);
             LockSlim.EnterWriteLock();
             try
             {
@@ -143,6 +141,7 @@ namespace Velvotro.Repository
                 collection.Delete(icon.Id);
                 collection.Insert(new NewIconData(icon));
 
+                Icons.RemoveAll(x => x.Id == icon.Id);
                 Icons.Add(icon);
             }
             finally
@@ -227,7 +226,7 @@ namespace Velvotro.Repository
 
             Parallel.ForEach(Icons, icon =>
             {
-                icon.IconIndex.CategoryNumber = (byte) Array.IndexOf(categories, icon.Category);
+                icon.IconIndex.CategoryNumber = Array.IndexOf(categories, icon.Category);
                 icon.SearchIndex.SubCategory = (short) Array.IndexOf(subcategories, icon.SubCategory);
                 icon.SearchIndex.Name = Array.IndexOf(tagsAndNames, icon.Name);
                 icon.SearchIndex.Tags =
@@ -262,7 +261,7 @@ namespace Velvotro.Repository
                 MoveDbFromOtherUserIfNeeded();
                 _data = LoadIconsIndex<NewRepositoryData>() ?? new NewRepositoryData();
 
-                Icons = new List<Icon>(_data.IconIndex.Select(x => new Icon(x) {Category = _data.Categories[x.CategoryNumber]}));
+                Icons = new List<Icon>(_data.IconIndex.Select(x => new Icon(x) {Category = x.CategoryNumber > -1 && x.CategoryNumber < _data.Categories.Length ? _data.Categories[x.CategoryNumber] : null}));
 
                 await Task.Delay(500);
 
@@ -371,11 +370,13 @@ namespace Velvotro.Repository
                                 File.Copy(dbFile, file.FullName, true);
                                 File.Copy(indexFile, file1.FullName, true);
                                 File.Copy(ipiFile, file2.FullName, true);
+                                break;
                             }
                         }
                         catch
                         {
-                            // ignored
+                            // a partial copy leaves no index, so the next profile or the sync rebuilds the database
+                            File.Delete(file1.FullName);
                         }
                 }
                 catch

@@ -75,7 +75,7 @@ namespace Velvotro.Repository
 
         protected void SaveIconsIndex<T>(T data)
         {
-            LockSlim.EnterReadLock();
+            LockSlim.EnterWriteLock();
             try
             {
                 using (var fs = new FileStream(IconsIndexDbFilePath, FileMode.Create, FileAccess.Write,
@@ -90,13 +90,13 @@ namespace Velvotro.Repository
             }
             finally
             {
-                LockSlim.ExitReadLock();
+                LockSlim.ExitWriteLock();
             }
         }
 
         protected void SaveIconsSearchIndex<T>(T data)
         {
-            LockSlim.EnterReadLock();
+            LockSlim.EnterWriteLock();
             try
             {
                 using (var fs = new FileStream(IconsSearchIndexDbFilePath, FileMode.Create, FileAccess.Write,
@@ -111,7 +111,7 @@ namespace Velvotro.Repository
             }
             finally
             {
-                LockSlim.ExitReadLock();
+                LockSlim.ExitWriteLock();
             }
         }
 
@@ -175,16 +175,9 @@ namespace Velvotro.Repository
         {
             Dispose();
             DB = null;
-            try
-            {
-                File.Delete(IconsSearchIndexDbFilePath);
-                File.Delete(IconsIndexDbFilePath);
-                File.Delete(IconsDbFilePath);
-            }
-            catch
-            {
-                // ignored
-            }
+            File.Delete(IconsSearchIndexDbFilePath);
+            File.Delete(IconsIndexDbFilePath);
+            File.Delete(IconsDbFilePath);
             
             LoadIconsIndex();
         }
@@ -210,19 +203,6 @@ namespace Velvotro.Repository
             catch (InvalidCastException e)
             {
                 throw new DatabaseCorruptedException($@"LiteDB fail", e);
-            }
-            catch (UnauthorizedAccessException)
-            {
-            }
-            catch (IOException)
-            {
-            }
-            catch (OutOfMemoryException)
-            {
-            }
-            catch
-            {
-                // ignored
             }
             finally
             {
