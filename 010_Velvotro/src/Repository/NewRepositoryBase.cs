@@ -175,9 +175,17 @@ namespace Velvotro.Repository
         {
             Dispose();
             DB = null;
-            File.Delete(IconsSearchIndexDbFilePath);
-            File.Delete(IconsIndexDbFilePath);
-            File.Delete(IconsDbFilePath);
+            try
+            {
+                File.Delete(IconsSearchIndexDbFilePath);
+                File.Delete(IconsIndexDbFilePath);
+                File.Delete(IconsDbFilePath);
+            }
+            catch
+            {
+                // a database that can't be deleted is not reloaded as if recovered
+                throw;
+            }
             
             LoadIconsIndex();
         }
@@ -203,6 +211,19 @@ namespace Velvotro.Repository
             catch (InvalidCastException e)
             {
                 throw new DatabaseCorruptedException($@"LiteDB fail", e);
+            }
+            catch (UnauthorizedAccessException)
+            {
+            }
+            catch (IOException)
+            {
+            }
+            catch (OutOfMemoryException)
+            {
+            }
+            catch
+            {
+                // ignored
             }
             finally
             {

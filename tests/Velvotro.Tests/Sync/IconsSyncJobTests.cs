@@ -105,7 +105,7 @@ namespace Velvotro.Tests.Sync
     public void An_icon_created_without_a_category_is_saved_and_the_index_loads_again()
     {
       using (var writer = new StreamWriter(new GZipStream(File.Create(_server.DataFile("sync/4/3.json.gz")), CompressionMode.Compress)))
-        writer.Write("[{\"icon_id\": \"1005\", \"action\": \"create\", \"data\": {\"id\": \"1005\", \"canonical_name\": \"star\", \"platform\": \"ios7\", "
+        writer.Write("[{\"icon_id\": \"1005\", \"action\": \"create\", \"data\": {\"id\": \"1005\", \"canonical_name\": \"star\", \"platform\": \"ios7\", \"subcategories\": {\"Shapes\": \"Stars\"}, "
           + "\"created\": 1500000400, \"tags\": [\"star\"], \"files\": {\"svg\": \"<svg viewBox=\\\"0 0 24 24\\\"/>\"}, \"popularity\": 100}}]");
       File.WriteAllText(ListFile, File.ReadAllText(ListFile).Replace("\"last_revision\": 2", "\"last_revision\": 3")
         .Replace("\"revisions\": [", "\"revisions\": [{\"id\": 3, \"url\": \"http://127.0.0.1:8700/sync/4/3.json.gz\"},"));
@@ -117,6 +117,7 @@ namespace Velvotro.Tests.Sync
 
       Assert.Contains("Last revision on local: 3", output);
       Assert.Contains("Not necessary to update", output);
+      Assert.Contains(Read<NewRepositoryData>(home, "FullIconsIndex.ldb").IconIndex, i => i.Id == "1005");
     }
 
     [Fact]
