@@ -43,7 +43,7 @@ namespace Velvotro.Api.Sync
                 return responseModel?.Collections?.Select(c => c.GetDomain()).ToArray();
             } catch {
                 System.Diagnostics.Debugger.Break();
-                return null;
+                throw;
             }
         }
 
@@ -55,6 +55,7 @@ namespace Velvotro.Api.Sync
                 collection.Icons = responseModel.Icons?.Select(i => i.GetDomain()).ToList() ?? new List<Core.Model.Icon>();
             } catch (Exception) {
                 System.Diagnostics.Debugger.Break();
+                throw;
             }
         }
 
@@ -68,6 +69,7 @@ namespace Velvotro.Api.Sync
                 GetPostResponse(urlString, content);
             } catch (Exception) {
                 System.Diagnostics.Debugger.Break();
+                throw;
             }
         }
 
@@ -83,6 +85,7 @@ namespace Velvotro.Api.Sync
             }
             catch (Exception) {
                 System.Diagnostics.Debugger.Break();
+                throw;
             }
         }
 
@@ -109,6 +112,7 @@ namespace Velvotro.Api.Sync
                 }
             } catch (Exception) {
                 System.Diagnostics.Debugger.Break();
+                throw;
             }
             return icons;
         }
@@ -127,6 +131,7 @@ namespace Velvotro.Api.Sync
                 collection.Id = responseTree?.GetNode("collection")?.GetArray("attributes")?.FirstOrDefault()?.GetValue("id");
             } catch (Exception) {
                 System.Diagnostics.Debugger.Break();
+                throw;
             }
             return collection;
         }
@@ -134,13 +139,14 @@ namespace Velvotro.Api.Sync
         public void RemoveIconFromCollection(Collection collection, Core.Model.Icon icon)
         {
             try {
-                var urlString = GetUrl(EditCollectionPath);
+                var urlString = GetUrl(RemoveIconFromCollectionPath);
 
                 var requestModel = new v_1._0._0.RemoveIconFromCollectionModel(icon);
                 var content = requestModel.GetContent();
                 GetPostResponse(urlString, content);
             } catch (Exception) {
                 System.Diagnostics.Debugger.Break();
+                throw;
             }
         }
 
