@@ -38,7 +38,7 @@ namespace Velvotro.Api
             public Entity(StringBuilder builder)
             {
                 _builder = builder;
-                _builder.AppendLine("{");
+                _builder.AppendLine(Open);
             }
 
             public Entity(string name, StringBuilder builder)
@@ -55,6 +55,7 @@ namespace Velvotro.Api
             protected readonly StringBuilder _builder;
 
             public void And() => _builder.AppendLine(",");
+            protected static string Escape(object value) => value?.ToString().Replace("\\", "\\\\").Replace("\"", "\\\"");
             protected abstract string Open { get; }
             protected abstract string Close { get; }
         }
@@ -75,7 +76,7 @@ namespace Velvotro.Api
 
             public void Add(string key, object value)
             {
-                _builder.AppendLine($"\"{key}\": \"{value}\"");
+                _builder.AppendLine($"\"{key}\": \"{Escape(value)}\"");
             }
         }
 
@@ -96,7 +97,7 @@ namespace Velvotro.Api
 
             public void Add(string item)
             {
-                _builder.AppendLine(@"""" + item + @"""");
+                _builder.AppendLine(@"""" + Escape(item) + @"""");
             }
         }
     }

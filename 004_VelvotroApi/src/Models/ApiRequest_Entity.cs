@@ -21,7 +21,7 @@ namespace Velvotro.Api.Models
             public Entity(StringBuilder builder)
             {
                 _builder = builder;
-                _builder.AppendLine("{");
+                _builder.AppendLine(Open);
             }
 
             public Entity(string name, StringBuilder builder)

@@ -69,7 +69,7 @@ namespace Velvotro.Api.Sync.v_1._0._0
 
         private static string ClearSvg(Icon icon)
         {
-            return icon.Svg.Replace("\"", "\\\"").Replace('\t', ' ').Replace('\n', ' ').Replace('\r', ' ');
+            return icon.Svg.Replace('\t', ' ').Replace('\n', ' ').Replace('\r', ' ');
         }
 
         private string GetPlatformCode(PlatformType platform)
