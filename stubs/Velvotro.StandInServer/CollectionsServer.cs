@@ -118,8 +118,8 @@ namespace Velvotro.StandInServer
               ["svg"] = (string)sent[i]["svg"] ?? "",
               ["base_icon_id"] = (string)sent[i]["base_icon_id"] ?? "",
               ["created"] = SyncDate((DateTime?)sent[i]["created_datetime"] ?? DateTime.UtcNow),
-              ["platform"] = sent[i]["plarform"],
-              ["platform_code"] = sent[i]["plarform_code"],
+              ["platform"] = sent[i]["platform"],
+              ["platform_code"] = sent[i]["platform_code"],
               // Every signed-in user is a free user: bitmaps only, with a link.
               ["features"] = new JObject { ["bitmap"] = "1", ["vector"] = "0", ["nolink"] = "0" }
             });

@@ -68,9 +68,9 @@ namespace Velvotro.Api.Sync.v_1_0_0
 							i.And();
 							i.Add("collection", _collection.OriginID);
 							i.And();
-							i.Add("plarform_code", GetPlatformCode(icon.Platform));
+							i.Add("platform_code", GetPlatformCode(icon.Platform));
 							i.And();
-							i.Add("plarform", GetPlatform(icon.Platform));
+							i.Add("platform", GetPlatform(icon.Platform));
 							// Icons with a server ID are referenced by base_icon_id; new or Office
 							// icons send their full SVG instead.
 							if (icon.OriginId > 0 && icon.Platform != PlatformType.Office)

@@ -46,9 +46,9 @@ namespace Velvotro.Api.Sync.v_1._0._0
                             unit.And();
                             unit.Add("collection", _collection.Id);
                             unit.And();
-                            unit.Add("plarform_code", GetPlatformCode(icon.Platform));
+                            unit.Add("platform_code", GetPlatformCode(icon.Platform));
                             unit.And();
-                            unit.Add("plarform", GetPlatform(icon.Platform));
+                            unit.Add("platform", GetPlatform(icon.Platform));
                             if (icon.Id > 0 && icon.Platform != PlatformType.Office) {
                                 unit.And();
                                 unit.Add("base_icon_id", icon.Id);
