@@ -39,7 +39,7 @@ namespace Velvotro.Api
         protected static string GetUrlParameters(object urlParameters)
         {
             var parametersArray = urlParameters.GetType().GetProperties()
-                .Select(x => $"{x.Name}={x.GetValue(urlParameters, null)}")
+                .Select(x => $"{x.Name}={WebUtility.UrlEncode($"{x.GetValue(urlParameters, null)}")}")
                 .ToArray();
             var parametersStr = string.Join("&", parametersArray);
 

@@ -51,9 +51,8 @@ namespace Velvotro
 		protected static string GetUrlParameters(object urlParameters)
 		{
 			var properties = urlParameters.GetType().GetProperties();
-			// Values are inserted without URL encoding, so they must not contain "&", "=" or other
-			// reserved characters; a null property yields "Name=".
-			var pairs = properties.Select(x => $"{x.Name}={x.GetValue(urlParameters, null)}").ToArray();
+			// Values are URL-encoded; a null property yields "Name=".
+			var pairs = properties.Select(x => $"{x.Name}={WebUtility.UrlEncode($"{x.GetValue(urlParameters, null)}")}").ToArray();
 			var parametersStr = string.Join("&", pairs);
 			return parametersStr;
 		}
