@@ -92,8 +92,7 @@ namespace Velvotro.Api
 
 		private void OnCompleteLoadIconsFromCollection(string collectionID, string response)
 		{
-			// Deserialization errors are caught here because GetRequest would otherwise report
-			// them as a failed request, while this path only logs and sends no failure message.
+			// Deserialization errors are caught here, logged and reported with the failure message.
 			try
 			{
 				var responseModel = JsonConvert.DeserializeObject<LoadIconsFromCollectionModel>(response);
@@ -106,6 +105,7 @@ namespace Velvotro.Api
 			catch (Exception exception)
 			{
 				Log.Error(exception, $"Failed to materialize a collection {collectionID}");
+				Messenger.Default.Send(new LoadIconsFromCollectionFailureMessage(collectionID));
 			}
 		}
 
@@ -255,8 +255,8 @@ namespace Velvotro.Api
 			string newOriginId = fullResult?.GetValue("id");
 			if (newOriginId == null)
 			{
-				// Execution continues after this error, so OriginID is set to null below.
 				Log.Error($"Failed to get a new identifier of created collection {collection.Id}. Check API version");
+				return;
 			}
 			if (collection.Id != returnedId)
 			{
