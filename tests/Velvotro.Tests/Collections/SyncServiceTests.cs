@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Text;
 using System.Threading;
 using GalaSoft.MvvmLight.Ioc;
 using Velvotro.Api;
@@ -8,6 +9,7 @@ using Velvotro.Api.Sync.Messages;
 using Velvotro.Interfaces;
 using Velvotro.License;
 using Velvotro.Tests.License;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Velvotro.Tests.Collections
@@ -92,6 +94,7 @@ namespace Velvotro.Tests.Collections
       Assert.Equal(icons.Select(i => i.OriginId.ToString()), filled.Icons.Select(i => i.Id));
       Assert.Equal(4242, filled.Icons[0].BaseId);
       Assert.Equal(PlatformType.IOS, filled.Icons[0].Platform);
+      Assert.Equal("iPhone/iOS 7", filled.Icons[0].Category);
       Assert.Equal("<svg a=\"1\"> <path d='\\'/></svg>", filled.Icons[1].Svg);
 
       // The icon added in this session is removed by the id the server gave it.
@@ -102,6 +105,27 @@ namespace Velvotro.Tests.Collections
 
       _service.RemoveCollection(collection);
       Assert.True(SpinWait.SpinUntil(() => LoadCollections() == null, 10000));
+    }
+
+    /// <summary>A request body with an array of arrays, as the request models write them.</summary>
+    private sealed class RowsRequest : Velvotro.Api.Models.ApiRequest
+    {
+      protected override void FillBody(StringBuilder builder, Unit parent)
+      {
+        using (new Array("rows", builder))
+        using (var row = new Array(builder))
+          row.Add("a");
+      }
+    }
+
+    [Fact]
+    public void Query_values_go_url_encoded_and_a_body_may_nest_an_unnamed_array()
+    {
+      var url = _service.GetUrl("/api/sync/collections/icons", new { CollectionID = "Logos & more #2 = 1+1" });
+      var sent = new Uri(url).Query.TrimStart('?').Split('&').Select(p => p.Split('=')).Single(p => p[0] == "CollectionID");
+      Assert.Equal("Logos & more #2 = 1+1", WebUtility.UrlDecode(sent[1]));
+
+      Assert.Equal("a", (string)JObject.Parse(new RowsRequest().GetContent())["rows"][0][0]);
     }
 
     [Fact]
