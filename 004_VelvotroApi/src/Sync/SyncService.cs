@@ -42,7 +42,7 @@ namespace Velvotro.Api.Sync
 
                 return responseModel?.Collections?.Select(c => c.GetDomain()).ToArray();
             } catch {
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                 throw;
             }
         }
@@ -54,7 +54,7 @@ namespace Velvotro.Api.Sync
                 var responseModel = Newtonsoft.Json.JsonConvert.DeserializeObject<v_1._0._0.LoadIconsFromCollectionModel>(response);
                 collection.Icons = responseModel.Icons?.Select(i => i.GetDomain()).ToList() ?? new List<Core.Model.Icon>();
             } catch (Exception) {
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                 throw;
             }
         }
@@ -68,7 +68,7 @@ namespace Velvotro.Api.Sync
                 var content = requestModel.GetContent();
                 GetPostResponse(urlString, content);
             } catch (Exception) {
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                 throw;
             }
         }
@@ -84,7 +84,7 @@ namespace Velvotro.Api.Sync
                 GetPostResponse(urlString, content);
             }
             catch (Exception) {
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                 throw;
             }
         }
@@ -111,7 +111,7 @@ namespace Velvotro.Api.Sync
                     i++;
                 }
             } catch (Exception) {
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                 throw;
             }
             return icons;
@@ -130,7 +130,7 @@ namespace Velvotro.Api.Sync
                 var responseTree = Newtonsoft.Json.JsonConvert.DeserializeObject<ApiResponseTree>(responseString);
                 collection.Id = responseTree?.GetNode("collection")?.GetArray("attributes")?.FirstOrDefault()?.GetValue("id");
             } catch (Exception) {
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                 throw;
             }
             return collection;
@@ -145,7 +145,7 @@ namespace Velvotro.Api.Sync
                 var content = requestModel.GetContent();
                 GetPostResponse(urlString, content);
             } catch (Exception) {
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                 throw;
             }
         }
@@ -158,7 +158,7 @@ namespace Velvotro.Api.Sync
 
                 return responseTree?.GetNode("collection")?.GetNode(collection.Id)?.GetNode("share")?.GetValue("url");
             } catch (Exception) {
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
             }
             return null;
         }
