@@ -42,8 +42,8 @@ namespace Velvotro.Api.Sync
 
                 return responseModel?.Collections?.Select(c => c.GetDomain()).ToArray();
             } catch {
-                System.Diagnostics.Debugger.Break();
-                return null;
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
+                throw;
             }
         }
 
@@ -54,7 +54,8 @@ namespace Velvotro.Api.Sync
                 var responseModel = Newtonsoft.Json.JsonConvert.DeserializeObject<v_1._0._0.LoadIconsFromCollectionModel>(response);
                 collection.Icons = responseModel.Icons?.Select(i => i.GetDomain()).ToList() ?? new List<Core.Model.Icon>();
             } catch (Exception) {
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
+                throw;
             }
         }
 
@@ -67,7 +68,8 @@ namespace Velvotro.Api.Sync
                 var content = requestModel.GetContent();
                 GetPostResponse(urlString, content);
             } catch (Exception) {
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
+                throw;
             }
         }
 
@@ -82,7 +84,8 @@ namespace Velvotro.Api.Sync
                 GetPostResponse(urlString, content);
             }
             catch (Exception) {
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
+                throw;
             }
         }
 
@@ -108,7 +111,8 @@ namespace Velvotro.Api.Sync
                     i++;
                 }
             } catch (Exception) {
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
+                throw;
             }
             return icons;
         }
@@ -126,7 +130,8 @@ namespace Velvotro.Api.Sync
                 var responseTree = Newtonsoft.Json.JsonConvert.DeserializeObject<ApiResponseTree>(responseString);
                 collection.Id = responseTree?.GetNode("collection")?.GetArray("attributes")?.FirstOrDefault()?.GetValue("id");
             } catch (Exception) {
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
+                throw;
             }
             return collection;
         }
@@ -134,13 +139,14 @@ namespace Velvotro.Api.Sync
         public void RemoveIconFromCollection(Collection collection, Core.Model.Icon icon)
         {
             try {
-                var urlString = GetUrl(EditCollectionPath);
+                var urlString = GetUrl(RemoveIconFromCollectionPath);
 
                 var requestModel = new v_1._0._0.RemoveIconFromCollectionModel(icon);
                 var content = requestModel.GetContent();
                 GetPostResponse(urlString, content);
             } catch (Exception) {
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
+                throw;
             }
         }
 
@@ -152,7 +158,7 @@ namespace Velvotro.Api.Sync
 
                 return responseTree?.GetNode("collection")?.GetNode(collection.Id)?.GetNode("share")?.GetValue("url");
             } catch (Exception) {
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
             }
             return null;
         }
