@@ -3,9 +3,10 @@
  * app's data folder. Load reads and deserialises that file. When the file is missing, empty or
  * unreadable, it falls back to SetDefaults and writes those defaults back. Save serialises on the
  * caller's thread and hands the write to a thread of its own, and one lock shared by all settings
- * types keeps two writes from overlapping.
+ * types keeps two writes, or a write and a read, from overlapping.
  */
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Xml.XPath;
 using Newtonsoft.Json;
@@ -17,12 +18,13 @@ namespace Velvotro
   public abstract class Settings 
   {
     private static readonly object _WriteLocker = new object();
+    private static readonly ConcurrentDictionary<string, string> _PendingWrites = new ConcurrentDictionary<string, string>();
 
     public abstract void SetDefaults();
 
     /// <summary>
     /// Errors while serialising are logged, not thrown; errors from the background write come
-    /// later, on its own thread, outside this try.
+    /// later, on its own thread, and are logged there.
     /// </summary>
     public void Save()
     {
@@ -47,17 +49,33 @@ namespace Velvotro
 
     private static void WriteToFileAsync(string filePath, string jsonStr)
     {
+      // The newest snapshot of each file waits here and a write takes whichever is newest, so an
+      // older save can never land after a newer one.
+      _PendingWrites[filePath] = jsonStr;
       // A foreground thread, so a program that ends right after saving still finishes the write.
       new System.Threading.Thread(() =>
       {
-        WriteToFile(filePath, jsonStr);
+        try
+        {
+          WriteToFile(filePath);
+        }
+        catch (Exception exception)
+        {
+          Icons8Core.Log.Error(exception, "Failure to save settings " + filePath);
+        }
       }).Start();
     }
 
-    private static void WriteToFile(string filePath, string jsonStr)
+    private static void WriteToFile(string filePath)
     {
       lock (_WriteLocker)
       {
+        // Nothing waits when an earlier thread already wrote this file's newest snapshot.
+        if (!_PendingWrites.TryRemove(filePath, out var jsonStr))
+        {
+          return;
+        }
+
         // false means overwrite, so each save replaces the whole file.
         using (var writer = new StreamWriter(filePath, false))
         {
@@ -96,6 +114,8 @@ namespace Velvotro
 
       try
       {
+        // The write lock keeps the read from seeing a file that a save is still writing.
+        lock (_WriteLocker)
         using (var reader = new StreamReader(filePath))
         {
           var settings = JsonConvert.DeserializeObject<T>(reader.ReadToEnd());

@@ -11,6 +11,7 @@ using Xunit;
 namespace Velvotro.Tests.Screens
 {
   /// <summary>Job 13: the options' sync switch (saved through ISettingsService) reaches the icon-database sync task of job 17.</summary>
+  [Collection("Icons8Core.Log")]
   public class SyncOptionTests
   {
     [Fact]

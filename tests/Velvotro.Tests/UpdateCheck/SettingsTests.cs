@@ -1,9 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Threading;
+using Velvotro.Core;
 using Xunit;
 
 namespace Velvotro.Tests.UpdateCheck
 {
+  // The tests that swap Icons8Core.Log.Out share one collection, so they run one at a time.
+  [Collection("Icons8Core.Log")]
   public class SettingsTests
   {
     [Fact]
@@ -27,6 +32,49 @@ namespace Velvotro.Tests.UpdateCheck
     private static string ReadOrNull(string path)
     {
       try { return File.ReadAllText(path); } catch (IOException) { return null; }
+    }
+
+    public class CountSettings : Settings
+    {
+      public int Count { get; set; }
+
+      public override void SetDefaults() => Count = 0;
+    }
+
+    public class UnwritableSettings : CountSettings
+    {
+    }
+
+    [Fact]
+    public void Quick_saves_leave_the_last_one_in_the_file_and_a_failed_write_is_logged()
+    {
+      var path = Settings.GetFilePath<CountSettings>();
+      var settings = new CountSettings();
+      for (var count = 1; count <= 100; count++)
+      {
+        settings.Count = count;
+        settings.Save();
+      }
+      // Load reads under the write lock; a plain read could make a write fail.
+      Assert.True(SpinWait.SpinUntil(() => File.Exists(path) && Settings.Load<CountSettings>().Count == 100, 5000));
+      Assert.False(SpinWait.SpinUntil(() => Settings.Load<CountSettings>().Count != 100, 500));
+
+      // A folder where the file should be makes the write fail on its own thread.
+      var unwritable = Settings.GetFilePath<UnwritableSettings>();
+      Directory.CreateDirectory(unwritable);
+      var logged = new List<string>();
+      var output = Icons8Core.Log.Out;
+      Icons8Core.Log.Out = message => { lock (logged) logged.Add(message); };
+      try
+      {
+        new UnwritableSettings().Save();
+        Assert.True(SpinWait.SpinUntil(() => { lock (logged) return logged.Contains("Failure to save settings " + unwritable); }, 5000));
+      }
+      finally
+      {
+        Icons8Core.Log.Out = output;
+        Directory.Delete(unwritable);
+      }
     }
 
     [Fact]
