@@ -261,7 +261,10 @@ namespace Velvotro.Core
           }
           else if (drawing is GeometryDrawing)
           {
-            return IsColor(drawing as GeometryDrawing);
+            if (IsColor(drawing as GeometryDrawing))
+            {
+              return true;
+            }
           }
         }
 
@@ -500,10 +503,13 @@ namespace Velvotro.Core
     {
       try
       {
-        var value = (string)Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows NT\\CurrentVersion").GetValue("productName");
-        if (_operatingSystemName == null)
+        using (var key = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows NT\\CurrentVersion"))
         {
-          _operatingSystemName = value;
+          var value = (string)key.GetValue("productName");
+          if (_operatingSystemName == null)
+          {
+            _operatingSystemName = value;
+          }
         }
 
         return _operatingSystemName;
