@@ -68,7 +68,7 @@ namespace Velvotro.Core.Model
 
         public bool? IsMulticolorForce { get; set; }
 
-        public static Regex IsColorRegex { get; } = new Regex("#[A-f0-9]{6,8}", RegexOptions.Compiled);
+        public static Regex IsColorRegex { get; } = new Regex("#[A-Fa-f0-9]{6,8}", RegexOptions.Compiled);
 
         public Icon()
         {
