@@ -1,4 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using Velvotro.Core;
 using Velvotro.Utils;
 using Velvotro.ViewModels;
 using Xunit;
@@ -6,6 +10,7 @@ using Xunit;
 namespace Velvotro.Tests.DesktopApp
 {
   /// <summary>Rules of the desktop app's screens that run without WPF.</summary>
+  [Collection("Icons8Core.Log")]
   public class AppRulesTests
   {
     /// <summary>Job 11: the sign-in and registration forms send only an email address.</summary>
@@ -31,6 +36,26 @@ namespace Velvotro.Tests.DesktopApp
       var first = new Platform(IconsCategorySettings.DefaultPlatformType);
       Assert.Equal("All", first.Title);
       Assert.Equal(PlatformType.Undefined, first.PlatformType);
+    }
+
+    /// <summary>A collection tile's background actions (sharing, turning tooltips off) that fail are
+    /// logged, and the app goes on.</summary>
+    [Fact]
+    public void A_failing_background_action_is_logged()
+    {
+      var logged = new List<string>();
+      var output = Icons8Core.Log.Out;
+      Icons8Core.Log.Out = message => { lock (logged) logged.Add(message); };
+      try
+      {
+        Icons8Core.Async("Share collection", collection => throw new InvalidOperationException(), "collection");
+        Icons8Core.Async("Disable tooltips", () => throw new InvalidOperationException());
+        Assert.True(SpinWait.SpinUntil(() => { lock (logged) return logged.Contains("Failure to: Share collection") && logged.Contains("Failure to: Disable tooltips"); }, 5000));
+      }
+      finally
+      {
+        Icons8Core.Log.Out = output;
+      }
     }
   }
 }
