@@ -7,7 +7,6 @@ using Xunit;
 
 namespace Velvotro.Tests.UpdateCheck
 {
-  // The tests that swap Icons8Core.Log.Out share one collection, so they run one at a time.
   public class SettingsTests
   {
     [Fact]
