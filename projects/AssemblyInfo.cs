@@ -1,4 +1,4 @@
-// The program's assembly metadata, from the constants of 006 Icons8Assembly.
+// The program's assembly metadata, from the constants of Icons8Assembly.
 using System.Reflection;
 
 [assembly: AssemblyVersion(Icons8Assembly.Version)]

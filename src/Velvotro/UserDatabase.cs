@@ -1,6 +1,6 @@
 /*
  * The collections store (user.db) of SqLiteUserRepository: a linq2db connection with the user's
- * collections (006 Collection, its icons aside) and the icons each collection holds, kept as the
+ * collections (Velvotro.Interfaces.Collection, its icons aside) and the icons each collection holds, kept as the
  * same protobuf bytes as in the icon database, in the collection's order (Position).
  */
 using LinqToDB;

@@ -1,11 +1,11 @@
 #!/usr/bin/env python3
-"""Makes the small icon database that ships with the app, 010_Velvotro/src/Db/icons.db: the schema
+"""Makes the small icon database that ships with the app, src/Velvotro/Db/icons.db: the schema
 SqLiteIconRepository reads (tables Icons and Variables, as linq2db creates them) and a few icons of
-our own, each stored as the protobuf bytes of a 006 Icon (field numbers from its ProtoMember tags).
+our own, each stored as the protobuf bytes of a Velvotro.Interfaces.Icon (field numbers from its ProtoMember tags).
 Run: python3 stubs/IconDatabase/make_icons_db.py"""
 import os, sqlite3
 
-PLATFORMS = {"Windows": 2, "IOS": 3, "Android_L": 4}  # 006 PlatformType values
+PLATFORMS = {"Windows": 2, "IOS": 3, "Android_L": 4}  # Velvotro.PlatformType values
 ICONS = [  # OriginId, name, platform, category, popularity, tags, SVG body
     (1001, "Up Arrow", "IOS", "Arrows", 90, ["up", "arrow"], '<path d="M12 3l7 8h-4v10H9V11H5z"/>'),
     (1002, "Right Arrow", "IOS", "Arrows", 70, ["right", "arrow"], '<path d="M21 12l-8 7v-4H3V9h10V5z"/>'),
@@ -36,7 +36,7 @@ def icon(origin_id, name, platform, category, popularity, tags, body):
     return (field(1, str(origin_id)) + field(2, origin_id) + field(4, name) + field(5, PLATFORMS[platform])
             + field(6, category) + b"".join(field(7, t) for t in tags) + field(9, popularity) + field(10, svg))
 
-path = os.path.join(os.path.dirname(os.path.abspath(__file__)), "..", "..", "010_Velvotro", "src", "Db", "icons.db")
+path = os.path.join(os.path.dirname(os.path.abspath(__file__)), "..", "..", "src", "Velvotro", "Db", "icons.db")
 if os.path.exists(path):
     os.remove(path)
 db = sqlite3.connect(path)

@@ -1,6 +1,6 @@
 /*
  * Stand-in for the Windows toast API (Windows.UI.Notifications and the types it takes), which no
- * registry serves for net48. It holds only the members the notification classes of 009 call. A
+ * registry serves for net48. It holds only the members the notification classes of Velvotro.Notifications call. A
  * toast is not shown on a desktop: the notifier writes what it is asked to show (the application
  * id and each text of the toast template) to the console.
  */

@@ -1,5 +1,5 @@
 /*
- * Runs the icon-database sync (011's SyncManager) in the app's process: first after the waiting
+ * Runs the icon-database sync (Velvotro.Sync.SyncManager) in the app's process: first after the waiting
  * time, then once each period, while synchronization is on in the options.
  */
 using System;
