@@ -120,7 +120,7 @@ namespace Velvotro
         /// </summary>
         public static NotificationsDisplay GetDisplay()
         {
-            if (Icons8Core.GetOperationgSystemName().Contains("Windows 10"))
+            if (Icons8Core.GetOperatingSystemName().Contains("Windows 10"))
             {
                 return new ActionCenterDisplay();
             } 

@@ -499,7 +499,7 @@ namespace Velvotro.Core
     /// Reads the Windows product name from the local machine registry; any failure, such as a
     /// missing key, gives an empty string instead of an exception.
     /// </summary>
-    public static string GetOperationgSystemName()
+    public static string GetOperatingSystemName()
     {
       try
       {
