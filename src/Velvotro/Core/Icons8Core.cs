@@ -199,18 +199,18 @@ namespace Velvotro.Core
         Messenger.Default.Send(message);
       }
 
-      public static void Receive<T>(object recepient, Action<T> action)
+      public static void Receive<T>(object recipient, Action<T> action)
       {
-        Messenger.Default.Register<T>(recepient, action);
+        Messenger.Default.Register<T>(recipient, action);
       }
 
       /// <summary>
       /// MVVM Light's Unregister(recipient) removes every registration the recipient has, whatever
       /// T is.
       /// </summary>
-      public static void NoReceive<T>(object recepient)
+      public static void NoReceive<T>(object recipient)
       {
-        Messenger.Default.Unregister(recepient);
+        Messenger.Default.Unregister(recipient);
       }
 
     }
