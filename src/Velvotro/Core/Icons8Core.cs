@@ -373,7 +373,7 @@ namespace Velvotro.Core
           }
           else if (drawing is GeometryDrawing)
           {
-            drawings.Add(drawing as GeometryDrawing);
+            drawings.Add(drawing);
           }
         }
 
