@@ -50,8 +50,7 @@ namespace Velvotro
         {
           var data = new System.Collections.Specialized.NameValueCollection();
           data["payload"] = payloadJson;
-          var response = client.UploadValues(ChannelURL, "POST", data);
-          var responseString = new UTF8Encoding().GetString(response);
+          client.UploadValues(ChannelURL, "POST", data);
         }
       }
       catch (Exception exception)
