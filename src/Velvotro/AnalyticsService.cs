@@ -134,13 +134,13 @@ namespace Velvotro
             });
         }
 
-        public void DownloadedCollection(string format, int size, int cnt, string downloadType)
+        public void DownloadedCollection(string format, int size, int iconsCount, string downloadType)
         {
             SendTrack("Downloaded a collection", new Dictionary<string, string>
             {
                 ["format"] = format,
                 ["size"] = size.ToString(),
-                ["number_of_icons"] = cnt.ToString(),
+                ["number_of_icons"] = iconsCount.ToString(),
                 ["download_type"] = downloadType
             });
         }

@@ -12,7 +12,7 @@ namespace Velvotro.Interfaces {
 		void UserLoggedIn();
 		void UserLoggedOut();
 		void DownloadedIcon (string format, int size, PlatformType platform, string downloadType);
-		void DownloadedCollection (string format, int size, int cnt, string downloadType);
+		void DownloadedCollection (string format, int size, int iconsCount, string downloadType);
 		void AttemptedToUsePaidFeature (string function, string message);
 		void ClickedCheckPricing();
 		void Recolored (string color);
