@@ -514,10 +514,8 @@ u0YxSH/MG5PViTEfs+Cs2a+Kk1qmPGsZi//SqQ1+jKutwDJQnCl9o89WAMd9wo1N
 		/// </summary>
 		private void NotifyNewLicenseApplied()
 		{
-			var licenseInfo = UserLicenseInfo;
-
 			// Оповещаем, что новая лицензия применена
-			Messenger.Default.Send(new LicenseAppliedMessage(licenseInfo));
+			Messenger.Default.Send(new LicenseAppliedMessage(UserLicenseInfo));
 
 			_analyticsService.SendIdentity();
 		}
