@@ -22,8 +22,7 @@ namespace Velvotro.Api
             var jObject = JObject.Load(reader);
 
             var response = new T();
-            foreach (var token in jObject.Properties()) {
-                var property = (JProperty)token;
+            foreach (var property in jObject.Properties()) {
                 response.AddStringModel(property.Name, property.Value.ToString());
             }
             return response;

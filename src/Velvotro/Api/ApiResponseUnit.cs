@@ -117,9 +117,7 @@ namespace Velvotro.Api
             }
 
             try {
-                var model = Newtonsoft.Json.JsonConvert.DeserializeObject<M>(stringModel);
-
-                return model;
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<M>(stringModel);
             } catch (Exception x) {
                 throw x;
             }
