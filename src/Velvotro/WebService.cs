@@ -91,19 +91,19 @@ namespace Velvotro
 			}
 		}
 
-		protected void AsyncPostJsonRequest(string url, string jsonContent, BeginPostRequestAction onBeginGet = null, CompletePostRequestAction onCompleteGet = null, FailurePostRequestAction onFailureGet = null)
+		protected void AsyncPostJsonRequest(string url, string jsonContent, BeginPostRequestAction onBeginPost = null, CompletePostRequestAction onCompletePost = null, FailurePostRequestAction onFailurePost = null)
 		{
-			ThreadPool.QueueUserWorkItem(s => PostJsonRequest(url, jsonContent, onBeginGet, onCompleteGet, onFailureGet));
+			ThreadPool.QueueUserWorkItem(s => PostJsonRequest(url, jsonContent, onBeginPost, onCompletePost, onFailurePost));
 		}
 
-		protected void PostJsonRequest(string url, string jsonContent, BeginPostRequestAction onBeginGet, CompletePostRequestAction onCompleteGet, FailurePostRequestAction onFailureGet)
+		protected void PostJsonRequest(string url, string jsonContent, BeginPostRequestAction onBeginPost, CompletePostRequestAction onCompletePost, FailurePostRequestAction onFailurePost)
 		{
 			string result = "";
 			try
 			{
 				// Unlike the GET path, the begin callback receives the URL, which still contains
 				// the hash query parameter.
-				if (onBeginGet != null) onBeginGet(url);
+				if (onBeginPost != null) onBeginPost(url);
 				var request = (HttpWebRequest) WebRequest.Create(url);
 				request.ContentType = "application/json";
 				request.Method = "POST";
@@ -118,14 +118,14 @@ namespace Velvotro
 				{
 					result = reader.ReadToEnd();
 					// A failure inside the completion callback also lands in the catch and
-					// triggers onFailureGet after completion has started.
-					if (onCompleteGet != null) onCompleteGet(result);
+					// triggers onFailurePost after completion has started.
+					if (onCompletePost != null) onCompletePost(result);
 				}
 			}
 			catch (Exception exception)
 			{
 				Log.Error(exception, $"Failed to send POST request {url.Split('?')[0]}");
-				if (onFailureGet != null) onFailureGet(exception);
+				if (onFailurePost != null) onFailurePost(exception);
 			}
 		}
 
