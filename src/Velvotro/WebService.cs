@@ -53,8 +53,7 @@ namespace Velvotro
 			var properties = urlParameters.GetType().GetProperties();
 			// Values are URL-encoded; a null property yields "Name=".
 			var pairs = properties.Select(x => $"{x.Name}={WebUtility.UrlEncode($"{x.GetValue(urlParameters, null)}")}").ToArray();
-			var parametersStr = string.Join("&", pairs);
-			return parametersStr;
+			return string.Join("&", pairs);
 		}
 
 		protected void AsyncGetRequest(string url, string id, BeginGetRequestAction onBeginGet = null, CompleteGetRequestAction onCompleteGet = null, FailureGetRequestAction onFailureGet = null)
@@ -114,7 +113,7 @@ namespace Velvotro
 					writer.Flush();
 					writer.Close();
 				}
-				using (var reader = new StreamReader(((HttpWebResponse) request.GetResponse()).GetResponseStream()))
+				using (var reader = new StreamReader(request.GetResponse().GetResponseStream()))
 				{
 					result = reader.ReadToEnd();
 					// A failure inside the completion callback also lands in the catch and
