@@ -43,8 +43,7 @@ namespace Velvotro.Api.Sync.v_1_0_0
 					var localStart = startIndex;
 					for (var index = 0; index < _icons.Length; index++)
 					{
-						var value = $"{localStart}";
-						createArray.Add(value);
+						createArray.Add($"{localStart}");
 						// No separator after the last element, which keeps the JSON array valid.
 						if (index < _icons.Length - 1)
 						{
