@@ -31,7 +31,7 @@ namespace Velvotro.Api.Sync.v_1_0_0
 				changes.Add("icon");
 			}
 			parent.And();
-			using (var uIcon = new Unit("icon", builder))
+			using (var iconUnit = new Unit("icon", builder))
 			{
 				// The same start value is used for the "create" list and the "attributes" keys so
 				// each listed ID matches its attribute block.
@@ -52,44 +52,44 @@ namespace Velvotro.Api.Sync.v_1_0_0
 						localStart++;
 					}
 				}
-				uIcon.And();
-				using (var ua = new Unit("attributes", builder))
+				iconUnit.And();
+				using (var attributes = new Unit("attributes", builder))
 				{
 					int localStart = startIndex;
 					for (var index = 0; index < _icons.Length; index++)
 					{
 						var icon = _icons[index];
-						using (var i = new Unit($"{localStart}", builder))
+						using (var iconAttributes = new Unit($"{localStart}", builder))
 						{
-							i.Add("id", $"{localStart}");
-							i.And();
-							i.Add("name", icon.Name);
-							i.And();
-							i.Add("collection", _collection.OriginID);
-							i.And();
-							i.Add("platform_code", GetPlatformCode(icon.Platform));
-							i.And();
-							i.Add("platform", GetPlatform(icon.Platform));
+							iconAttributes.Add("id", $"{localStart}");
+							iconAttributes.And();
+							iconAttributes.Add("name", icon.Name);
+							iconAttributes.And();
+							iconAttributes.Add("collection", _collection.OriginID);
+							iconAttributes.And();
+							iconAttributes.Add("platform_code", GetPlatformCode(icon.Platform));
+							iconAttributes.And();
+							iconAttributes.Add("platform", GetPlatform(icon.Platform));
 							// Icons with a server ID are referenced by base_icon_id; new or Office
 							// icons send their full SVG instead.
 							if (icon.OriginId > 0 && icon.Platform != PlatformType.Office)
 							{
-								i.And();
-								i.Add("base_icon_id", icon.OriginId);
+								iconAttributes.And();
+								iconAttributes.Add("base_icon_id", icon.OriginId);
 							}
 							else
 							{
-								i.And();
+								iconAttributes.And();
 								// "s" gives a sortable ISO 8601 time without zone, e.g.
 								// 2015-06-01T10:20:30.
-								i.Add("created_datetime", icon.CreatedDate.ToString("s"));
-								i.And();
-								i.Add("svg", ClearSvg(icon));
+								iconAttributes.Add("created_datetime", icon.CreatedDate.ToString("s"));
+								iconAttributes.And();
+								iconAttributes.Add("svg", ClearSvg(icon));
 							}
 						}
 						if (index < _icons.Length - 1)
 						{
-							ua.And();
+							attributes.And();
 						}
 						localStart++;
 					}
