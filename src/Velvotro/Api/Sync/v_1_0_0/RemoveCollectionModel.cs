@@ -26,9 +26,9 @@ namespace Velvotro.Api.Sync.v_1_0_0
 			parent.And();
 			using (new Unit("collection", builder))
 			{
-				using (var createArray = new Array("remove", builder))
+				using (var removeArray = new Array("remove", builder))
 				{
-					createArray.Add(_collection.Id);
+					removeArray.Add(_collection.Id);
 				}
 			}
 		}

@@ -24,10 +24,10 @@ namespace Velvotro.Api.Sync.v_1_0_0
 			parent.And();
 			using (new Unit("icon", builder))
 			{
-				using (var createArray = new Array("remove", builder))
+				using (var removeArray = new Array("remove", builder))
 				{
 					// The server's id of the icon: a local Id of an added icon is never sent to it.
-					createArray.Add(_icon.OriginId.ToString());
+					removeArray.Add(_icon.OriginId.ToString());
 				}
 			}
 		}
