@@ -250,9 +250,9 @@ namespace Velvotro.Api
 			Log.Debug($"Collection {collection.Name} / {collection.Id} was created");
 			var result = JsonConvert.DeserializeObject<ApiResponseTree>(response);
 			// Expects collection.attributes as an array; only the first element is read.
-			var fullResult = result?.GetNode("collection")?.GetArray("attributes")?.FirstOrDefault();
-			var returnedId = fullResult?.GetValue("client_id");
-			string newOriginId = fullResult?.GetValue("id");
+			var createdAttributes = result?.GetNode("collection")?.GetArray("attributes")?.FirstOrDefault();
+			var returnedId = createdAttributes?.GetValue("client_id");
+			string newOriginId = createdAttributes?.GetValue("id");
 			if (newOriginId == null)
 			{
 				Log.Error($"Failed to get a new identifier of created collection {collection.Id}. Check API version");
