@@ -22,8 +22,7 @@ namespace Velvotro.Api
             var parametersStr = urlParameters is null ? null : GetUrlParameters(urlParameters);
             parametersStr = SetGeneralParameters(parametersStr);
 
-            var result = host + path + "?" + parametersStr;
-            return result;
+            return host + path + "?" + parametersStr;
         }
 
         private string SetGeneralParameters(string parametersStr)
@@ -41,9 +40,7 @@ namespace Velvotro.Api
             var parametersArray = urlParameters.GetType().GetProperties()
                 .Select(x => $"{x.Name}={WebUtility.UrlEncode($"{x.GetValue(urlParameters, null)}")}")
                 .ToArray();
-            var parametersStr = string.Join("&", parametersArray);
-
-            return parametersStr;
+            return string.Join("&", parametersArray);
         }
 
         protected static string GetResponse(string url)
@@ -51,9 +48,8 @@ namespace Velvotro.Api
             var request = WebRequest.Create(url);
             request.Headers["caller"] = "icons8winapp";
 
-            using (var stream = new StreamReader(request.GetResponse().GetResponseStream())) {
-                var response = stream.ReadToEnd();
-                return response;
+            using (var reader = new StreamReader(request.GetResponse().GetResponseStream())) {
+                return reader.ReadToEnd();
             }
         }
 
@@ -71,9 +67,8 @@ namespace Velvotro.Api
                 streamWriter.Close();
             }
 
-            using (var streamReader = new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream())) {
-                var response = streamReader.ReadToEnd();
-                return response;
+            using (var streamReader = new StreamReader(request.GetResponse().GetResponseStream())) {
+                return streamReader.ReadToEnd();
             }
         }
 
