@@ -19,8 +19,8 @@ namespace Velvotro.Api.Sync.v_1._0._0
             }
             parent.And();
             using (var collectionUnit = new Unit("collection", builder)) {
-                using (var array = new Array("change", builder)) {
-                    array.Add(_collection.Id);
+                using (var changeArray = new Array("change", builder)) {
+                    changeArray.Add(_collection.Id);
                 }
                 collectionUnit.And();
                 using (new Unit("attributes", builder)) {
