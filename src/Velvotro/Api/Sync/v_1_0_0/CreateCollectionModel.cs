@@ -21,7 +21,7 @@ namespace Velvotro.Api.Sync.v_1_0_0
 				changes.Add("collection");
 			}
 			parent.And();
-			using (var addCollectionUnit = new Unit("collection", builder))
+			using (var collectionUnit = new Unit("collection", builder))
 			{
 				using (var createArray = new Array("create", builder))
 				{
@@ -29,7 +29,7 @@ namespace Velvotro.Api.Sync.v_1_0_0
 					// OnCompleteCreateCollection compares it with the returned client_id.
 					createArray.Add(_collection.Id);
 				}
-				addCollectionUnit.And();
+				collectionUnit.And();
 				using (new Unit("attributes", builder))
 				{
 					using (var attributes = new Unit(_collection.Id, builder))
