@@ -53,8 +53,7 @@ namespace Velvotro
 			var properties = urlParameters.GetType().GetProperties();
 			// Values are URL-encoded; a null property yields "Name=".
 			var pairs = properties.Select(x => $"{x.Name}={WebUtility.UrlEncode($"{x.GetValue(urlParameters, null)}")}").ToArray();
-			var parametersStr = string.Join("&", pairs);
-			return parametersStr;
+			return string.Join("&", pairs);
 		}
 
 		protected void AsyncGetRequest(string url, string id, BeginGetRequestAction onBeginGet = null, CompleteGetRequestAction onCompleteGet = null, FailureGetRequestAction onFailureGet = null)
@@ -91,19 +90,19 @@ namespace Velvotro
 			}
 		}
 
-		protected void AsyncPostJsonRequest(string url, string jsonContent, BeginPostRequestAction onBeginGet = null, CompletePostRequestAction onCompleteGet = null, FailurePostRequestAction onFailureGet = null)
+		protected void AsyncPostJsonRequest(string url, string jsonContent, BeginPostRequestAction onBeginPost = null, CompletePostRequestAction onCompletePost = null, FailurePostRequestAction onFailurePost = null)
 		{
-			ThreadPool.QueueUserWorkItem(s => PostJsonRequest(url, jsonContent, onBeginGet, onCompleteGet, onFailureGet));
+			ThreadPool.QueueUserWorkItem(s => PostJsonRequest(url, jsonContent, onBeginPost, onCompletePost, onFailurePost));
 		}
 
-		protected void PostJsonRequest(string url, string jsonContent, BeginPostRequestAction onBeginGet, CompletePostRequestAction onCompleteGet, FailurePostRequestAction onFailureGet)
+		protected void PostJsonRequest(string url, string jsonContent, BeginPostRequestAction onBeginPost, CompletePostRequestAction onCompletePost, FailurePostRequestAction onFailurePost)
 		{
 			string result = "";
 			try
 			{
 				// Unlike the GET path, the begin callback receives the URL, which still contains
 				// the hash query parameter.
-				if (onBeginGet != null) onBeginGet(url);
+				if (onBeginPost != null) onBeginPost(url);
 				var request = (HttpWebRequest) WebRequest.Create(url);
 				request.ContentType = "application/json";
 				request.Method = "POST";
@@ -114,18 +113,18 @@ namespace Velvotro
 					writer.Flush();
 					writer.Close();
 				}
-				using (var reader = new StreamReader(((HttpWebResponse) request.GetResponse()).GetResponseStream()))
+				using (var reader = new StreamReader(request.GetResponse().GetResponseStream()))
 				{
 					result = reader.ReadToEnd();
 					// A failure inside the completion callback also lands in the catch and
-					// triggers onFailureGet after completion has started.
-					if (onCompleteGet != null) onCompleteGet(result);
+					// triggers onFailurePost after completion has started.
+					if (onCompletePost != null) onCompletePost(result);
 				}
 			}
 			catch (Exception exception)
 			{
 				Log.Error(exception, $"Failed to send POST request {url.Split('?')[0]}");
-				if (onFailureGet != null) onFailureGet(exception);
+				if (onFailurePost != null) onFailurePost(exception);
 			}
 		}
 
