@@ -17,12 +17,12 @@ namespace Velvotro
 
         protected DatabaseType GetDatabase()
         {
-            var appData = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            var userProfile = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
             // Appended straight after the profile folder, so it keeps its leading backslash.
             var iconDataPath = @"\AppData\Roaming\Velvotro\Db";
             var fileName = GetDatabaseFileName();
             //C:\Users\user\AppData\Roaming\Velvotro\DB\icons.db
-            var sqlitePath = $"{appData}{iconDataPath}\\{fileName}";
+            var sqlitePath = $"{userProfile}{iconDataPath}\\{fileName}";
             // SQLite opens the file natively, where Mono's MONO_IOMAP maps no backslashes.
             sqlitePath = sqlitePath.Replace('\\', System.IO.Path.DirectorySeparatorChar);
 
