@@ -141,11 +141,11 @@ namespace Velvotro
             }
         }
 
-        internal static Icon Unpack(byte[] icon)
+        internal static Icon Unpack(byte[] data)
         {
             try
             {
-                using (var ms = new MemoryStream(icon))
+                using (var ms = new MemoryStream(data))
                 {
                     return ProtoBuf.Serializer.Deserialize<Icon>(ms);
                 }
