@@ -142,11 +142,11 @@ namespace Velvotro.Repository {
             var oldIconsFile = new FileInfo(Path.Combine(oldPath, _iconsDbName));
 
             if (oldIconsFile.Exists) {
-                var newePath = new FileInfo(IconsDbFilePath);
+                var newFile = new FileInfo(IconsDbFilePath);
 
-                if (!newePath.Exists || newePath.LastWriteTimeUtc < oldIconsFile.LastWriteTimeUtc) {
+                if (!newFile.Exists || newFile.LastWriteTimeUtc < oldIconsFile.LastWriteTimeUtc) {
                     try {
-                        File.Copy(oldIconsFile.FullName, newePath.FullName, true);
+                        File.Copy(oldIconsFile.FullName, newFile.FullName, true);
 
                         File.Delete(oldIconsFile.FullName);
                     } catch {
@@ -159,11 +159,11 @@ namespace Velvotro.Repository {
 
             if (oldIndexFile.Exists) {
 
-                var newePath = new FileInfo(IconsIndexDbFilePath);
+                var newFile = new FileInfo(IconsIndexDbFilePath);
 
-                if (!newePath.Exists || newePath.LastWriteTimeUtc < oldIndexFile.LastWriteTimeUtc) {
+                if (!newFile.Exists || newFile.LastWriteTimeUtc < oldIndexFile.LastWriteTimeUtc) {
                     try {
-                        File.Copy(oldIndexFile.FullName, newePath.FullName, true);
+                        File.Copy(oldIndexFile.FullName, newFile.FullName, true);
 
                         File.Delete(oldIndexFile.FullName);
                     } catch {
