@@ -210,7 +210,7 @@ namespace Velvotro.Repository
             }
             catch (InvalidCastException e)
             {
-                throw new DatabaseCorruptedException($@"LiteDB fail", e);
+                throw new DatabaseCorruptedException("LiteDB fail", e);
             }
             catch (UnauthorizedAccessException)
             {
