@@ -298,16 +298,16 @@ namespace Velvotro.Repository
         {
             var assemblyFolder = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
 
-            var file = new FileInfo(Path.Combine(assemblyFolder, _iconsDbName));
-            if (file.Exists)
+            var shippedIconsFile = new FileInfo(Path.Combine(assemblyFolder, _iconsDbName));
+            if (shippedIconsFile.Exists)
             {
                 var preInstalledIconDataFile = new FileInfo(IconsDbFilePath);
 
-                if (!preInstalledIconDataFile.Exists || preInstalledIconDataFile.LastWriteTimeUtc < file.LastWriteTimeUtc ||
+                if (!preInstalledIconDataFile.Exists || preInstalledIconDataFile.LastWriteTimeUtc < shippedIconsFile.LastWriteTimeUtc ||
                     preInstalledIconDataFile.Length < 209715200)
                     try
                     {
-                        File.Copy(file.FullName, preInstalledIconDataFile.FullName, true);
+                        File.Copy(shippedIconsFile.FullName, preInstalledIconDataFile.FullName, true);
                     }
                     catch
                     {
@@ -315,15 +315,15 @@ namespace Velvotro.Repository
                     }
             }
 
-            var file1 = new FileInfo(Path.Combine(assemblyFolder, _indexFileName));
-            if (file1.Exists)
+            var shippedIndexFile = new FileInfo(Path.Combine(assemblyFolder, _indexFileName));
+            if (shippedIndexFile.Exists)
             {
                 var preInstalledIndexFile = new FileInfo(IconsIndexDbFilePath);
-                if (!preInstalledIndexFile.Exists || preInstalledIndexFile.LastWriteTimeUtc <  file1.LastWriteTimeUtc ||
+                if (!preInstalledIndexFile.Exists || preInstalledIndexFile.LastWriteTimeUtc <  shippedIndexFile.LastWriteTimeUtc ||
                     preInstalledIndexFile.Length < 5242880)
                     try
                     {
-                        File.Copy(file1.FullName, preInstalledIndexFile.FullName, true);
+                        File.Copy(shippedIndexFile.FullName, preInstalledIndexFile.FullName, true);
                     }
                     catch
                     {
@@ -331,15 +331,15 @@ namespace Velvotro.Repository
                     }
             }
 
-            var file2 = new FileInfo(Path.Combine(assemblyFolder, _searchIndexFileName));
-            if (file2.Exists)
+            var shippedSearchIndexFile = new FileInfo(Path.Combine(assemblyFolder, _searchIndexFileName));
+            if (shippedSearchIndexFile.Exists)
             {
                 var preInstalledSearchIndex = new FileInfo(IconsSearchIndexDbFilePath);
-                if (!preInstalledSearchIndex.Exists || preInstalledSearchIndex.LastWriteTimeUtc <  file2.LastWriteTimeUtc ||
+                if (!preInstalledSearchIndex.Exists || preInstalledSearchIndex.LastWriteTimeUtc <  shippedSearchIndexFile.LastWriteTimeUtc ||
                     preInstalledSearchIndex.Length < 5242880)
                     try
                     {
-                        File.Copy(file2.FullName, preInstalledSearchIndex.FullName, true);
+                        File.Copy(shippedSearchIndexFile.FullName, preInstalledSearchIndex.FullName, true);
                     }
                     catch
                     {
@@ -351,10 +351,10 @@ namespace Velvotro.Repository
         private void MoveDbFromOtherUserIfNeeded()
         {
             var driveRootDir = Path.GetDirectoryName(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile));
-            var file = new FileInfo(IconsDbFilePath);
-            var file1 = new FileInfo(IconsIndexDbFilePath);
-            var file2 = new FileInfo(IconsSearchIndexDbFilePath);
-            if (!file.Exists || !file1.Exists || !file2.Exists)
+            var iconsDbFile = new FileInfo(IconsDbFilePath);
+            var indexDbFile = new FileInfo(IconsIndexDbFilePath);
+            var searchIndexDbFile = new FileInfo(IconsSearchIndexDbFilePath);
+            if (!iconsDbFile.Exists || !indexDbFile.Exists || !searchIndexDbFile.Exists)
                 try
                 {
                     var dirs = Directory.GetDirectories(driveRootDir);
@@ -364,19 +364,19 @@ namespace Velvotro.Repository
                             var dirPath = Path.Combine(dir, @"AppData\Local\Velvotro\Pichon\Db");
                             var dbFile = Path.Combine(dirPath, _iconsDbName);
                             var indexFile = Path.Combine(dirPath, _indexFileName);
-                            var ipiFile = Path.Combine(dirPath, _searchIndexFileName);
-                            if (File.Exists(indexFile) && File.Exists(dbFile) && File.Exists(ipiFile))
+                            var searchIndexFile = Path.Combine(dirPath, _searchIndexFileName);
+                            if (File.Exists(indexFile) && File.Exists(dbFile) && File.Exists(searchIndexFile))
                             {
-                                File.Copy(dbFile, file.FullName, true);
-                                File.Copy(indexFile, file1.FullName, true);
-                                File.Copy(ipiFile, file2.FullName, true);
+                                File.Copy(dbFile, iconsDbFile.FullName, true);
+                                File.Copy(indexFile, indexDbFile.FullName, true);
+                                File.Copy(searchIndexFile, searchIndexDbFile.FullName, true);
                                 break;
                             }
                         }
                         catch
                         {
                             // a partial copy leaves no index, so the next profile or the sync rebuilds the database
-                            File.Delete(file1.FullName);
+                            File.Delete(indexDbFile.FullName);
                         }
                 }
                 catch
