@@ -136,11 +136,11 @@ namespace Velvotro.Sync
             if (revisionsCount == 0)
                 return;
 
-            var iids = Enumerable.Range(_localRevision + 1, revisionsCount).ToArray();
+            var revisionIds = Enumerable.Range(_localRevision + 1, revisionsCount).ToArray();
 
-            foreach (var iid in iids)
+            foreach (var revisionId in revisionIds)
             {
-                await SetupRevision(iid);
+                await SetupRevision(revisionId);
                 if (!IsRunning)
                 {
                     break;
