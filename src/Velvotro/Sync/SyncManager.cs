@@ -343,7 +343,7 @@ namespace Velvotro.Sync
                     ExecuteOperationAdd(icon, operation, ref isSvgChanged);
                     break;
                 default:
-                    Icons8Core.Log.Warning($"Undefined operation type " + operation.Type + " for icon " + icon.Id);
+                    Icons8Core.Log.Warning("Undefined operation type " + operation.Type + " for icon " + icon.Id);
                     break;
             }
         }
@@ -494,7 +494,7 @@ namespace Velvotro.Sync
                     }
                     else
                     {
-                        Icons8Core.Log.Warning($"Undefined operation path " + operation.Path + " for icon " + icon.Id);
+                        Icons8Core.Log.Warning("Undefined operation path " + operation.Path + " for icon " + icon.Id);
                     }
                     
                 } break;
