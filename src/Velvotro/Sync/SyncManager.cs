@@ -353,7 +353,7 @@ namespace Velvotro.Sync
         {
             var value = operation.Value?.ToString();
             var path = operation.Path.Split('/');
-            var firstList = path.Length > 1 ? path[1] : "-";
+            var field = path.Length > 1 ? path[1] : "-";
 
             var index = -1;
             if (path.Length > 2)
@@ -361,7 +361,7 @@ namespace Velvotro.Sync
                 int.TryParse(path[2], out index);
             }
 
-            switch (firstList)
+            switch (field)
             {
                 case "tags":
                 {
@@ -398,7 +398,7 @@ namespace Velvotro.Sync
         private void ExecuteOperationRemove(Icon icon, DatabaseRevision_v2.DataUpdate.Operation operation, ref bool isSvgChanged)
         {
             var path = operation.Path.Split('/');
-            var firstList = path.Length > 1 ? path[1] : "-";
+            var field = path.Length > 1 ? path[1] : "-";
 
             var index = -1;
             if (path.Length > 2)
@@ -406,7 +406,7 @@ namespace Velvotro.Sync
                 int.TryParse(path[2], out index);
             }
 
-            switch (firstList)
+            switch (field)
             {
                 case "tags":
                 {
@@ -440,7 +440,7 @@ namespace Velvotro.Sync
         {
             var value = operation.Value?.ToString();
             var path = operation.Path.Split('/');
-            var firstList = path.Length > 1 ? path[1] : "-";
+            var field = path.Length > 1 ? path[1] : "-";
 
             var index = -1;
             if (path.Length > 2)
@@ -451,7 +451,7 @@ namespace Velvotro.Sync
                 }
             }
 
-            switch (firstList)
+            switch (field)
             {
                 case "canonical_name":
                     icon.Name = value;
