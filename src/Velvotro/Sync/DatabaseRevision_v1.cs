@@ -120,18 +120,18 @@ namespace Velvotro.Sync
             {
                 // The "data" field has two shapes: an array means a list of patch operations,
                 // anything else is read as a full icon record.
-                var load = JToken.Load(reader);
+                var token = JToken.Load(reader);
                 DataChange result;
-                if (load.Type == JTokenType.Array)
+                if (token.Type == JTokenType.Array)
                 {
-                    var operations = load.ToObject<DataUpdate.Operation[]>();
+                    var operations = token.ToObject<DataUpdate.Operation[]>();
                     result = new DataUpdate
                     {
                         Operations = operations
                     };
                 }
                 else
-                    result = load.ToObject<DataCreate>();
+                    result = token.ToObject<DataCreate>();
                 return result;
             }
 
