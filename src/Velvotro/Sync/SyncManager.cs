@@ -136,11 +136,11 @@ namespace Velvotro.Sync
             if (revisionsCount == 0)
                 return;
 
-            var iids = Enumerable.Range(_localRevision + 1, revisionsCount).ToArray();
+            var revisionIds = Enumerable.Range(_localRevision + 1, revisionsCount).ToArray();
 
-            foreach (var iid in iids)
+            foreach (var revisionId in revisionIds)
             {
-                await SetupRevision(iid);
+                await SetupRevision(revisionId);
                 if (!IsRunning)
                 {
                     break;
@@ -343,7 +343,7 @@ namespace Velvotro.Sync
                     ExecuteOperationAdd(icon, operation, ref isSvgChanged);
                     break;
                 default:
-                    Icons8Core.Log.Warning($"Undefined operation type " + operation.Type + " for icon " + icon.Id);
+                    Icons8Core.Log.Warning("Undefined operation type " + operation.Type + " for icon " + icon.Id);
                     break;
             }
         }
@@ -353,7 +353,7 @@ namespace Velvotro.Sync
         {
             var value = operation.Value?.ToString();
             var path = operation.Path.Split('/');
-            var firstList = path.Length > 1 ? path[1] : "-";
+            var field = path.Length > 1 ? path[1] : "-";
 
             var index = -1;
             if (path.Length > 2)
@@ -361,7 +361,7 @@ namespace Velvotro.Sync
                 int.TryParse(path[2], out index);
             }
 
-            switch (firstList)
+            switch (field)
             {
                 case "tags":
                 {
@@ -398,7 +398,7 @@ namespace Velvotro.Sync
         private void ExecuteOperationRemove(Icon icon, DatabaseRevision_v2.DataUpdate.Operation operation, ref bool isSvgChanged)
         {
             var path = operation.Path.Split('/');
-            var firstList = path.Length > 1 ? path[1] : "-";
+            var field = path.Length > 1 ? path[1] : "-";
 
             var index = -1;
             if (path.Length > 2)
@@ -406,7 +406,7 @@ namespace Velvotro.Sync
                 int.TryParse(path[2], out index);
             }
 
-            switch (firstList)
+            switch (field)
             {
                 case "tags":
                 {
@@ -440,7 +440,7 @@ namespace Velvotro.Sync
         {
             var value = operation.Value?.ToString();
             var path = operation.Path.Split('/');
-            var firstList = path.Length > 1 ? path[1] : "-";
+            var field = path.Length > 1 ? path[1] : "-";
 
             var index = -1;
             if (path.Length > 2)
@@ -451,7 +451,7 @@ namespace Velvotro.Sync
                 }
             }
 
-            switch (firstList)
+            switch (field)
             {
                 case "canonical_name":
                     icon.Name = value;
@@ -494,7 +494,7 @@ namespace Velvotro.Sync
                     }
                     else
                     {
-                        Icons8Core.Log.Warning($"Undefined operation path " + operation.Path + " for icon " + icon.Id);
+                        Icons8Core.Log.Warning("Undefined operation path " + operation.Path + " for icon " + icon.Id);
                     }
                     
                 } break;
