@@ -139,9 +139,9 @@ namespace Velvotro.ViewModels
             CopyShortcutCommand = new RelayCommand(OnCopyShortcutCommandExecute);
             CopyImageCommand = new RelayCommand(OnCopyImageCommandExecute);
             FindSimilarCommand = new RelayCommand(OnFindSimilarCommandExecute);
-            ExportIconCommand = new RelayCommand(OnExportIconCommadExecute);
-            DeleteIconCommand = new RelayCommand(OnDeleteIconCommadExecute);
-            CopyLinkCommand = new RelayCommand(OnCopyLinkCommadExecute);
+            ExportIconCommand = new RelayCommand(OnExportIconCommandExecute);
+            DeleteIconCommand = new RelayCommand(OnDeleteIconCommandExecute);
+            CopyLinkCommand = new RelayCommand(OnCopyLinkCommandExecute);
         }
 
         private void OnCopyShortcutCommandExecute()
@@ -204,7 +204,7 @@ namespace Velvotro.ViewModels
             _iconsList.FindSimilarIcons(this, _icon);
         }
 
-        private void OnExportIconCommadExecute()
+        private void OnExportIconCommandExecute()
         {
             if (!IsExportable)
             {
@@ -226,7 +226,7 @@ namespace Velvotro.ViewModels
             }
         }       
 
-        public void OnCopyLinkCommadExecute()
+        public void OnCopyLinkCommandExecute()
         {
             // The link is built from the entry in the list that has the same Id; nothing happens
             // when there is no such entry.
@@ -247,7 +247,7 @@ namespace Velvotro.ViewModels
             Icons8Core.Log.Track("copy_to_clipboard", "icon_link", originIcon.OriginId.ToString());
         }
 
-        public void OnDeleteIconCommadExecute()
+        public void OnDeleteIconCommandExecute()
         {
             // Works only while a collection is selected. The message carries the removal from the
             // collection, and the tile is then dropped from the visible list.

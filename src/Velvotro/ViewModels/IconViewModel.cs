@@ -140,7 +140,7 @@ namespace Velvotro.ViewModels {
         public RelayCommand CopyImageCommand => new RelayCommand(OnCopyImageCommandExecute);
         public RelayCommand FindSimilarCommand => new RelayCommand(OnFindSimilarCommandExecute);
         public RelayCommand ExportIconCommand => new RelayCommand(OnExportIconCommandExecute);
-        public RelayCommand DeleteIconCommand => new RelayCommand(OnDeleteIconCommadExecute);
+        public RelayCommand DeleteIconCommand => new RelayCommand(OnDeleteIconCommandExecute);
         public RelayCommand CopyLinkToIcons8Command => new RelayCommand(OnCopyLinkToIcons8CommandExecute);
         public RelayCommand CopyLinkToCdnCommand => new RelayCommand(OnCopyLinkToCdnCommandExecute);
         public RelayCommand<CollectionViewModel> AddToCollectionCommand => new RelayCommand<CollectionViewModel>(OnAddToCollectionCommandExecute);
@@ -218,7 +218,7 @@ namespace Velvotro.ViewModels {
             ClipboardHelper.SetText("https://velvotro.com/icon/" + Icon.Id + "/icon");
         }
         
-        public void OnDeleteIconCommadExecute() {
+        public void OnDeleteIconCommandExecute() {
             var collection = _iconsListViewModel.SelectedCollection;
 
             if(collection == null)
