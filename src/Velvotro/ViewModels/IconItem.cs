@@ -99,18 +99,18 @@ namespace Velvotro.ViewModels
             {
                 _isCollectionMode = value;
                 RaisePropertyChanged(nameof(IsCollectionMode));
-                RaisePropertyChanged(nameof(IsCollectionModeVisiblity));
+                RaisePropertyChanged(nameof(IsCollectionModeVisibility));
             }
         }
 
-        public Visibility IsCollectionModeVisiblity => IsCollectionMode ? Visibility.Visible : Visibility.Collapsed;
+        public Visibility IsCollectionModeVisibility => IsCollectionMode ? Visibility.Visible : Visibility.Collapsed;
 
         /// <summary>
         /// Find-similar is offered only for user icons, and open-icon only for all other platforms.
         /// </summary>
-        public Visibility IsFindSimilarVisiblity => Platform == PlatformType.My ? Visibility.Visible : Visibility.Collapsed;
+        public Visibility IsFindSimilarVisibility => Platform == PlatformType.My ? Visibility.Visible : Visibility.Collapsed;
 
-        public Visibility IsOpenIconVisiblity => Platform != PlatformType.My ? Visibility.Visible : Visibility.Collapsed;
+        public Visibility IsOpenIconVisibility => Platform != PlatformType.My ? Visibility.Visible : Visibility.Collapsed;
 
         public double Opacity => IsExportable ? 1d : 0.5;
 

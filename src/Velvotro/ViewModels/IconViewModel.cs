@@ -102,7 +102,7 @@ namespace Velvotro.ViewModels {
         /// Icons of the Common platform get Find Similar but no web links; the next two properties
         /// hide the links for them.
         /// </summary>
-        public Visibility IsFindSimilarVisiblity {
+        public Visibility IsFindSimilarVisibility {
             get {
                 if(Platform == PlatformType.Common)
                     return Visibility.Visible;
@@ -111,7 +111,7 @@ namespace Velvotro.ViewModels {
             }
         }
 
-        public Visibility IsCopyLinkToIcons8IconVisiblity {
+        public Visibility IsCopyLinkToIcons8IconVisibility {
             get {
                 if(Platform == PlatformType.Common)
                     return Visibility.Collapsed;
@@ -120,7 +120,7 @@ namespace Velvotro.ViewModels {
             }
         }
 
-        public Visibility IsCopyLinkToCdnIconVisiblity {
+        public Visibility IsCopyLinkToCdnIconVisibility {
             get {
                 // The CDN link is offered only for a known, non-Common platform while the current
                 // format is the image format. UpdateState re-raises this when that format changes.
@@ -342,7 +342,7 @@ namespace Velvotro.ViewModels {
         }
 
         public void UpdateState() {
-            RaisePropertyChanged(() => IsCopyLinkToCdnIconVisiblity);
+            RaisePropertyChanged(() => IsCopyLinkToCdnIconVisibility);
         }
 
         public void LoadImage() {
