@@ -1121,22 +1121,22 @@ namespace Velvotro.ViewModels
 			// logged only once.
 			if (!string.IsNullOrWhiteSpace(SearchFilter))
 			{
-				SearchAnalitycsTimer(SearchFilter, iconItems.Count);
+				SearchAnalyticsTimer(SearchFilter, iconItems.Count);
 			}
 		}
 
-		private void SearchAnalitycsTimer(string searchFilter, int resultsCount)
+		private void SearchAnalyticsTimer(string searchFilter, int resultsCount)
 		{
 			// Passes the current reload counter as the work item's state, so the checker can tell
 			// whether a newer search followed.
-			ThreadPool.QueueUserWorkItem(s => SearchAnalitycsChecker(searchFilter, resultsCount, (int)s), _searchNumber);
+			ThreadPool.QueueUserWorkItem(s => SearchAnalyticsChecker(searchFilter, resultsCount, (int)s), _searchNumber);
 		}
 
 		/// <summary>
 		/// Waits one second and drops the report if the counter has moved. Example: typing "ca"
 		/// then "cat" within a second drops the "ca" report.
 		/// </summary>
-		private void SearchAnalitycsChecker(string searchFilter, int resultsCount, int searchNumber)
+		private void SearchAnalyticsChecker(string searchFilter, int resultsCount, int searchNumber)
 		{
 			// Send info about search to analytics is user will not make new search for 1 seconds.
 			Thread.Sleep(1000);
