@@ -1173,9 +1173,9 @@ namespace Velvotro.ViewModels
 			int g = color.G;
 			int b = color.B;
 			// Integer division drops the fraction before the threshold test.
-			int oldValue = (r * 299 + g * 587 + b * 114) / 1000;
+			int brightness = (r * 299 + g * 587 + b * 114) / 1000;
 			var oldState = IsSelectedIconColorTooLight;
-			var newState = oldValue >= 212;
+			var newState = brightness >= 212;
 
 			// Writes the flag only when it changes, so the view gets no redundant notice.
 			if (oldState == newState)
