@@ -849,19 +849,19 @@ namespace Velvotro.ViewModels
 		/// Lazily built and then kept for the object's lifetime, so it reflects the items that were
 		/// in Icons at first use.
 		/// </summary>
-		private LowerNameWithPopularity[] _TopIconNamesByPopularity;
+		private LowerNameWithPopularity[] _topIconNamesByPopularity;
 		public LowerNameWithPopularity[] TopIconNamesByPopularity
 		{
 			get
 			{
-				if (_TopIconNamesByPopularity != null)
+				if (_topIconNamesByPopularity != null)
 				{
-					return _TopIconNamesByPopularity;
+					return _topIconNamesByPopularity;
 				}
 
 				// Sorting by popularity before grouping makes each name's first icon its most
 				// popular one; only the top 2000 distinct lowercased names are kept.
-				return _TopIconNamesByPopularity = Icons.ToArray()
+				return _topIconNamesByPopularity = Icons.ToArray()
 					.Select(i => i.GetIcon())
 					.OrderByDescending(i => i.Popularity)
 					.GroupBy(i => i.LowerName)

@@ -676,7 +676,7 @@ namespace Velvotro.ViewModels
             return rating;
         }
 
-        private Dictionary<string, long> _TopIconNamesByPopularity;
+        private Dictionary<string, long> _topIconNamesByPopularity;
 
         /// <summary>
         /// Maps the names of the 2000 most popular icons to their popularity, keeping the highest
@@ -687,7 +687,7 @@ namespace Velvotro.ViewModels
         {
             get
             {
-                return _TopIconNamesByPopularity ?? (_TopIconNamesByPopularity = FullIcons
+                return _topIconNamesByPopularity ?? (_topIconNamesByPopularity = FullIcons
                            .OrderByDescending(i => i.Icon.Popularity)
                            .Take(2000)
                            .GroupBy(i => i.Name).ToDictionary(i => i.Key, i => i.First().Icon.Popularity));
