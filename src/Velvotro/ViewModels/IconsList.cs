@@ -669,9 +669,7 @@ namespace Velvotro.ViewModels
 					ratings.Add(new IconWithRating(rating, icon));
 			}
 
-			icons = ratings.OrderByDescending(i => i.Rating).Select(i => i.Icon).ToArray();
-
-			return icons;
+			return ratings.OrderByDescending(i => i.Rating).Select(i => i.Icon).ToArray();
 		}
 
 		/// <summary>
