@@ -1038,7 +1038,7 @@ namespace Velvotro.ViewModels
 			
 			// True only for a non-reset run whose platform, category and filter match the last
 			// run; the list is then appended to instead of cleared.
-			var needToScrollToTop = !reset && _previousPlatform.HasValue && _previousPlatform == _selectedPlatform && _previousCategory == _selectedCategory && _previousSearchFilter == _searchFilter;
+			var appendToList = !reset && _previousPlatform.HasValue && _previousPlatform == _selectedPlatform && _previousCategory == _selectedCategory && _previousSearchFilter == _searchFilter;
 			var iconsSource = GetIcons(_selectedPlatform, _selectedCategory, _searchFilter);
 			// Any full load ends the similar-icons view, even before the results arrive.
 			SimilarIconAvaliable = false;
@@ -1047,7 +1047,7 @@ namespace Velvotro.ViewModels
 			// replace this list.
 			if (oldSearchNumber == _searchNumber)
 			{
-				LoadIcons(iconsSource, !needToScrollToTop);
+				LoadIcons(iconsSource, !appendToList);
 			}
 
 			_previousPlatform = _selectedPlatform;
