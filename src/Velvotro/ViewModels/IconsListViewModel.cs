@@ -597,16 +597,16 @@ namespace Velvotro.ViewModels
         {
             var searchWords = searchText.Trim().ToLowerInvariant().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(x => new SearchWordContainer(x)).ToArray();
-            var icons2 = icons.ToArray();
-            return icons2.Length < 2000
+            var iconArray = icons.ToArray();
+            return iconArray.Length < 2000
                 // ReSharper disable AccessToModifiedClosure
-                ? (IEnumerable<IconViewModel>)icons2
+                ? (IEnumerable<IconViewModel>)iconArray
                     .Where(x => (x.Rating = searchWords.Sum(word => GetIconSearchRating(x.Icon, word, token))) > 0)
                     .OrderByDescending(i => i.Rating)
                 // ReSharper restore AccessToModifiedClosure
-                : ParallelEnumerable.Range(0, (int)Math.Ceiling(icons2.Length / (double)2000)).AsOrdered()   // Разбиваем внутренний список на части, чтобы можно было использовать все ядра
+                : ParallelEnumerable.Range(0, (int)Math.Ceiling(iconArray.Length / (double)2000)).AsOrdered()   // Разбиваем внутренний список на части, чтобы можно было использовать все ядра
                     // ReSharper disable AccessToModifiedClosure
-                    .SelectMany(x => icons2
+                    .SelectMany(x => iconArray
                         .Skip(x * 2000).Take(2000)
                         .Where(i => (i.Rating = searchWords.Sum(word => GetIconSearchRating(i.Icon, word, token))) > 0))
                     // ReSharper restore AccessToModifiedClosure
@@ -850,9 +850,9 @@ namespace Velvotro.ViewModels
                     icon?.CancelIconLoad();
                 var task = _clearTask = Task.Delay(30000);
                 await task.ConfigureAwait(false);
-                var icons2 = Icons.ToArray();
+                var currentIcons = Icons.ToArray();
                 if (task != _clearTask) return;
-                foreach (var icon in icons.Except(icons2)) icon?.ClearIconData();
+                foreach (var icon in icons.Except(currentIcons)) icon?.ClearIconData();
             }
             catch (ArgumentException) { }
             catch (NullReferenceException) { }
