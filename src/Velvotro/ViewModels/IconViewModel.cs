@@ -337,8 +337,6 @@ namespace Velvotro.ViewModels {
             } else {
                 IconsApp.Repo.GetIconData(Icon);
             }
-
-            var svgData = Icon.SvgS ?? Icon.Svg;
         }
 
         public void UpdateState() {
