@@ -30,7 +30,7 @@ namespace Velvotro.ViewModels.ExportMenu
         /// <summary>
         /// Set at the end of Load so that a second Load call registers no duplicate handlers.
         /// </summary>
-        private bool _IsInitialized;
+        private bool _isInitialized;
         /// <summary>
         /// Resolved in Load before anything that calls UpdateLocks or SizeC_ChangedSize, since both
         /// dereference it.
@@ -93,7 +93,7 @@ namespace Velvotro.ViewModels.ExportMenu
         /// </summary>
         public void Load()
         {
-            if (_IsInitialized)
+            if (_isInitialized)
                 return;
             _licenseService = SimpleIoc.Default.GetInstance<ILicenseService>();
 
@@ -109,7 +109,7 @@ namespace Velvotro.ViewModels.ExportMenu
 
             SendExportChangedMessage();
             InitSizesLocksSelections();
-            _IsInitialized = true;
+            _isInitialized = true;
         }
 
 
