@@ -178,7 +178,7 @@ namespace Velvotro.ViewModels.ExportMenu
                     break;
                 }
             }
-            var ch = new List<int>();
+            var checkedSizes = new List<int>();
             foreach (SizeItemViewModel sizeViewModel in StaticSizes)
             {
                 if (sizeViewModel.IsSelected)
@@ -187,10 +187,10 @@ namespace Velvotro.ViewModels.ExportMenu
                 }
                 if (sizeViewModel.IsChecked)
                 {
-                    ch.Add(sizeViewModel.Size);
+                    checkedSizes.Add(sizeViewModel.Size);
                 }
             }
-            Settings.CheckedSizes = ch.ToArray();
+            Settings.CheckedSizes = checkedSizes.ToArray();
             Settings.CustomSize = SizeC.Size;
             Settings.Save();
         }
