@@ -710,9 +710,9 @@ namespace Velvotro.ViewModels.ExportMenu
                 string url = Icons8Core.Urls.Pricing;
                 string analyticsParameters = "";
                 // The analytics suffix is added only when a provider delegate was assigned, since
-                // GetSeePricingAnalitycsParameters calls it unchecked.
+                // GetSeePricingAnalyticsParameters calls it unchecked.
                 if (GetAnalyticsParameters != null)
-                    analyticsParameters = GetSeePricingAnalitycsParameters();
+                    analyticsParameters = GetSeePricingAnalyticsParameters();
                 Icons8Core.NavigatePath(url + analyticsParameters);
 
                 if (!Icons8Core.IsAuthentificated)
@@ -720,7 +720,7 @@ namespace Velvotro.ViewModels.ExportMenu
             }
         }
 
-        private string GetSeePricingAnalitycsParameters()
+        private string GetSeePricingAnalyticsParameters()
         {
             // SelectedFormat is the upper-case name set by SetFormat, which is what these cases
             // match. Any other value falls back to an "unlock" key built from the format text.
@@ -748,7 +748,7 @@ namespace Velvotro.ViewModels.ExportMenu
 
     /// <summary>
     /// Name is the upper-case format text, which matches the strings compared in
-    /// GetSeePricingAnalitycsParameters.
+    /// GetSeePricingAnalyticsParameters.
     /// </summary>
     public class FormatItemViewModel : ExportViewModelBase
     {
