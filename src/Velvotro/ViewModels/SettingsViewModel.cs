@@ -51,8 +51,8 @@ namespace Velvotro.ViewModels
             get => _settings.IsDarkModeWasEnabled;
             set
             {
-                byte o = value ? byte.MaxValue : byte.MinValue;
-                Messenger.Default.Send(new RequestColorChangeMessage(Color.FromRgb(o, o, o)));
+                byte channel = value ? byte.MaxValue : byte.MinValue;
+                Messenger.Default.Send(new RequestColorChangeMessage(Color.FromRgb(channel, channel, channel)));
                 RaisePropertyChanged(nameof(DarkMode));
             }
         }
