@@ -141,7 +141,7 @@ namespace Velvotro.ViewModels.ExportMenu
             get => _sizeStr ?? (_sizeStr = _size.ToString());
             set
             {
-                int newSize = Size;
+                int newSize;
 
                 // Only positive whole numbers are accepted, and anything above 4096 is clamped:
                 // "5000" becomes 4096 and "128" stays 128. ChangedSize is raised only after that.
