@@ -582,7 +582,7 @@ namespace Velvotro.ViewModels.ExportMenu
         /// the last one, the item is checked again, which raises CheckedChanged and runs this
         /// handler once more before saving.
         /// </summary>
-        private void SizeCheckedChanged(ISizeItem sizeItem, SizeCheckedChangeEventArgs size)
+        private void SizeCheckedChanged(ISizeItem sizeItem, SizeCheckedChangeEventArgs e)
         {
             if (IsMultisizeIco)
             {
