@@ -102,7 +102,7 @@ namespace Velvotro.ViewModels {
         /// Icons of the Common platform get Find Similar but no web links; the next two properties
         /// hide the links for them.
         /// </summary>
-        public Visibility IsFindSimilarVisiblity {
+        public Visibility IsFindSimilarVisibility {
             get {
                 if(Platform == PlatformType.Common)
                     return Visibility.Visible;
@@ -111,7 +111,7 @@ namespace Velvotro.ViewModels {
             }
         }
 
-        public Visibility IsCopyLinkToIcons8IconVisiblity {
+        public Visibility IsCopyLinkToIcons8IconVisibility {
             get {
                 if(Platform == PlatformType.Common)
                     return Visibility.Collapsed;
@@ -120,7 +120,7 @@ namespace Velvotro.ViewModels {
             }
         }
 
-        public Visibility IsCopyLinkToCdnIconVisiblity {
+        public Visibility IsCopyLinkToCdnIconVisibility {
             get {
                 // The CDN link is offered only for a known, non-Common platform while the current
                 // format is the image format. UpdateState re-raises this when that format changes.
@@ -140,7 +140,7 @@ namespace Velvotro.ViewModels {
         public RelayCommand CopyImageCommand => new RelayCommand(OnCopyImageCommandExecute);
         public RelayCommand FindSimilarCommand => new RelayCommand(OnFindSimilarCommandExecute);
         public RelayCommand ExportIconCommand => new RelayCommand(OnExportIconCommandExecute);
-        public RelayCommand DeleteIconCommand => new RelayCommand(OnDeleteIconCommadExecute);
+        public RelayCommand DeleteIconCommand => new RelayCommand(OnDeleteIconCommandExecute);
         public RelayCommand CopyLinkToIcons8Command => new RelayCommand(OnCopyLinkToIcons8CommandExecute);
         public RelayCommand CopyLinkToCdnCommand => new RelayCommand(OnCopyLinkToCdnCommandExecute);
         public RelayCommand<CollectionViewModel> AddToCollectionCommand => new RelayCommand<CollectionViewModel>(OnAddToCollectionCommandExecute);
@@ -218,7 +218,7 @@ namespace Velvotro.ViewModels {
             ClipboardHelper.SetText("https://velvotro.com/icon/" + Icon.Id + "/icon");
         }
         
-        public void OnDeleteIconCommadExecute() {
+        public void OnDeleteIconCommandExecute() {
             var collection = _iconsListViewModel.SelectedCollection;
 
             if(collection == null)
@@ -337,12 +337,10 @@ namespace Velvotro.ViewModels {
             } else {
                 IconsApp.Repo.GetIconData(Icon);
             }
-
-            var svgData = Icon.SvgS ?? Icon.Svg;
         }
 
         public void UpdateState() {
-            RaisePropertyChanged(() => IsCopyLinkToCdnIconVisiblity);
+            RaisePropertyChanged(() => IsCopyLinkToCdnIconVisibility);
         }
 
         public void LoadImage() {

@@ -669,9 +669,7 @@ namespace Velvotro.ViewModels
 					ratings.Add(new IconWithRating(rating, icon));
 			}
 
-			icons = ratings.OrderByDescending(i => i.Rating).Select(i => i.Icon).ToArray();
-
-			return icons;
+			return ratings.OrderByDescending(i => i.Rating).Select(i => i.Icon).ToArray();
 		}
 
 		/// <summary>
@@ -849,19 +847,19 @@ namespace Velvotro.ViewModels
 		/// Lazily built and then kept for the object's lifetime, so it reflects the items that were
 		/// in Icons at first use.
 		/// </summary>
-		private LowerNameWithPopularity[] _TopIconNamesByPopularity;
+		private LowerNameWithPopularity[] _topIconNamesByPopularity;
 		public LowerNameWithPopularity[] TopIconNamesByPopularity
 		{
 			get
 			{
-				if (_TopIconNamesByPopularity != null)
+				if (_topIconNamesByPopularity != null)
 				{
-					return _TopIconNamesByPopularity;
+					return _topIconNamesByPopularity;
 				}
 
 				// Sorting by popularity before grouping makes each name's first icon its most
 				// popular one; only the top 2000 distinct lowercased names are kept.
-				return _TopIconNamesByPopularity = Icons.ToArray()
+				return _topIconNamesByPopularity = Icons.ToArray()
 					.Select(i => i.GetIcon())
 					.OrderByDescending(i => i.Popularity)
 					.GroupBy(i => i.LowerName)
@@ -1040,7 +1038,7 @@ namespace Velvotro.ViewModels
 			
 			// True only for a non-reset run whose platform, category and filter match the last
 			// run; the list is then appended to instead of cleared.
-			var needToScrollToTop = !reset && _previousPlatform.HasValue && _previousPlatform == _selectedPlatform && _previousCategory == _selectedCategory && _previousSearchFilter == _searchFilter;
+			var appendToList = !reset && _previousPlatform.HasValue && _previousPlatform == _selectedPlatform && _previousCategory == _selectedCategory && _previousSearchFilter == _searchFilter;
 			var iconsSource = GetIcons(_selectedPlatform, _selectedCategory, _searchFilter);
 			// Any full load ends the similar-icons view, even before the results arrive.
 			SimilarIconAvaliable = false;
@@ -1049,7 +1047,7 @@ namespace Velvotro.ViewModels
 			// replace this list.
 			if (oldSearchNumber == _searchNumber)
 			{
-				LoadIcons(iconsSource, !needToScrollToTop);
+				LoadIcons(iconsSource, !appendToList);
 			}
 
 			_previousPlatform = _selectedPlatform;
@@ -1121,22 +1119,22 @@ namespace Velvotro.ViewModels
 			// logged only once.
 			if (!string.IsNullOrWhiteSpace(SearchFilter))
 			{
-				SearchAnalitycsTimer(SearchFilter, iconItems.Count);
+				SearchAnalyticsTimer(SearchFilter, iconItems.Count);
 			}
 		}
 
-		private void SearchAnalitycsTimer(string searchFilter, int resultsCount)
+		private void SearchAnalyticsTimer(string searchFilter, int resultsCount)
 		{
 			// Passes the current reload counter as the work item's state, so the checker can tell
 			// whether a newer search followed.
-			ThreadPool.QueueUserWorkItem(s => SearchAnalitycsChecker(searchFilter, resultsCount, (int)s), _searchNumber);
+			ThreadPool.QueueUserWorkItem(s => SearchAnalyticsChecker(searchFilter, resultsCount, (int)s), _searchNumber);
 		}
 
 		/// <summary>
 		/// Waits one second and drops the report if the counter has moved. Example: typing "ca"
 		/// then "cat" within a second drops the "ca" report.
 		/// </summary>
-		private void SearchAnalitycsChecker(string searchFilter, int resultsCount, int searchNumber)
+		private void SearchAnalyticsChecker(string searchFilter, int resultsCount, int searchNumber)
 		{
 			// Send info about search to analytics is user will not make new search for 1 seconds.
 			Thread.Sleep(1000);
@@ -1173,9 +1171,9 @@ namespace Velvotro.ViewModels
 			int g = color.G;
 			int b = color.B;
 			// Integer division drops the fraction before the threshold test.
-			int oldValue = (r * 299 + g * 587 + b * 114) / 1000;
+			int brightness = (r * 299 + g * 587 + b * 114) / 1000;
 			var oldState = IsSelectedIconColorTooLight;
-			var newState = oldValue >= 212;
+			var newState = brightness >= 212;
 
 			// Writes the flag only when it changes, so the view gets no redundant notice.
 			if (oldState == newState)

@@ -30,7 +30,7 @@ namespace Velvotro.ViewModels.ExportMenu
         /// <summary>
         /// Set at the end of Load so that a second Load call registers no duplicate handlers.
         /// </summary>
-        private bool _IsInitialized;
+        private bool _isInitialized;
         /// <summary>
         /// Resolved in Load before anything that calls UpdateLocks or SizeC_ChangedSize, since both
         /// dereference it.
@@ -93,7 +93,7 @@ namespace Velvotro.ViewModels.ExportMenu
         /// </summary>
         public void Load()
         {
-            if (_IsInitialized)
+            if (_isInitialized)
                 return;
             _licenseService = SimpleIoc.Default.GetInstance<ILicenseService>();
 
@@ -109,7 +109,7 @@ namespace Velvotro.ViewModels.ExportMenu
 
             SendExportChangedMessage();
             InitSizesLocksSelections();
-            _IsInitialized = true;
+            _isInitialized = true;
         }
 
 
@@ -178,7 +178,7 @@ namespace Velvotro.ViewModels.ExportMenu
                     break;
                 }
             }
-            var ch = new List<int>();
+            var checkedSizes = new List<int>();
             foreach (SizeItemViewModel sizeViewModel in StaticSizes)
             {
                 if (sizeViewModel.IsSelected)
@@ -187,10 +187,10 @@ namespace Velvotro.ViewModels.ExportMenu
                 }
                 if (sizeViewModel.IsChecked)
                 {
-                    ch.Add(sizeViewModel.Size);
+                    checkedSizes.Add(sizeViewModel.Size);
                 }
             }
-            Settings.CheckedSizes = ch.ToArray();
+            Settings.CheckedSizes = checkedSizes.ToArray();
             Settings.CustomSize = SizeC.Size;
             Settings.Save();
         }
@@ -582,7 +582,7 @@ namespace Velvotro.ViewModels.ExportMenu
         /// the last one, the item is checked again, which raises CheckedChanged and runs this
         /// handler once more before saving.
         /// </summary>
-        private void SizeCheckedChanged(ISizeItem sizeItem, SizeCheckedChangeEventArgs size)
+        private void SizeCheckedChanged(ISizeItem sizeItem, SizeCheckedChangeEventArgs e)
         {
             if (IsMultisizeIco)
             {
@@ -710,9 +710,9 @@ namespace Velvotro.ViewModels.ExportMenu
                 string url = Icons8Core.Urls.Pricing;
                 string analyticsParameters = "";
                 // The analytics suffix is added only when a provider delegate was assigned, since
-                // GetSeePricingAnalitycsParameters calls it unchecked.
+                // GetSeePricingAnalyticsParameters calls it unchecked.
                 if (GetAnalyticsParameters != null)
-                    analyticsParameters = GetSeePricingAnalitycsParameters();
+                    analyticsParameters = GetSeePricingAnalyticsParameters();
                 Icons8Core.NavigatePath(url + analyticsParameters);
 
                 if (!Icons8Core.IsAuthentificated)
@@ -720,7 +720,7 @@ namespace Velvotro.ViewModels.ExportMenu
             }
         }
 
-        private string GetSeePricingAnalitycsParameters()
+        private string GetSeePricingAnalyticsParameters()
         {
             // SelectedFormat is the upper-case name set by SetFormat, which is what these cases
             // match. Any other value falls back to an "unlock" key built from the format text.
@@ -748,7 +748,7 @@ namespace Velvotro.ViewModels.ExportMenu
 
     /// <summary>
     /// Name is the upper-case format text, which matches the strings compared in
-    /// GetSeePricingAnalitycsParameters.
+    /// GetSeePricingAnalyticsParameters.
     /// </summary>
     public class FormatItemViewModel : ExportViewModelBase
     {
