@@ -32,7 +32,7 @@ namespace Velvotro.Data
 
         private void LoadIcons()
         {
-            int topPopularuty = 200;
+            int topPopularity = 200;
             StartBusyIndicator();
             // Icons whose names appear here get popularity zero before being published.
             string[] stopIconNames = { "Penis" };
@@ -41,7 +41,7 @@ namespace Velvotro.Data
             var currentPlatform = settings.GetCurrentPlatformType();
             
             // First pass: only the top 200 icons of the current platform, so they arrive first.
-            LoadIcons(currentPlatform, 0, topPopularuty,
+            LoadIcons(currentPlatform, 0, topPopularity,
                 icons => icons.Where(i => stopIconNames.Contains(i.Name)).Foreach(i => i.Popularity = 0));
             
             // Each later pass is queued from inside the previous work item, so the passes run one
@@ -54,7 +54,7 @@ namespace Velvotro.Data
                         var platforms = ((PlatformType[])Enum.GetValues(typeof(PlatformType))).Where(p => p != PlatformType.Unknown && p != currentPlatform && p != PlatformType.CodePages);
                         foreach (var platform in platforms)
                         {
-                            LoadIcons(platform, 0, topPopularuty,
+                            LoadIcons(platform, 0, topPopularity,
                                     icons =>
                                     icons.Where(i => stopIconNames.Contains(i.Name))
                                          .Foreach(i => i.Popularity = 0));
@@ -69,7 +69,7 @@ namespace Velvotro.Data
                             {
                                 LoadIcons(
                                     platform,
-                                    topPopularuty,
+                                    topPopularity,
                                     -1,
                                     icons => icons.Where(i => stopIconNames.Contains(i.Name))
                                                   .Foreach(i => i.Popularity = 0));
