@@ -154,9 +154,7 @@ namespace Velvotro.Data
             try
             {
                 var repo = new SqLiteIconRepository();
-                var categories = repo.GetCategories(platform);
-
-                return categories;
+                return repo.GetCategories(platform);
             }
             catch (Exception ex)
             {
