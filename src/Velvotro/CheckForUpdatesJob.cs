@@ -43,27 +43,27 @@ namespace Velvotro
 			// Stays true only while no trigger applies, and each trigger clears it, so true at the
 			// end means skip. Only the first matching reason is tracked, in the order force,
 			// schedule, launch.
-			var isNeedToCheck = true;
+			var skipCheck = true;
 
 			if (ForceCheck)
 			{
 				Icons8Core.Log.Track("job", "check_for_updates", "force");
-				isNeedToCheck = false;
+				skipCheck = false;
 			}
 
-			if (isNeedToCheck && settings.IsNeedToCheckBySchedule())
+			if (skipCheck && settings.IsNeedToCheckBySchedule())
 			{
 				Icons8Core.Log.Track("job", "check_for_updates", "schedule");
-				isNeedToCheck = false;
+				skipCheck = false;
 			}
 
-			if (isNeedToCheck && IsAfterLaunchMode && settings.IsNeedToCheckAfterLaunch())
+			if (skipCheck && IsAfterLaunchMode && settings.IsNeedToCheckAfterLaunch())
 			{
 				Icons8Core.Log.Track("job", "check_for_updates", "launch");
-				isNeedToCheck = false;
+				skipCheck = false;
 			}
 
-			if (isNeedToCheck)
+			if (skipCheck)
 			{
 				Icons8Core.Log.Debug("Check of updates is skipped");
 				return;
