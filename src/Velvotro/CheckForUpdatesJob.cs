@@ -83,7 +83,7 @@ namespace Velvotro
 				return;
 			}
 
-			var currentVersion = SoftwareVersion.Parse("5.7.1.8");
+			var currentVersion = SoftwareVersion.Parse(Icons8Assembly.Version);
 
 			var updateVersions = softwareVersions
 				.Where(v => currentVersion.IsLessThan(v, 5))
