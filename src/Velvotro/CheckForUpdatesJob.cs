@@ -125,9 +125,9 @@ namespace Velvotro
 			var request = WebRequest.Create(Icons8Core.Urls.VersionsList);
 			var responseStr = string.Empty;
 
-			using (var stream = new StreamReader(request.GetResponse().GetResponseStream()))
+			using (var reader = new StreamReader(request.GetResponse().GetResponseStream()))
 			{
-				responseStr = stream.ReadToEnd();
+				responseStr = reader.ReadToEnd();
 			}
 
 			return SoftwareVersion.ParseArray(responseStr);
