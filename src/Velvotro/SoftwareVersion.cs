@@ -60,12 +60,12 @@ namespace Velvotro
 
 		public static SoftwareVersion ParseInfo(string softwareVersionStr)
 		{
-			var arr = softwareVersionStr.Split(' ');
+			var parts = softwareVersionStr.Split(' ');
 
-			if (arr.Length < 2)
+			if (parts.Length < 2)
 				return null;
 
-			return Parse(arr[0], string.Join(" ", arr.Skip(1)));
+			return Parse(parts[0], string.Join(" ", parts.Skip(1)));
 		}
 
 
