@@ -86,8 +86,7 @@ namespace Velvotro.Exporters
         /// </summary>
         public static T Create<T>(int[] sizes, SizeUnits units) where T : BaseExporter, new()
         {
-            var p = new T() { Sizes = sizes, Size = sizes[0], Units = units };
-            return p;
+            return new T() { Sizes = sizes, Size = sizes[0], Units = units };
 
         }
 
@@ -128,7 +127,7 @@ namespace Velvotro.Exporters
                 var svg = GetIconSvg(outputFormat, icon, color);
 
                 // SVG needs no renderer, so it bypasses the converter and the rating counter.
-                if (outputFormat == ("svg"))
+                if (outputFormat == "svg")
                 {
                     File.WriteAllText(destPath, svg);
                     return true;
