@@ -321,13 +321,13 @@ namespace Velvotro.Exporters
         /// </summary>
         private static byte[] ConvertFromSvg(string svgFile, string outputFormat, int width = 0, int height = 0)
         {
-            var d = RunProcess(svgFile, outputFormat, width, height);
-            if (d == null || d.Length == 0)
+            var data = RunProcess(svgFile, outputFormat, width, height);
+            if (data == null || data.Length == 0)
             {
                 return null;
             }
 
-            return d;
+            return data;
         }
 
         /// <summary>
@@ -343,38 +343,38 @@ namespace Velvotro.Exporters
             byte[] data = null;
             using (var stream = new MemoryStream())
             {
-                using (var pro = new Process())
+                using (var process = new Process())
                 {
-                    var widthArg = string.Empty;
+                    var sizeArgs = string.Empty;
                     if (width > 0)
                     {
-                        widthArg = "-w " + width.ToString();
+                        sizeArgs = "-w " + width.ToString();
                     }
 
                     if (height > 0)
                     {
-                        widthArg += " -h " + height;
+                        sizeArgs += " -h " + height;
                     }
 
-                    pro.StartInfo.Arguments = widthArg + " -f " + outputFormat + " -o \"" + svgFile + "." + outputFormat + "\" \"" + svgFile + "\"";
-                    pro.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "RsvgConvert", "rsvg-convert.exe");
-                    pro.StartInfo.RedirectStandardOutput = true;
-                    pro.StartInfo.CreateNoWindow = true;
-                    pro.StartInfo.UseShellExecute = false;
-                    pro.Start();
+                    process.StartInfo.Arguments = sizeArgs + " -f " + outputFormat + " -o \"" + svgFile + "." + outputFormat + "\" \"" + svgFile + "\"";
+                    process.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "RsvgConvert", "rsvg-convert.exe");
+                    process.StartInfo.RedirectStandardOutput = true;
+                    process.StartInfo.CreateNoWindow = true;
+                    process.StartInfo.UseShellExecute = false;
+                    process.Start();
 
                     // Stdout is read to its end before waiting. If the process were waited on
                     // first, it could block on a full pipe and never exit.
-                    pro.StandardOutput.BaseStream.CopyTo(stream);
+                    process.StandardOutput.BaseStream.CopyTo(stream);
 
                     // Waits at most 5000 ms, then tries to kill the process; a failed kill is only
                     // logged.
-                    if (!pro.WaitForExit(5000))
+                    if (!process.WaitForExit(5000))
                     {
                         Icons8Core.Log.Error($"rsvg-convert.exe process didn't exit after '{5000}' milliseconds. Going to kill it. SourceFile: '{svgFile}', OutputFormat: '{outputFormat}', Width: '{width}', Height: '{height}'");
                         try
                         {
-                            pro.Kill();
+                            process.Kill();
                         }
                         catch (Exception e)
                         {
@@ -383,14 +383,14 @@ namespace Velvotro.Exporters
 
                     }
 
-                    if (pro.ExitCode == 0)
+                    if (process.ExitCode == 0)
                     {
                         data = File.ReadAllBytes(svgFile + "." + outputFormat);
                         Icons8Core.Log.Debug($"Succesully exported svg. SourceFile: '{svgFile}', OutputFormat: '{outputFormat}', Width: '{width}', Height: '{height}'");
                     }
                     else
                     {
-                        Icons8Core.Log.Error($"Failed to export svg. ExitCode: '{pro.ExitCode}', SourceFile: '{svgFile}', OutputFormat: '{outputFormat}', Width: '{width}', Height: '{height}'");
+                        Icons8Core.Log.Error($"Failed to export svg. ExitCode: '{process.ExitCode}', SourceFile: '{svgFile}', OutputFormat: '{outputFormat}', Width: '{width}', Height: '{height}'");
                     }
                 }
             }
