@@ -83,31 +83,30 @@ namespace Velvotro.Exporters
 
             // Only '\\' is treated as a separator when taking the file name.
             var fileName = exportPath.Split('\\').Last();
-            var png_name = fileName;
             // With Size 32, "velvotro_home_32px.ico" becomes "velvotro_home". Then ".ico" is
             // removed and spaces become underscores, giving the stem for the PNG names.
-            var res= fileName.Replace($"_{Size}px.ico", "");
-            res = res.Replace(".ico", "");
-            res = res.Replace(" ", "_");
+            var pngName= fileName.Replace($"_{Size}px.ico", "");
+            pngName = pngName.Replace(".ico", "");
+            pngName = pngName.Replace(" ", "_");
            
             // For example, "C:\out\velvotro_home_32px.ico" gives "C:\out\velvotro_home", and the
             // PNGs become "C:\out\velvotro_home_16.png" and so on.
-            var pngPath = exportPath.Replace(png_name, res);
+            var pngPath = exportPath.Replace(fileName, pngName);
 
             // Duplicate sizes would give duplicate keys, and ToDictionary throws on those.
-            var dict = Sizes.ToDictionary(s => $"{pngPath}_{s}.png", s => s);
+            var pngSizes = Sizes.ToDictionary(s => $"{pngPath}_{s}.png", s => s);
             // ToDictionary forces the parallel query to finish, so every PNG has been rendered
             // before the encoder reads the files.
-            var res1=dict.AsParallel().ToDictionary(f => f, f => ExportIcon(f.Key, "png", icon, color, f.Value, f.Value));
+            pngSizes.AsParallel().ToDictionary(f => f, f => ExportIcon(f.Key, "png", icon, color, f.Value, f.Value));
 
-            return RunProcess(dict.Keys.ToArray(), exportPath);
+            return EncodeIco(pngSizes.Keys.ToArray(), exportPath);
         }
 
         /// <summary>
         /// Returns true whenever the encoder does not throw; a missing or unreadable PNG raises an
         /// exception from AddImage.
         /// </summary>
-        private static bool RunProcess(string[] pngFiles, string icoFile)
+        private static bool EncodeIco(string[] pngFiles, string icoFile)
         {
             var encoder = new IcoEncoder();
             foreach (var f in pngFiles)
