@@ -162,7 +162,7 @@ namespace Velvotro.Exporters
         /// <returns>The image as a byte array</returns>
         private static byte[] GetImageData(System.Windows.Media.Imaging.BitmapSource image)
         {
-            byte[] dataPNG;
+            byte[] data;
 
             using (var stream = new MemoryStream())
             {
@@ -241,10 +241,10 @@ namespace Velvotro.Exporters
                     }
                 }
 
-                dataPNG = stream.ToArray();
+                data = stream.ToArray();
             }
 
-            return dataPNG;
+            return data;
         }
 
         /// <summary>
