@@ -27,13 +27,13 @@ namespace Velvotro
 
         public void AddImage(string fileName)
         {
-            var decode = BitmapDecoder.Create(
+            var decoder = BitmapDecoder.Create(
                 new Uri(fileName),
                 BitmapCreateOptions.None,
                 BitmapCacheOption.None);
-            if (decode.Frames.Count > 0)
+            if (decoder.Frames.Count > 0)
             {
-                var bitmap = decode.Frames[0];
+                var bitmap = decoder.Frames[0];
                 _Images.Add(bitmap);
             }
         }
