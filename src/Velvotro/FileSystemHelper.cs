@@ -45,7 +45,7 @@ namespace Velvotro
             {
                 Id = (DateTime.UtcNow.Ticks % int.MaxValue) + ",",
                 Category = null,
-                Platform = (PlatformType) 100,
+                Platform = PlatformType.My,
                 Bitmap = true,
                 Vector = true,
                 CreatedDate = DateTime.UtcNow,
