@@ -34,8 +34,8 @@ namespace Velvotro
             if (fi.Length > 1024 * 1024)
                 throw new ArgumentException("Icon is too large in file: " + filePath);
 
-            var file = File.ReadAllText(filePath);
-            var drawing = SvgToDrawingProvider.GetSvgIconDrawing(file);
+            var svg = File.ReadAllText(filePath);
+            var drawing = SvgToDrawingProvider.GetSvgIconDrawing(svg);
             if (drawing == null)
                 return null;
 
@@ -50,7 +50,7 @@ namespace Velvotro
                 Vector = true,
                 CreatedDate = DateTime.UtcNow,
                 Name = Path.GetFileNameWithoutExtension(fi.Name),
-                Svg = file,
+                Svg = svg,
                 Tags = null,
                 Popularity = 1000,
                 IsMulticolorForce = Icons8Core.Svg.IsColor(drawing)
