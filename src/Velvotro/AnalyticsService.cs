@@ -297,8 +297,8 @@ namespace Velvotro
                             // body is never read.
                             using (var response = webRequest.GetResponse())
                             {
-                                var json = response.GetResponseStream();
-                                if (json == null)
+                                var responseStream = response.GetResponseStream();
+                                if (responseStream == null)
                                 {
                                     Log.Warn("Failed to send analytics request: server returned no data");
                                     return;
