@@ -41,7 +41,7 @@ namespace Velvotro
         private readonly ConcurrentQueue<AnalyticsRequest> _requestQueue = new ConcurrentQueue<AnalyticsRequest>();
         private readonly string _identityUrl;
         private readonly string _trackUrl;
-        private readonly string _htmlGetParams;
+        private readonly string _queryStringFormat;
         private readonly string _version;
 
         private readonly ISettingsService _settingsService;
@@ -67,7 +67,7 @@ namespace Velvotro
             this._settingsService = SimpleIoc.Default.GetInstance<ISettingsService>();
             this._identityUrl = ConfigurationManager.AppSettings["AnalyticsIdentityUrl"];
             this._trackUrl = ConfigurationManager.AppSettings["AnalyticsTrackUrl"];
-            this._htmlGetParams = ConfigurationManager.AppSettings["AnalyticsQueryString"];
+            this._queryStringFormat = ConfigurationManager.AppSettings["AnalyticsQueryString"];
             this._version = GetType().Assembly.GetName().Version.ToString();
 
             // Registers this instance as the recipient, so the handler swaps in the new license
@@ -194,12 +194,12 @@ namespace Velvotro
         }
 
         /// <summary>
-        /// _htmlGetParams is a format string from app settings that takes the operation as {0}. If
+        /// _queryStringFormat is a format string from app settings that takes the operation as {0}. If
         /// the setting is absent, String.Format throws.
         /// </summary>
         public string GetAnalyticsParameters(string operation)
         {
-            return String.Format(_htmlGetParams, operation);
+            return String.Format(_queryStringFormat, operation);
         }
 
         /// <summary>
