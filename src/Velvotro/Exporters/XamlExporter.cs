@@ -76,7 +76,7 @@ namespace Velvotro.Exporters
 
             // Removes the SvgLink attribute that the drawing carries, so the resource can be
             // loaded without that namespace.
-            xml = xml.Replace($" svg:SvgLink.Key=\"DrawingLayer\"", "");
+            xml = xml.Replace(" svg:SvgLink.Key=\"DrawingLayer\"", "");
 
             var name = icon.Name.Replace(" ","_");
            
@@ -96,9 +96,9 @@ namespace Velvotro.Exporters
 </ResourceDictionary>";
 
             // File.Create overwrites any existing file at the path.
-            using (var write = new StreamWriter(File.Create(exportPath)))
+            using (var writer = new StreamWriter(File.Create(exportPath)))
             {
-                write.Write(xml);
+                writer.Write(xml);
             }
             return true;
         }
