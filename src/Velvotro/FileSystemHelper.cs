@@ -34,8 +34,8 @@ namespace Velvotro
             if (fi.Length > 1024 * 1024)
                 throw new ArgumentException("Icon is too large in file: " + filePath);
 
-            var file = File.ReadAllText(filePath);
-            var drawing = SvgToDrawingProvider.GetSvgIconDrawing(file);
+            var svg = File.ReadAllText(filePath);
+            var drawing = SvgToDrawingProvider.GetSvgIconDrawing(svg);
             if (drawing == null)
                 return null;
 
@@ -45,12 +45,12 @@ namespace Velvotro
             {
                 Id = (DateTime.UtcNow.Ticks % int.MaxValue) + ",",
                 Category = null,
-                Platform = (PlatformType) 100,
+                Platform = PlatformType.My,
                 Bitmap = true,
                 Vector = true,
                 CreatedDate = DateTime.UtcNow,
                 Name = Path.GetFileNameWithoutExtension(fi.Name),
-                Svg = file,
+                Svg = svg,
                 Tags = null,
                 Popularity = 1000,
                 IsMulticolorForce = Icons8Core.Svg.IsColor(drawing)
