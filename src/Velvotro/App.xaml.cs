@@ -72,7 +72,7 @@ namespace Velvotro
             LoadXamlStyles();
             base.OnStartup(e);
 
-            await InitializeCrushReporting();
+            await InitializeCrashReporting();
         }
 
         private void SubscriptionOnAppUnhandledExceptions()
@@ -81,7 +81,7 @@ namespace Velvotro
             AppDomain.CurrentDomain.UnhandledException += OnCurrentDomainUnhandledException;
         }
 
-        private static async Task InitializeCrushReporting()
+        private static async Task InitializeCrashReporting()
         {
             HockeyClient.Current.Configure(GetHockeyappID());
             await HockeyClient.Current.SendCrashesAsync(true);
