@@ -101,11 +101,11 @@ namespace Velvotro
         private static void LoadAppID()
         {
             var settings = SimpleIoc.Default.GetInstance<ISettingsService>();
-            Guid UUID;
+            Guid parsedId;
 
             // A missing or malformed id, such as null or "abc", fails TryParse and is replaced by
             // a new saved GUID, so later launches reuse the same id.
-            if (!Guid.TryParse(settings.AppId, out UUID))
+            if (!Guid.TryParse(settings.AppId, out parsedId))
             {
                 settings.AppId = Guid.NewGuid().ToString();
                 settings.Save();
