@@ -723,9 +723,9 @@ namespace Velvotro.Controls
 
         private void CloseImage_MouseLeave(object sender, MouseEventArgs e)
         {
-            Color deafultColor = (Color)ColorConverter.ConvertFromString("#A9A9A9");
-            Svg.FillColor(CloseImage_Drawing1, deafultColor);
-            Svg.FillColor(CloseImage_Drawing2, deafultColor);
+            Color defaultColor = (Color)ColorConverter.ConvertFromString("#A9A9A9");
+            Svg.FillColor(CloseImage_Drawing1, defaultColor);
+            Svg.FillColor(CloseImage_Drawing2, defaultColor);
         }
 
         private void CloseImage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
