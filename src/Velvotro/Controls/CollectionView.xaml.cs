@@ -643,7 +643,7 @@ namespace Velvotro.Controls
             CollectionsListViewModel.TooltipSettings.Enabled = false;
             Icons8Core.Async("Disable tooltips", () =>
             {
-                ((Settings)CollectionsListViewModel.TooltipSettings).Save();
+                CollectionsListViewModel.TooltipSettings.Save();
                 Icons8Core.Log.Track("tooltip", "disabled", "empty_collection");
             }, true);
         }
