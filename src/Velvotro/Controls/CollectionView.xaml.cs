@@ -36,7 +36,6 @@ using ColorConverter = System.Windows.Media.ColorConverter;
 using DataObject = System.Windows.DataObject;
 using DragEventArgs = System.Windows.DragEventArgs;
 using MenuItem = System.Windows.Controls.MenuItem;
-using Settings = Velvotro.Core.Icons8Core.Settings;
 using Svg = Velvotro.Core.Icons8Core.Svg;
 using TextBox = System.Windows.Controls.TextBox;
 using UserControl = System.Windows.Controls.UserControl;
