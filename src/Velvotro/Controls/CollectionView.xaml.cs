@@ -527,8 +527,7 @@ namespace Velvotro.Controls
         private void UploadSvg()
         {
             // A null or empty result makes the overload below return at once.
-            var ofd = FileSystemHelper.GetSvgFilesByDialog();
-            UploadSvg(ofd);
+            UploadSvg(FileSystemHelper.GetSvgFilesByDialog());
         }
 
         private void UploadSvg(FileInfo[] svgFiles)
