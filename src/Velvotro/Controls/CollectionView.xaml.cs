@@ -451,10 +451,10 @@ namespace Velvotro.Controls
             // than five are being added, tooltips are enabled, the user is not signed in, and more
             // than a day has passed since the last prompt. Example: a guest with 3 icons who drops
             // 1, last prompted 30 hours ago (1.25 days), gets the prompt.
-            var c = collection.Icons;
-            if (c != null && newIcons != null)
+            var icons = collection.Icons;
+            if (icons != null && newIcons != null)
             {
-                if (c.Length > 1 && newIcons.Length < 5)
+                if (icons.Length > 1 && newIcons.Length < 5)
                 {
                     if ((DateTime.UtcNow - _CollectionTooltipSettings.LastDisplayNeedToLogin).TotalDays > 1
                         && _TooltipSettings.Enabled
