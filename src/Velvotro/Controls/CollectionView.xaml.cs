@@ -505,7 +505,7 @@ namespace Velvotro.Controls
         static string GetIconID()
         {
             // A new GUID with its hyphens removed, giving 32 hex characters.
-            return $"{Guid.NewGuid().ToString().Replace("-", "")}";
+            return Guid.NewGuid().ToString().Replace("-", "");
         }
 
         #endregion
