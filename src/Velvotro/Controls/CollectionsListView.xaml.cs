@@ -29,7 +29,6 @@ using Velvotro.ViewModels;
 using NLog;
 using Velvotro.Core;
 using Colors = System.Windows.Media.Colors;
-using Core2 = Velvotro;
 using Key = System.Windows.Input.Key;
 
 namespace Velvotro.Controls
@@ -196,7 +195,7 @@ namespace Velvotro.Controls
             {
                 // Any exception is logged with the path and turned into null, which the caller
                 // filters out.
-                return Core2.FileSystemHelper.GetIconFromFile(filePath);
+                return FileSystemHelper.GetIconFromFile(filePath);
             }
             catch (Exception e)
             {
