@@ -656,8 +656,8 @@ namespace Velvotro.Controls
 
                 if (viewModel != null)
                 {
-                    var shift = Keyboard.IsKeyDown(Key.LeftCtrl);
-                    DeleteCollection(viewModel, !shift);
+                    var ctrlPressed = Keyboard.IsKeyDown(Key.LeftCtrl);
+                    DeleteCollection(viewModel, !ctrlPressed);
                 }
             }
         }
