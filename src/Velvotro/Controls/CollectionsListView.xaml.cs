@@ -517,9 +517,7 @@ namespace Velvotro.Controls
 
         private void AddCollection(Collection collection)
         {
-            var cvm = new CollectionViewModel(collection);
-
-            AddCollection(cvm);
+            AddCollection(new CollectionViewModel(collection));
         }
 
         private void DeleteCollections(Collection[] receivedCollections, Collection[] existCollections)
