@@ -71,7 +71,7 @@ namespace Velvotro.Controls
             _syncService = SimpleIoc.Default.GetInstance<ISyncService>();
             _repository = SimpleIoc.Default.GetInstance<IUserRepository>();
 
-            UpdateVisiblity();
+            UpdateVisibility();
         }
 
         public CollectionsListViewModel ViewModel { get; set; }
@@ -345,7 +345,7 @@ namespace Velvotro.Controls
         {
             LoadCollectionsFromLocalStorage();
 
-            UpdateVisiblity();
+            UpdateVisibility();
 
             if (Icons8Core.IsAuthentificated)
             {
@@ -357,7 +357,7 @@ namespace Velvotro.Controls
 
         private void Deactivate()
         {
-            UpdateVisiblity();
+            UpdateVisibility();
 
             // Clearing also drops the blank entry; the Activate call that follows rebuilds it from
             // local storage.
@@ -462,7 +462,7 @@ namespace Velvotro.Controls
             CreateOrUpdateCollections(receivedCollections, localCollections);
             DeleteCollections(receivedCollections, localCollections);
 
-            UpdateVisiblity();
+            UpdateVisibility();
         }
 
         private void CreateOrUpdateCollections(Collection[] receivedCollections, Collection[] existCollections)
@@ -582,7 +582,7 @@ namespace Velvotro.Controls
                 DispatcherHelper.RunAsync(() => { AddCollection(collection); });
             }
 
-            UpdateVisiblity();
+            UpdateVisibility();
         }
 
         private void GetCollectionsComplete(LoadCollectionsCompleteMessage message)
@@ -631,7 +631,7 @@ namespace Velvotro.Controls
             }
         }
 
-        private void UpdateVisiblity()
+        private void UpdateVisibility()
         {
         }
 
