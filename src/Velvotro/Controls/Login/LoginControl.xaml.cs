@@ -37,10 +37,10 @@ namespace Velvotro.Controls.Login
 
             // A second Loaded handler on top of the one wired in XAML; both run, so loading
             // focuses the email box and registers the messages.
-            Loaded += RegisterControl_Loaded;
+            Loaded += LoginControl_Loaded;
         }
 
-        private void RegisterControl_Loaded(object sender, RoutedEventArgs e)
+        private void LoginControl_Loaded(object sender, RoutedEventArgs e)
         {
             Email.Focus();
         }
