@@ -60,24 +60,24 @@ namespace Velvotro.Controls
             }
         }
 
-        public void ToAuthentification(NeedToShowAuthentification obj)
+        public void ToAuthentification(NeedToShowAuthentification message)
         {
             // The message argument is not read, so passing null, as ControlLoaded does, works;
             // each switch creates a new view model and drops the previous screen's state.
             DataContext = new AuthorizationViewModel();
         }
 
-        public void ToAccount(NeedToShowAccount obj)
+        public void ToAccount(NeedToShowAccount message)
         {
             DataContext = new LicensePanelViewModel();
         }
 
-        public void ToLogin(NeedToShowLogin obj)
+        public void ToLogin(NeedToShowLogin message)
         {
             DataContext = new LoginFormViewModel();
         }
 
-        public void ToRegister(NeedToShowRegister obj)
+        public void ToRegister(NeedToShowRegister message)
         {
             DataContext = new RegisterFormViewModel();
         }
