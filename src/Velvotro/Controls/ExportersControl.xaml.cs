@@ -60,7 +60,7 @@ namespace Velvotro.Controls {
             mainWindow.Deactivated += ( s, e1 ) => ExportersPopup.IsOpen = false;
         }
 
-        private Velvotro.ViewModels.ExportersViewModel GetViewModel() => DataContext as ExportersViewModel;
+        private ExportersViewModel GetViewModel() => DataContext as ExportersViewModel;
 
         private void CustomSize_OnKeyDown( object sender, KeyEventArgs e ) {
             if (e.Key != Key.Return) return;
