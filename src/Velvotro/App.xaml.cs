@@ -138,7 +138,7 @@ namespace Velvotro
             // executing assembly's path, or 0 if none matches. It is then integer-divided by
             // 1024^3, so 53,687,091,200 bytes gives 50 and anything under 1 GiB gives 0.
             appInfo.AppendLine()
-                .AppendLine("App Version: 5.7.1.8")
+                .AppendLine("App Version: " + Icons8Assembly.Version)
                 .AppendLine("System: " + Environment.OSVersion)
                 .AppendLine("Is64BitOperatingSystem: " + Environment.Is64BitOperatingSystem)
                 .AppendLine("Is64BitProcess: " + Environment.Is64BitProcess)

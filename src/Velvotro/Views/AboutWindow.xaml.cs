@@ -21,7 +21,7 @@ namespace Velvotro.Views
         public AboutWindow()
         {
             InitializeComponent();
-            VersionTextBox.Text = "5.7.1.8 ";
+            VersionTextBox.Text = Icons8Assembly.Version + " ";
             LastSyncTimeTextBox.Text = SimpleIoc.Default.GetInstance<IIconsService>().LastSyncDate.ToString();
             // Reads the count once when the window is built; it is not refreshed while the window
             // is open.
