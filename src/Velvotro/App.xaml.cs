@@ -72,7 +72,7 @@ namespace Velvotro
             LoadXamlStyles();
             base.OnStartup(e);
 
-            await InitializeCrushReporting();
+            await InitializeCrashReporting();
         }
 
         private void SubscriptionOnAppUnhandledExceptions()
@@ -81,7 +81,7 @@ namespace Velvotro
             AppDomain.CurrentDomain.UnhandledException += OnCurrentDomainUnhandledException;
         }
 
-        private static async Task InitializeCrushReporting()
+        private static async Task InitializeCrashReporting()
         {
             HockeyClient.Current.Configure(GetHockeyappID());
             await HockeyClient.Current.SendCrashesAsync(true);
@@ -101,11 +101,11 @@ namespace Velvotro
         private static void LoadAppID()
         {
             var settings = SimpleIoc.Default.GetInstance<ISettingsService>();
-            Guid UUID;
+            Guid parsedId;
 
             // A missing or malformed id, such as null or "abc", fails TryParse and is replaced by
             // a new saved GUID, so later launches reuse the same id.
-            if (!Guid.TryParse(settings.AppId, out UUID))
+            if (!Guid.TryParse(settings.AppId, out parsedId))
             {
                 settings.AppId = Guid.NewGuid().ToString();
                 settings.Save();
@@ -138,7 +138,7 @@ namespace Velvotro
             // executing assembly's path, or 0 if none matches. It is then integer-divided by
             // 1024^3, so 53,687,091,200 bytes gives 50 and anything under 1 GiB gives 0.
             appInfo.AppendLine()
-                .AppendLine("App Version: 5.7.1.8")
+                .AppendLine("App Version: " + Icons8Assembly.Version)
                 .AppendLine("System: " + Environment.OSVersion)
                 .AppendLine("Is64BitOperatingSystem: " + Environment.Is64BitOperatingSystem)
                 .AppendLine("Is64BitProcess: " + Environment.Is64BitProcess)

@@ -36,7 +36,6 @@ using ColorConverter = System.Windows.Media.ColorConverter;
 using DataObject = System.Windows.DataObject;
 using DragEventArgs = System.Windows.DragEventArgs;
 using MenuItem = System.Windows.Controls.MenuItem;
-using Settings = Velvotro.Core.Icons8Core.Settings;
 using Svg = Velvotro.Core.Icons8Core.Svg;
 using TextBox = System.Windows.Controls.TextBox;
 using UserControl = System.Windows.Controls.UserControl;
@@ -452,10 +451,10 @@ namespace Velvotro.Controls
             // than five are being added, tooltips are enabled, the user is not signed in, and more
             // than a day has passed since the last prompt. Example: a guest with 3 icons who drops
             // 1, last prompted 30 hours ago (1.25 days), gets the prompt.
-            var c = collection.Icons;
-            if (c != null && newIcons != null)
+            var icons = collection.Icons;
+            if (icons != null && newIcons != null)
             {
-                if (c.Length > 1 && newIcons.Length < 5)
+                if (icons.Length > 1 && newIcons.Length < 5)
                 {
                     if ((DateTime.UtcNow - _CollectionTooltipSettings.LastDisplayNeedToLogin).TotalDays > 1
                         && _TooltipSettings.Enabled
@@ -506,7 +505,7 @@ namespace Velvotro.Controls
         static string GetIconID()
         {
             // A new GUID with its hyphens removed, giving 32 hex characters.
-            return $"{Guid.NewGuid().ToString().Replace("-", "")}";
+            return Guid.NewGuid().ToString().Replace("-", "");
         }
 
         #endregion
@@ -528,8 +527,7 @@ namespace Velvotro.Controls
         private void UploadSvg()
         {
             // A null or empty result makes the overload below return at once.
-            var ofd = FileSystemHelper.GetSvgFilesByDialog();
-            UploadSvg(ofd);
+            UploadSvg(FileSystemHelper.GetSvgFilesByDialog());
         }
 
         private void UploadSvg(FileInfo[] svgFiles)
@@ -643,7 +641,7 @@ namespace Velvotro.Controls
             CollectionsListViewModel.TooltipSettings.Enabled = false;
             Icons8Core.Async("Disable tooltips", () =>
             {
-                ((Settings)CollectionsListViewModel.TooltipSettings).Save();
+                CollectionsListViewModel.TooltipSettings.Save();
                 Icons8Core.Log.Track("tooltip", "disabled", "empty_collection");
             }, true);
         }
@@ -723,9 +721,9 @@ namespace Velvotro.Controls
 
         private void CloseImage_MouseLeave(object sender, MouseEventArgs e)
         {
-            Color deafultColor = (Color)ColorConverter.ConvertFromString("#A9A9A9");
-            Svg.FillColor(CloseImage_Drawing1, deafultColor);
-            Svg.FillColor(CloseImage_Drawing2, deafultColor);
+            Color defaultColor = (Color)ColorConverter.ConvertFromString("#A9A9A9");
+            Svg.FillColor(CloseImage_Drawing1, defaultColor);
+            Svg.FillColor(CloseImage_Drawing2, defaultColor);
         }
 
         private void CloseImage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -29,7 +29,6 @@ using Velvotro.ViewModels;
 using NLog;
 using Velvotro.Core;
 using Colors = System.Windows.Media.Colors;
-using Core2 = Velvotro;
 using Key = System.Windows.Input.Key;
 
 namespace Velvotro.Controls
@@ -72,7 +71,7 @@ namespace Velvotro.Controls
             _syncService = SimpleIoc.Default.GetInstance<ISyncService>();
             _repository = SimpleIoc.Default.GetInstance<IUserRepository>();
 
-            UpdateVisiblity();
+            UpdateVisibility();
         }
 
         public CollectionsListViewModel ViewModel { get; set; }
@@ -196,7 +195,7 @@ namespace Velvotro.Controls
             {
                 // Any exception is logged with the path and turned into null, which the caller
                 // filters out.
-                return Core2.FileSystemHelper.GetIconFromFile(filePath);
+                return FileSystemHelper.GetIconFromFile(filePath);
             }
             catch (Exception e)
             {
@@ -346,7 +345,7 @@ namespace Velvotro.Controls
         {
             LoadCollectionsFromLocalStorage();
 
-            UpdateVisiblity();
+            UpdateVisibility();
 
             if (Icons8Core.IsAuthentificated)
             {
@@ -358,7 +357,7 @@ namespace Velvotro.Controls
 
         private void Deactivate()
         {
-            UpdateVisiblity();
+            UpdateVisibility();
 
             // Clearing also drops the blank entry; the Activate call that follows rebuilds it from
             // local storage.
@@ -463,7 +462,7 @@ namespace Velvotro.Controls
             CreateOrUpdateCollections(receivedCollections, localCollections);
             DeleteCollections(receivedCollections, localCollections);
 
-            UpdateVisiblity();
+            UpdateVisibility();
         }
 
         private void CreateOrUpdateCollections(Collection[] receivedCollections, Collection[] existCollections)
@@ -518,9 +517,7 @@ namespace Velvotro.Controls
 
         private void AddCollection(Collection collection)
         {
-            var cvm = new CollectionViewModel(collection);
-
-            AddCollection(cvm);
+            AddCollection(new CollectionViewModel(collection));
         }
 
         private void DeleteCollections(Collection[] receivedCollections, Collection[] existCollections)
@@ -585,7 +582,7 @@ namespace Velvotro.Controls
                 DispatcherHelper.RunAsync(() => { AddCollection(collection); });
             }
 
-            UpdateVisiblity();
+            UpdateVisibility();
         }
 
         private void GetCollectionsComplete(LoadCollectionsCompleteMessage message)
@@ -634,7 +631,7 @@ namespace Velvotro.Controls
             }
         }
 
-        private void UpdateVisiblity()
+        private void UpdateVisibility()
         {
         }
 
@@ -657,8 +654,8 @@ namespace Velvotro.Controls
 
                 if (viewModel != null)
                 {
-                    var shift = Keyboard.IsKeyDown(Key.LeftCtrl);
-                    DeleteCollection(viewModel, !shift);
+                    var ctrlPressed = Keyboard.IsKeyDown(Key.LeftCtrl);
+                    DeleteCollection(viewModel, !ctrlPressed);
                 }
             }
         }
