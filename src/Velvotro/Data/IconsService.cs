@@ -121,7 +121,7 @@ namespace Velvotro.Data
             }
             catch (Exception ex)
             {
-                Log.Error(ex, $"Failure to load package");
+                Log.Error(ex, "Failure to load package");
             }
         }
 
@@ -158,7 +158,7 @@ namespace Velvotro.Data
             }
             catch (Exception ex)
             {
-                Log.Error(ex, $"Failure to load categories");
+                Log.Error(ex, "Failure to load categories");
             }
 
             // Reached only after a logged failure, so that platform maps to an empty array.

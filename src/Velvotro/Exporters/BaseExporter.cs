@@ -137,7 +137,7 @@ namespace Velvotro.Exporters
                 // the UI through the messenger.
                 if (!File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "RsvgConvert", "rsvg-convert.exe")))
                 {
-                    Messenger.Default.Send(new ErrorMessage("Export Failed", $"Export component not found. Antiviruses usually block it.", "Add rsvg-convert.exe to the white list and reinstall Pichon."));
+                    Messenger.Default.Send(new ErrorMessage("Export Failed", "Export component not found. Antiviruses usually block it.", "Add rsvg-convert.exe to the white list and reinstall Pichon."));
                     return false;
                 }
 
